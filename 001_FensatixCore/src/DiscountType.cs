@@ -1,0 +1,11 @@
+namespace Fensatix.Core
+{
+    /// <summary>
+    /// Amount is 0, so an unset discount type is Amount.
+    /// </summary>
+    public enum DiscountType
+    {
+        Amount = 0,
+        Percent = 1
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Fensatix.Core.MyBin
+{
+    /// <summary>
+    /// A return out held in the deleted bin, with the deleting user's name and ID and the deletion
+    /// time.
+    /// </summary>
+    public class DeletedReturnsOut : ReturnsOut, IDeletedBusinessTransaction
+    {
+        public DeletedReturnsOut(Supplier spplier, int createdBy, BusinessLocation location, string deletedByName, int deletedByID, DateTime deletedOn) : base(spplier, createdBy, location)
+        {
+            DeletedByName = deletedByName;
+            DeletedByID = deletedByID;
+            DeletedOn = deletedOn;
+        }
+
+        public string DeletedByName { get; set; }
+        public int DeletedByID { get; set; }
+        public DateTime DeletedOn { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fensatix.Core;
+
+public enum TestResultStatus
+{
+    /// <summary>
+    /// NotStarted is the zero value, so new results start there.
+    /// </summary>
+    NotStarted, InProgress, Ready
+}
