@@ -11,6 +11,8 @@ namespace Fensatix.Core
         Liability = 3,
         Equity = 4,
         Income = 5,
-        Expense = 6
+        Expense = 6,
+        Hand = CashAtHand,
+        Bank = CashAtBank
     }
 }

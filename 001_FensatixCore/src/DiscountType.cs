@@ -6,6 +6,11 @@ namespace Fensatix.Core
     public enum DiscountType
     {
         Amount = 0,
-        Percent = 1
+        Percent = 1,
+        Percentage = Percent,
+        Value = Amount,
+        CashAmount = Amount,
+        Fixed = Amount,
+        None = Amount
     }
 }

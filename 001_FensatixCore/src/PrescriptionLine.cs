@@ -70,9 +70,9 @@ namespace Fensatix.Core
         static PrescriptionLine()
         {
             suggestions = [];
-            // Splitting on '\n' with TrimEntries also strips the '\r' of CRLF line endings, and
-            // blank lines are skipped below.
-            var lines = new StreamReader("prescriptionlines.txt").ReadToEnd().Split('\n', StringSplitOptions.TrimEntries);
+            // Splitting on '\n' and trimming each entry also strips the '\r' of CRLF line endings,
+            // and blank lines are skipped below.
+            var lines = new StreamReader("prescriptionlines.txt").ReadToEnd().Split('\n').Select(x => x.Trim());
             foreach (var line in lines)
             {
                 if (string.IsNullOrWhiteSpace(line))

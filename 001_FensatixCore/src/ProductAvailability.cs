@@ -8,6 +8,10 @@ namespace Fensatix.Core
         IsOptimal,
         IsAtOrder,
         IsAtEmergencyOrder,
-        IsFinished
+        IsFinished,
+        Stock = IsOptimal,
+        NeedsOrder = IsAtOrder,
+        CriticalOrder = IsAtEmergencyOrder,
+        Depleted = IsFinished
     }
 }

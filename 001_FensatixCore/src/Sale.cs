@@ -1,7 +1,6 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Fensatix.Core.CopayerWorkflow;
 
 namespace Fensatix.Core;
 

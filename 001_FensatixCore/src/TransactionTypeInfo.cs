@@ -10,10 +10,10 @@ namespace Fensatix.Core
         public string Prefix { get; set; }
         public string ShortName { get; set; }
 
-        public TransactionTypeInfo(string name, string shortName, string prefix)
+        public TransactionTypeInfo(string typeName, string shortName, string abbreviation)
         {
-            FullyQualifiedName = name;
-            Prefix = prefix;
+            FullyQualifiedName = typeName;
+            Prefix = abbreviation;
             ShortName = shortName;
         }
 

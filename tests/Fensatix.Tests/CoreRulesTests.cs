@@ -1,0 +1,55 @@
+using Fensatix.Core;
+using Xunit;
+
+namespace Fensatix.Tests;
+
+public class CoreRulesTests
+{
+    private static Inventory Stock(decimal price, decimal cost, decimal onHand) =>
+        new(new Product("Amoxicillin 500mg", 1, "Antibiotics"), 1, null, "A1")
+        {
+            UnitPrice = price, UnitCost = cost, QuantityOnHand = onHand
+        };
+
+    [Theory]
+    [InlineData(DiscountType.None, 0, 60)]
+    [InlineData(DiscountType.Amount, 5, 55)]
+    [InlineData(DiscountType.Percentage, 10, 54)]
+    public void LineTotalFollowsTheDiscountType(DiscountType type, decimal discount, decimal expected)
+    {
+        var line = new CartItem(Stock(20, 12, 10), 3, type, discount);
+
+        Assert.Equal(expected, line.LineTotal);
+    }
+
+    [Fact]
+    public void TotalAmountFollowsTheCartAndChargesOfATransaction()
+    {
+        ActivitySession.SetCurrentSession(new ActivitySession(null, null) { ID = 7 });
+        var sale = new Sale(new Client("Ama", 1), 1, null);
+        var line = new CartItem(Stock(20, 12, 10), 2);
+
+        sale.CartItems.Add(line);
+        sale.CartItems.Add(new CartItem(Stock(60, 40, 10)));
+        line.Quantity = 3;
+        sale.OtherCharges = 5;
+        sale.Discount = 10;
+
+        Assert.Equal(7, sale.sessionID);
+        Assert.Equal(60 + 60 + 5 - 10, sale.TotalAmount);
+    }
+
+    [Fact]
+    public void StockRisesAndFallsButAServiceKeepsItsQuantity()
+    {
+        var stock = Stock(20, 12, 10);
+        var service = new Service("Consultation", 1, null, 50, "Visit", "Clinic");
+
+        stock.RaiseQuantityOnHand(5);
+        stock.CutQuantityOnHand(12);
+        service.CutQuantityOnHand(3);
+
+        Assert.Equal(3, stock.QuantityOnHand);
+        Assert.Equal(1, service.QuantityOnHand);
+    }
+}
