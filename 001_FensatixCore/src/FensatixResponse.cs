@@ -28,10 +28,10 @@ namespace Fensatix.Core
             failure = new FensatixResponse(false, "Failed");
         }
 
-        public FensatixResponse(bool status, string response)
+        public FensatixResponse(bool Success, string Message)
         {
-            this.Status = status;
-            this.Response = response;
+            this.Status = Success;
+            this.Response = Message;
         }
 
         /// <summary>

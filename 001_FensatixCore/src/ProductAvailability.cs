@@ -9,6 +9,7 @@ namespace Fensatix.Core
         IsAtOrder,
         IsAtEmergencyOrder,
         IsFinished,
+        WarehouseOnly,
         Stock = IsOptimal,
         NeedsOrder = IsAtOrder,
         CriticalOrder = IsAtEmergencyOrder,

@@ -29,6 +29,10 @@ namespace Fensatix.Core
 
         public override string TransactionStatus => Status.ToString();
 
+        public PurchaseOrder() : this(null, 0, null)
+        {
+        }
+
         public PurchaseOrder(ISupplier spplier, int createdBy, IBusinessLocation location) : base()
         {
             typeInfo = new TransactionTypeInfo("Purchase Order", "Order", "LPO");

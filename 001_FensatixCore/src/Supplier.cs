@@ -43,10 +43,10 @@ namespace Fensatix.Core
         /// <summary>
         /// Fields are assigned directly, so construction does not pass through SetProperty.
         /// </summary>
-        public Supplier(string firstName, int createdBy, string otherNames=null)
+        public Supplier(string firstName, int associatedUser, string otherNames=null)
         {
             this.firstName = firstName;
-            this.associatedUser = createdBy;
+            this.associatedUser = associatedUser;
             this.otherNames = otherNames;
         }
         /// <summary>

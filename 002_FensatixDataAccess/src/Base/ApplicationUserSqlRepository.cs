@@ -208,7 +208,7 @@ namespace Fensatix.DataAccess.Base
             // Administrator equals this user. Nothing is written to userroles.
             if (location != null && user != null && location.Administrator.Equals(user))
             {
-                user.AddUserRole(Enum.GetName(AvailableRoles.Admin));
+                user.AddUserRole(Enum.GetName(typeof(AvailableRoles), AvailableRoles.Admin));
             }
 
             return user;

@@ -9,6 +9,14 @@ namespace Fensatix.DataAccess.Inventory
 {
     public class DrugProductSqlRepository : SqlRepository<DrugProduct>
     {
+        public override Task<DrugProduct> RetrieveAsync(int id)
+        {
+            throw new NotImplementedException();
+        }
+        protected override Task<DrugProduct> MapFromReader(SqlDataReader reader)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// Shared by every instance; list-bound controls see adds, removes and resets made here.
         /// </summary>

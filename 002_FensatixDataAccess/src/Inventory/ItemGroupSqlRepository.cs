@@ -14,6 +14,14 @@ namespace Fensatix.DataAccess.Inventory;
 /// </summary>
 public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
 {
+    public override Task<ItemGroup> RetrieveAsync(int id)
+    {
+        throw new NotImplementedException();
+    }
+    protected override Task<ItemGroup> MapFromReader(SqlDataReader reader)
+    {
+        throw new NotImplementedException();
+    }
     /// <summary>
     /// Stays 0 until a refresh reads a row flagged isdefault = 1.
     /// </summary>

@@ -16,6 +16,14 @@ namespace Fensatix.DataAccess.Inventory
     /// </summary>
     public class ProductSqlRepository : Base.SqlRepository<Fensatix.Core.Product>
     {
+        public override Task<Fensatix.Core.Product> RetrieveAsync(int id)
+        {
+            throw new NotImplementedException();
+        }
+        protected override Task<Fensatix.Core.Product> MapFromReader(SqlDataReader reader)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// A BindingList rather than a List, so controls bound to All are notified when products
         /// are added or removed.

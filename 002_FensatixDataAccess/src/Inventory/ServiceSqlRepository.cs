@@ -21,6 +21,14 @@ namespace Fensatix.DataAccess.Inventory;
 /// </summary>
 public class ServiceSqlRepository : SqlRepository<Service>
 {
+    public override Task<Service> RetrieveAsync(int id)
+    {
+        throw new NotImplementedException();
+    }
+    protected override Task<Service> MapFromReader(SqlDataReader reader)
+    {
+        throw new NotImplementedException();
+    }
     private static readonly BindingList<Service> all = new BindingList<Service>();
 
     public static BindingList<Service> All => all;

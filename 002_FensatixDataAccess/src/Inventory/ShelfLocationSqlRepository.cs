@@ -8,6 +8,14 @@ namespace Fensatix.DataAccess.Inventory
 {
     public class ShelfLocationSqlRepository : SqlRepository<ShelfLocation>
     {
+        public override Task<ShelfLocation> RetrieveAsync(int id)
+        {
+            throw new NotImplementedException();
+        }
+        protected override Task<ShelfLocation> MapFromReader(SqlDataReader reader)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// This list is static, so every repository instance and bound view shares it.
         /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection.Metadata.Ecma335;
 using System.Text;
 using System.Threading.Tasks;
 using Fensatix.DataAccess.Base;
@@ -21,6 +20,14 @@ namespace Fensatix.DataAccess.Transactions
     /// </summary>
     public class ExpenseSqlRepository : SqlRepository<Expense>
     {
+        public override Task<Expense> RetrieveAsync(int id)
+        {
+            throw new NotImplementedException();
+        }
+        protected override Task<Expense> MapFromReader(SqlDataReader reader)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// BindingList lets bound controls see adds, removals and ResetItem calls. It must hold the
         /// same objects as allById.

@@ -13,6 +13,14 @@ namespace Fensatix.DataAccess.Transactions
     /// </summary>
     public class SupplierSqlRepository : Base.SqlRepository<Supplier>
     {
+        public override Task<Supplier> RetrieveAsync(int id)
+        {
+            throw new NotImplementedException();
+        }
+        protected override Task<Supplier> MapFromReader(SqlDataReader reader)
+        {
+            throw new NotImplementedException();
+        }
         /// <summary>
         /// Bound to the UI through BindingList; entries are added, removed or replaced only after
         /// the matching database change commits.

@@ -21,6 +21,11 @@ namespace Fensatix.Core
         /// </summary>
         static FensatixSettings()
         {
+            // The repositories keep their local caches in these folders and open them without
+            // creating them.
+            foreach (var folder in new[] { "Galrirex Worxpace", "Galrirex Dranerel", "Example Vendor Workspace" })
+                Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folder));
+
             var configuration = LoadConfiguration();
 
             string server = configuration["LocalConnectionString:Server"] ?? throw new Exception("Missing 'Server' value in 'LocalConnectionString' of appsettings.json");

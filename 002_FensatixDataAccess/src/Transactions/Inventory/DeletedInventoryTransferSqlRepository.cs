@@ -1,6 +1,5 @@
 using Microsoft.Data.SqlClient;
 using System.Threading.Tasks;
-using static Fensatix.Core.BusinessReport;
 using Fensatix.Core;
 using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;

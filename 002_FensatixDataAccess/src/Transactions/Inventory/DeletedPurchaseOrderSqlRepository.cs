@@ -71,7 +71,7 @@ namespace Fensatix.DataAccess.Transactions.Inventory
         {
             // Only a principal in the Super role may permanently delete; other callers get a
             // failed response before any connection is opened.
-            if(Thread.CurrentPrincipal == null || !Thread.CurrentPrincipal.IsInRole(Enum.GetName(UserLevel.Super)))
+            if(Thread.CurrentPrincipal == null || !Thread.CurrentPrincipal.IsInRole(Enum.GetName(typeof(AvailableRoles), AvailableRoles.Super)))
             {
                 return new FensatixResponse(false, "Authorization Failed");
             }

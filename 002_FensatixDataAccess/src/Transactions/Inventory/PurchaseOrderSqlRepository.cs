@@ -116,7 +116,7 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
     {
         List<CartItem> cartItems = [];
         var needed = from x in InventoryCache.ActiveInventory
-            where x.Product.GetAvailabilityAtLocation(ActivitySession.CurrentSession.Location.ID) != Availabilitytype.WarehouseOnly
+            where x.Product.GetAvailabilityAtLocation(ActivitySession.CurrentSession.Location.ID) != ProductAvailability.WarehouseOnly
             select x;
         foreach (var item in needed)
             cartItems.Add(new CartItem(item,

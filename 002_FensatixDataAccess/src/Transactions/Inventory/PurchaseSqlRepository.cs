@@ -105,7 +105,7 @@ public class PurchaseSqlRepository : ITransactionRepository<Purchase>
 
         command.Parameters.AddWithValue("@id", id);
 
-        command.CommandText = "";
+        command.CommandText = "SELECT id, created, userass, sessionID, locationid, transactiondate, discount, \r\n                othercharges, amountpaid, extreference, suppid, duedate, invoicestatus FROM purchase where id = @id";
 
         // When several rows come back, each one replaces the previous result, so the last row read
         // wins.

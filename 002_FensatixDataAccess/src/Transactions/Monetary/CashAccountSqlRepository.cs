@@ -12,6 +12,14 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 	/// </summary>
 	public class CashAccountSqlRepository : SqlRepository<CashAccount>
 	{
+		public override Task<CashAccount> RetrieveAsync(int id)
+		{
+		    throw new NotImplementedException();
+		}
+		protected override Task<CashAccount> MapFromReader(SqlDataReader reader)
+		{
+		    throw new NotImplementedException();
+		}
 		private readonly static BindingList<CashAccount> all = [];
 		private readonly static Dictionary<int, CashAccount> allById = [];
 		public static BindingList<CashAccount> All
