@@ -72,13 +72,13 @@ namespace Fensatix.Core
         }
         /// <summary>
         /// Requires a non-null Supplier. The copy gets its own supplier copy and new cart lines
-        /// built from item, quantity and discount settings only.
+        /// built from item, quantity, discount settings and the lines' own prices.
         /// </summary>
         public Purchase DeepCopy()
         {
             var other = (Purchase)this.MemberwiseClone();
             other.Supplier = this.Supplier.ShallowCopy();
-            other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount)).ToList());
+            other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice, UnitCost = x.UnitCost }).ToList());
             return other;
         }
 

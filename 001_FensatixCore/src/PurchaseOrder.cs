@@ -85,14 +85,14 @@ namespace Fensatix.Core
             return (PurchaseOrder)this.MemberwiseClone();
         }
         /// <summary>
-        /// Requires a non-null Supplier. New cart lines are built from item, quantity and discount
-        /// settings only.
+        /// Requires a non-null Supplier. New cart lines are built from item, quantity, discount
+        /// settings and the lines' own prices.
         /// </summary>
         public PurchaseOrder DeepCopy()
         {
             var other = (PurchaseOrder)this.MemberwiseClone();
             other.Supplier = this.Supplier.ShallowCopy();
-            other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount)).ToList());
+            other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice, UnitCost = x.UnitCost }).ToList());
             return other;
         }
     }

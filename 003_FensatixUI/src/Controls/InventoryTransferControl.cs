@@ -12,6 +12,12 @@ public class InventoryTransferControl : CartControl
 {
     public LocationsControl LocationsControl { get; set; }
 
+    /// <summary>
+    /// The cart this screen is; LoadDataAsync and PopulateViewsAsync reach Items through it. The
+    /// base cannot hold it, as no member may share its class's name.
+    /// </summary>
+    private CartControl CartControl => this;
+
     public InventoryTransferControl(LocationsControl locationsControl, InventoryTransfer inventoryTransfer)
         : base(inventoryTransfer)
     {

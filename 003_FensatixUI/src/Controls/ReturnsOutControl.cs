@@ -82,6 +82,9 @@ public class ReturnsOutControl : CartControl
                     MessageBox.Show(result.Response, @"Galrirex Says:");
                     return;
                 }
+
+                Reset();
+                NotifyTransactionSaved();
             }
             else
             {

@@ -1,7 +1,6 @@
 using Fensatix.Core;
 using Fensatix.DataAccess;
 using Fensatix.DataAccess.Inventory;
-using Fensatix.DataAccess.Business;
 using FensatixUI.NonUI_Classes;
 
 namespace FensatixUI.Controls;
@@ -53,6 +52,8 @@ public class SaleControl : CartControl
         ClearButton.Click += ClearButton_Click;
         SaveButton.Click += SaveButton_Click;
         CustomerView.CustomerChanged += CustomerView_CustomerChanged;
+        CartCheckBox.CheckStateChanged += CartCheckBox_CheckStateChanged;
+        CartCheckBox.Visible = true;
     }
     #region CardItemControl Events Setup
 

@@ -68,7 +68,7 @@ public class SrvControl : CartControl
             Quantity = decimal.One;
             return true;
         }
-        CartItem cartItem = new(item, Quantity, DiscountType.None, decimal.Zero);
+        CartItem cartItem = new(item, quantity, DiscountType.None, decimal.Zero);
         AddItemView(cartItem);
         transaction.CartItems.Add(cartItem);
         Quantity = decimal.One;
@@ -197,9 +197,10 @@ public class SrvControl : CartControl
     }
     internal void Reset()
     {
-        // The new transaction keeps the previous source. Its handlers are hooked here because it
-        // is a new instance, and the counters are zeroed directly because it raises no events.
-        transaction = new SRV(transaction.Source, ActivitySession.CurrentSession.HostUser.ID, ActivitySession.CurrentSession.Location);
+        // The new transaction keeps the previous source (none when the screen opened without a
+        // transaction). Its handlers are hooked here because it is a new instance, and the
+        // counters are zeroed directly because it raises no events.
+        transaction = new SRV(transaction?.Source, ActivitySession.CurrentSession.HostUser.ID, ActivitySession.CurrentSession.Location);
         Panel1.Controls.Clear();
         SubmitButton.Text = 0.ToString("N2");
         ItemsCountButton.Text = 0.ToString();

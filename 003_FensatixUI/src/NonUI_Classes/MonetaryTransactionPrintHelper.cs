@@ -85,7 +85,7 @@ public class MonetaryTransactionPrintHelper
             pageMargins = PrintDocument1.DefaultPageSettings.Margins;
             using (Font textFontpage = new("arial", 8))
             {
-                e.Graphics?.DrawString(mPageNumber.ToString(), textFontpage, Brushes.Black, 0, 0);
+                DrawText(e.Graphics, PrintDocument1, mPageNumber.ToString(), textFontpage, 0, 0);
             }
         }
 
@@ -103,40 +103,40 @@ public class MonetaryTransactionPrintHelper
             {
                 // Centres on the full paper width rather than inside the margins. For example,
                 // paper 315 wide and text 120 wide gives x = 97 after integer division.
-                e.Graphics?.DrawString(FensatixSettings.Default.CompanyName, textFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyName, textFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, FensatixSettings.Default.CompanyName, textFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyName, textFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(FensatixSettings.Default.CompanyName, textFont).Height;
             }
             if (!string.IsNullOrWhiteSpace(ActivitySession.CurrentSession.Location.Name))
             {
-                e.Graphics?.DrawString(ActivitySession.CurrentSession.Location.Name, whereFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(ActivitySession.CurrentSession.Location.Name, whereFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, ActivitySession.CurrentSession.Location.Name, whereFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(ActivitySession.CurrentSession.Location.Name, whereFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(ActivitySession.CurrentSession.Location.Name, whereFont).Height;
             }
             if (!string.IsNullOrWhiteSpace(FensatixSettings.Default.CompanyAddress))
             {
-                e.Graphics?.DrawString(FensatixSettings.Default.CompanyAddress, normalTextFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyAddress, normalTextFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, FensatixSettings.Default.CompanyAddress, normalTextFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyAddress, normalTextFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(FensatixSettings.Default.CompanyAddress, normalTextFont).Height;
             }
             if (!string.IsNullOrWhiteSpace(FensatixSettings.Default.CompanyPhone))
             {
-                e.Graphics?.DrawString(FensatixSettings.Default.CompanyPhone, normalTextFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyPhone, normalTextFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, FensatixSettings.Default.CompanyPhone, normalTextFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.CompanyPhone, normalTextFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(FensatixSettings.Default.CompanyPhone, normalTextFont).Height;
             }
 
             if (!string.IsNullOrWhiteSpace(Transaction.TypeName))
             {
-                e.Graphics?.DrawString(Transaction.TypeName, typeFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(Transaction.TypeName, typeFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, Transaction.TypeName, typeFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(Transaction.TypeName, typeFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(Transaction.TypeName, typeFont).Height;
             }
             if (!string.IsNullOrWhiteSpace(Transaction.TransactionStatus))
             {
-                e.Graphics?.DrawString(Transaction.TransactionStatus, StatusFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(Transaction.TransactionStatus, StatusFont).Width) / 2, currentY);
+                DrawText(e.Graphics, PrintDocument1, Transaction.TransactionStatus, StatusFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(Transaction.TransactionStatus, StatusFont).Width) / 2, currentY);
                 currentY = currentY + TextRenderer.MeasureText(Transaction.TransactionStatus, StatusFont).Height;
             }
             // A 10-unit gap separates each block.
             currentY += 10;
             for (int i = 0; i < lefttext.Length; i++)
             {
-                e.Graphics?.DrawString(lefttext[i], textFont, Brushes.Black, 20 + pageMargins.Left, currentY);
+                DrawText(e.Graphics, PrintDocument1, lefttext[i], textFont, 20 + pageMargins.Left, currentY);
                 currentY = currentY + TextRenderer.MeasureText(lefttext[i], textFont).Height;
             }
             currentY += 10;
@@ -144,12 +144,12 @@ public class MonetaryTransactionPrintHelper
             // measures as zero, so it takes no height.
             for (int i = 0; i < righttext.Length; i++)
             {
-                e.Graphics?.DrawString(righttext[i], textFont, Brushes.Black, 20 + pageMargins.Left, currentY);
+                DrawText(e.Graphics, PrintDocument1, righttext[i], textFont, 20 + pageMargins.Left, currentY);
                 currentY = currentY + TextRenderer.MeasureText(righttext[i], textFont).Height;
             }
             currentY += 10;
             // The explanation is drawn as one unwrapped line starting at the left margin.
-            e.Graphics?.DrawString(Transaction.Explanation, textFont, Brushes.Black, pageMargins.Left + 20, currentY);
+            DrawText(e.Graphics, PrintDocument1, Transaction.Explanation, textFont, pageMargins.Left + 20, currentY);
             currentY = currentY + TextRenderer.MeasureText(Transaction.Explanation, textFont).Height;
             currentY += 10;
         }
@@ -164,29 +164,64 @@ public class MonetaryTransactionPrintHelper
         // formatted as "N2" in the current culture, such as "0.00".
         if (!string.IsNullOrWhiteSpace(Transaction.TotalAmount.ToString()) && Transaction.TotalAmount.ToString() != 0.ToString("N2"))
         {
-            e.Graphics?.DrawString(Transaction.TotalAmount.ToString(), AmountFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText($"{Transaction.TotalAmount}", AmountFont).Width) / 2, currentY);
+            DrawText(e.Graphics, PrintDocument1, Transaction.TotalAmount.ToString(), AmountFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText($"{Transaction.TotalAmount}", AmountFont).Width) / 2, currentY);
             currentY = currentY + TextRenderer.MeasureText($"{Transaction.TotalAmount}", AmountFont).Height;
         }
         if (!string.IsNullOrWhiteSpace(FensatixSettings.Default.ReceiptFooter))
         {
-            e.Graphics?.DrawString(FensatixSettings.Default.ReceiptFooter, textFont, Brushes.Black, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.ReceiptFooter, textFont).Width) / 2, currentY);
+            DrawText(e.Graphics, PrintDocument1, FensatixSettings.Default.ReceiptFooter, textFont, (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(FensatixSettings.Default.ReceiptFooter, textFont).Width) / 2, currentY);
             currentY = currentY + TextRenderer.MeasureText(FensatixSettings.Default.ReceiptFooter, textFont).Height;
 
         }
+        DrawBarcode(e.Graphics, Transaction, PrintDocument1.DefaultPageSettings.PaperSize.Width, currentY);
+    }
+
+    /// <summary>
+    /// Draws the transaction's barcode 200×40, centred on the paper at y.
+    /// InventoryTransactionPrintHelper uses it too, so both slips carry the same data scheme.
+    /// </summary>
+    internal static void DrawBarcode(Graphics? graphics, BusinessTransaction transaction, int paperWidth, int y)
+    {
         // The data reads FENSATIX-{installation}-{prefix}-{id}. Code set B only encodes printable
         // ASCII, so every part must stay in that range.
         BarcodeSettings barCode = new()
         {
             Type = BarCodeType.Code128,
-            Data = $"FENSATIX-{FensatixSettings.Default.InstallationID}-{Transaction.TypeInfo.Prefix}-{Transaction.ID}",
+            Data = $"FENSATIX-{FensatixSettings.Default.InstallationID}-{transaction.TypeInfo.Prefix}-{transaction.ID}",
             Code128SetMode = Code128SetMode.CodeSetB,
         };
 
         BarCodeGenerator generator = new(barCode);
         // This is the left x that centres the fixed 200×40 image. For example, (315 − 200) / 2 =
         // 57.
-        var imageWidth = (PrintDocument1.DefaultPageSettings.PaperSize.Width - 200) / 2;
-        e.Graphics?.DrawImage(generator.GenerateImage(), imageWidth, currentY, 200, 40);
+        var imageWidth = (paperWidth - 200) / 2;
+        graphics?.DrawImage(generator.GenerateImage(), imageWidth, y, 200, 40);
+    }
+
+    private static readonly bool isMono = Type.GetType("Mono.Runtime") is not null;
+
+    /// <summary>
+    /// Draws text in black with its top left at (x, y). Mono prints on Linux through a PostScript
+    /// surface whose unit is the point, and libgdiplus converts everything to it except text: a
+    /// string's origin and size come out 100/72 too large, so one drawn at (100, 100) lands at
+    /// (139, 139), 39% bigger. The text is drawn at the origin of a transform moved to (x, y) and,
+    /// on that surface only, scaled by 72/100, so it lands where lines and images do. Previews
+    /// and other platforms draw it unscaled. InventoryTransactionPrintHelper uses it too.
+    /// </summary>
+    internal static void DrawText(Graphics? graphics, PrintDocument document, string text, Font font, float x, float y)
+    {
+        if (graphics is null || string.IsNullOrEmpty(text))
+        {
+            return;
+        }
+        var state = graphics.Save();
+        graphics.TranslateTransform(x, y);
+        if (isMono && document.PrintController?.IsPreview != true)
+        {
+            graphics.ScaleTransform(0.72f, 0.72f);
+        }
+        graphics.DrawString(text, font, Brushes.Black, 0, 0);
+        graphics.Restore(state);
     }
 
     private void PrintDocument1_BeginPrint(object? sender, PrintEventArgs e)

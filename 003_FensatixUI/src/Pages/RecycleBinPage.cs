@@ -17,7 +17,20 @@ public class RecycleBinPage : IFensatixPage
     /// <summary>
     /// A BindingList lets Remove and Add update the bound grid without rebinding.
     /// </summary>
-    public BindingList<IDeletedBusinessTransaction> Items { get; set; } = new();
+    public BindingList<IDeletedBusinessTransaction> Items { get; set; } = new DeletedTransactionList();
+
+    /// <summary>
+    /// The bin holds several kinds at once. Without ITypedList, Mono's binding takes the columns'
+    /// properties from the first row's class (say DeletedSale), and reading them on a row of
+    /// another kind throws; these are the interface's properties, which every row has.
+    /// </summary>
+    private class DeletedTransactionList : BindingList<IDeletedBusinessTransaction>, ITypedList
+    {
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[]? listAccessors) =>
+            TypeDescriptor.GetProperties(typeof(IDeletedBusinessTransaction));
+
+        public string GetListName(PropertyDescriptor[]? listAccessors) => nameof(IDeletedBusinessTransaction);
+    }
 
     public RecycleBinPage()
     {
@@ -55,64 +68,99 @@ public class RecycleBinPage : IFensatixPage
     {
         if (MessageBox.Show("Do You Want to Permanently Delete Transaction?", "Galrirex Says:", MessageBoxButtons.YesNo) == DialogResult.Yes)
         {
+            // A refusal (only the "Super" role may purge) or a failure comes back as a response
+            // with Status false, not as an exception.
+            FensatixResponse? response = null;
+
             if (requestedRow?.DataBoundItem is DeletedSale deletedSale)
             {
-                await DeletedSaleSqlRepository.DeleteAsync(deletedSale);
-                Items.Remove(deletedSale);
+                response = await DeletedSaleSqlRepository.DeleteAsync(deletedSale);
+                if (response.Status)
+                    Items.Remove(deletedSale);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedReturnsIn deletedReturnIn)
             {
-                await DeletedReturnsInSqlRepository.DeleteAsync(deletedReturnIn);
-                Items.Remove(deletedReturnIn);
+                response = await DeletedReturnsInSqlRepository.DeleteAsync(deletedReturnIn);
+                if (response.Status)
+                    Items.Remove(deletedReturnIn);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedPurchase deletedPurchase)
             {
-                await DeletedPurchaseSqlRepository.DeleteAsync(deletedPurchase);
-                Items.Remove(deletedPurchase);
+                response = await DeletedPurchaseSqlRepository.DeleteAsync(deletedPurchase);
+                if (response.Status)
+                    Items.Remove(deletedPurchase);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedReturnsOut deletedReturnOut)
             {
-                await DeletedReturnsOutSqlRepository.DeleteAsync(deletedReturnOut);
-                Items.Remove(deletedReturnOut);
+                response = await DeletedReturnsOutSqlRepository.DeleteAsync(deletedReturnOut);
+                if (response.Status)
+                    Items.Remove(deletedReturnOut);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedWriteOff deletedWriteOff)
             {
-                await DeletedWriteOffSqlRepository.DeleteAsync(deletedWriteOff);
-                Items.Remove(deletedWriteOff);
+                response = await DeletedWriteOffSqlRepository.DeleteAsync(deletedWriteOff);
+                if (response.Status)
+                    Items.Remove(deletedWriteOff);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedPurchaseOrder deletedPurchaseOrder)
             {
-                await DeletedPurchaseOrderSqlRepository.DeleteAsync(deletedPurchaseOrder);
-                Items.Remove(deletedPurchaseOrder);
+                response = await DeletedPurchaseOrderSqlRepository.DeleteAsync(deletedPurchaseOrder);
+                if (response.Status)
+                    Items.Remove(deletedPurchaseOrder);
             }
 
             else if (requestedRow?.DataBoundItem is DeletedInventoryTransfer deletedInventoryTransfer)
             {
-                await DeletedInventoryTransferSqlRepository.DeleteAsync(deletedInventoryTransfer);
-                Items.Remove(deletedInventoryTransfer);
+                response = await DeletedInventoryTransferSqlRepository.DeleteAsync(deletedInventoryTransfer);
+                if (response.Status)
+                    Items.Remove(deletedInventoryTransfer);
             }
+
+            if (response is { Status: false })
+                MessageBox.Show(response.Response, "Galrirex Says:");
         }
     }
     
     /// <summary>
-    /// The database restore is awaited before the row is removed, so if it throws, the entry stays
-    /// listed. Only a transaction whose sessionID matches the current session is re-attached to it;
-    /// others are restored in storage only.
+    /// The database restore is awaited before the row is removed, so if it throws or fails, the
+    /// entry stays listed. Each kind is restored through the repository of its own kind. Only a
+    /// transaction whose sessionID matches the current session is re-attached to it; others are
+    /// restored in storage only.
     /// </summary>
     private async void restoreToolStripMenuItem_Click(object? sender, EventArgs e)
     {
         if (requestedRow?.DataBoundItem is IDeletedBusinessTransaction businessTransaction)
         {
-            await DeletedInventoryTransferSqlRepository.RestoreAsync(businessTransaction.ID);
+            FensatixResponse response = businessTransaction switch
+            {
+                DeletedSale => await DeletedSaleSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedReturnsIn => await DeletedReturnsInSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedPurchase => await DeletedPurchaseSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedReturnsOut => await DeletedReturnsOutSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedWriteOff => await DeletedWriteOffSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedPurchaseOrder => await DeletedPurchaseOrderSqlRepository.RestoreAsync(businessTransaction.ID),
+                DeletedInventoryTransfer => await DeletedInventoryTransferSqlRepository.RestoreAsync(businessTransaction.ID),
+                _ => new FensatixResponse(false, "Unknown transaction type")
+            };
+
+            if (!response.Status)
+            {
+                MessageBox.Show(response.Response, "Galrirex Says:");
+                return;
+            }
+
             Items.Remove(businessTransaction);       
         
             if (businessTransaction is InventoryTransaction transaction && transaction.sessionID == ActivitySession.CurrentSession.ID)
             {
+              // It is stored again already. Marked saved, it is only entered into the session's
+              // lists; unsaved, AddTransactionAsync would save it a second time.
+              transaction.Saved = true;
               await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
             }
         }
@@ -124,6 +172,9 @@ public class RecycleBinPage : IFensatixPage
     /// </summary>
     private async Task<bool> RestoreTransactionsAsync()
     {
+        // Emptied first, so a second load lists each entry once instead of appending it again.
+        Items.Clear();
+
         foreach (DeletedSale businessTransaction in await DeletedSaleSqlRepository.GetAllAsync())
         {
             Items.Add(businessTransaction);
@@ -165,11 +216,18 @@ public class RecycleBinPage : IFensatixPage
         if (IsBusy) return;
         IsBusy = true;
 
-        await RestoreTransactionsAsync();
-        dgvBin.AutoGenerateColumns = false;
-        dgvBin.DataSource = Items;
-
-        IsBusy = false;
+        // The finally block clears IsBusy even when a repository throws, so a later reload can
+        // still run.
+        try
+        {
+            await RestoreTransactionsAsync();
+            dgvBin.AutoGenerateColumns = false;
+            dgvBin.DataSource = Items;
+        }
+        finally
+        {
+            IsBusy = false;
+        }
     }
     
     #region PropertyChanged

@@ -34,6 +34,69 @@ namespace FensatixUI.Pages
 
         private IBusinessLocation location;
 
+        public TransactionsPage()
+        {
+            InitializeComponent();
+
+            // The repositories compare the full created time with BETWEEN, so the range runs from
+            // the start of the first day to the last second of the last day. It opens on today.
+            FromDatePicker = new DateTimePicker
+            {
+                Name = "FromDatePicker",
+                Format = DateTimePickerFormat.Short,
+                Width = 112,
+                Value = DateTime.Today
+            };
+            ToDatePicker = new DateTimePicker
+            {
+                Name = "ToDatePicker",
+                Format = DateTimePickerFormat.Short,
+                Width = 112,
+                Value = DateTime.Today.AddDays(1).AddSeconds(-1)
+            };
+            DateLabel2 = new ToolStripLabel
+            {
+                Name = "DateLabel2",
+                Text = "End Date"
+            };
+
+            // The designer ends the filter strip with the "Start Date" label; the pickers follow it
+            // as Start Date [from] End Date [to].
+            ToolStrip2.Items.AddRange(new ToolStripItem[]
+            {
+                new ToolStripControlHost(FromDatePicker) { Name = "FromDateHost" },
+                DateLabel2,
+                new ToolStripControlHost(ToDatePicker) { Name = "ToDateHost" }
+            });
+
+            // The grid shows only the designer's columns, not one more for every property of the
+            // bound transactions.
+            ItemsDgv.AutoGenerateColumns = false;
+
+            // Wired after the first values are set, so building the page loads nothing.
+            FromDatePicker.ValueChanged += DatePicker_ValueChanged;
+            ToDatePicker.ValueChanged += DatePicker_ValueChanged;
+
+            // Sales load one page at a time. TotalPages starts at 1 so that page 1 passes the range
+            // check of the first load, which then sets it from the count.
+            PageSize = 50;
+            PageNumber = 1;
+            TotalPages = decimal.One;
+        }
+
+        /// <summary>
+        /// A new range starts the sales again at page 1. The times are set back to the whole days
+        /// first; that set raises this handler again, and the inner call does the reload while the
+        /// outer one finds the page busy and returns.
+        /// </summary>
+        private async void DatePicker_ValueChanged(object sender, EventArgs e)
+        {
+            FromDatePicker.Value = FromDatePicker.Value.Date;
+            ToDatePicker.Value = ToDatePicker.Value.Date.AddDays(1).AddSeconds(-1);
+            PageNumber = 1;
+            await ReloadDataAsync();
+        }
+
         public async Task GotoPageAsync(int newPageNumber)
         {
             // TotalPages is decimal, so the comparison is exact. Next on the last page and
@@ -209,7 +272,7 @@ namespace FensatixUI.Pages
             ItemsDgv.Columns["PartyColumn"].DataPropertyName = "Party";
             ItemsDgv.Columns["TotalColumn"].DataPropertyName = "TotalAmount";
             ItemsDgv.Columns["DateColumn"].DataPropertyName = "Created";
-            ItemsDgv.Columns["UserColumn"].DataPropertyName = "AssociatedUserName";
+            ItemsDgv.Columns["UserColumn"].DataPropertyName = "AssociatedUser";
             ItemsDgv.Columns["ProfitColumn"].DataPropertyName = "Profit";
             ItemsDgv.Columns["StatusColumn"].DataPropertyName = "TransactionStatus";
         }
@@ -395,7 +458,7 @@ namespace FensatixUI.Pages
             if (ItemsDgv.SelectedRows[0].DataBoundItem is MonetaryTransaction trans)
             {
                 MonetaryTransactionPrintHelper printHelper = new(trans);
-                printHelper.Print();
+                printHelper.Print(0);
                 return;
             }
         }
@@ -454,36 +517,53 @@ namespace FensatixUI.Pages
             }
 
             MessageBox.Show(got + " Succeeded, " + fel + " Failed!");
+
+            // Deleted transactions are in the recycle bin now, so the list is read again without
+            // them.
+            if (got > 0)
+                await ReloadDataAsync();
         }
 
         private void PartyCombobox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Each filter rebuilds the grid from the whole loaded Transactions set, so filters
             // don't stack. Picking a new one replaces the previous result.
-            ItemsDgv.DataSource = Transactions?.Where(x => x.Party.Equals(PartyCombobox.SelectedItem)).ToList();
-            CountLabel.Text = Transactions?.Count().ToString();
-            TotalLabel.Text = Transactions?.Sum(x => x.TotalAmount).ToString("N2");
+            var filtered = Transactions?.Where(x => x.Party.Equals(PartyCombobox.SelectedItem)).ToList();
+            ItemsDgv.DataSource = filtered;
+            // The count and total follow the rows shown.
+            CountLabel.Text = filtered?.Count.ToString();
+            TotalLabel.Text = filtered?.Sum(x => x.TotalAmount).ToString("N2");
         }
 
         private void UserComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // SelectedItem must be an ApplicationUser. The null-forgiving cast throws otherwise.
-            ItemsDgv.DataSource = Transactions?.Where(x => x.AssociatedUser.Equals((UserComboBox.SelectedItem as ApplicationUser)!.ID)).ToList();
-            CountLabel.Text = Transactions?.Count().ToString();
-            TotalLabel.Text = Transactions?.Sum(x => x.TotalAmount).ToString("N2");
+            var filtered = Transactions?.Where(x => x.AssociatedUser.Equals((UserComboBox.SelectedItem as ApplicationUser)!.ID)).ToList();
+            ItemsDgv.DataSource = filtered;
+            CountLabel.Text = filtered?.Count.ToString();
+            TotalLabel.Text = filtered?.Sum(x => x.TotalAmount).ToString("N2");
         }
 
         private void ItemComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Only inventory transactions can match, and the match is by the item's name text
             // rather than by object.
-            ItemsDgv.DataSource = Transactions?.Where(x => x is InventoryTransaction tt && tt.CartItems.Any(y => y.Item.Name == ItemComboBox.Text)).ToList();
-            CountLabel.Text = Transactions?.Count().ToString();
-            TotalLabel.Text = Transactions?.Sum(x => x.TotalAmount).ToString("N2");
+            var filtered = Transactions?.Where(x => x is InventoryTransaction tt && tt.CartItems.Any(y => y.Item.Name == ItemComboBox.Text)).ToList();
+            ItemsDgv.DataSource = filtered;
+            CountLabel.Text = filtered?.Count.ToString();
+            TotalLabel.Text = filtered?.Sum(x => x.TotalAmount).ToString("N2");
         }
 
         private void ItemsDgv_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
+            // The user column is bound to the creating user's id and shows that user's name.
+            if (e.ColumnIndex == UserColumn.Index && e.Value is int userID
+                && ApplicationUserSqlRepository.AllById.TryGetValue(userID, out var user))
+            {
+                e.Value = user.Name;
+                return;
+            }
+
             // Every cell shows the ToString of its bound value, including objects such as Location
             // and Party.
             e.Value = e.Value?.ToString();
@@ -491,9 +571,10 @@ namespace FensatixUI.Pages
 
         private void LocationToolStripComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            ItemsDgv.DataSource = Transactions?.Where(x => x.Location.Equals(LocationToolStripComboBox.SelectedItem)).ToList();
-            CountLabel.Text = Transactions?.Count().ToString();
-            TotalLabel.Text = Transactions?.Sum(x => x.TotalAmount).ToString("N2");
+            var filtered = Transactions?.Where(x => x.Location.Equals(LocationToolStripComboBox.SelectedItem)).ToList();
+            ItemsDgv.DataSource = filtered;
+            CountLabel.Text = filtered?.Count.ToString();
+            TotalLabel.Text = filtered?.Sum(x => x.TotalAmount).ToString("N2");
         }
 
         private async void GotoNext_Click(object sender, EventArgs e)

@@ -40,6 +40,27 @@ public class DeletedPurchaseSqlRepository
                 select txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue from backupschema.purchaseline where txid = @id";
         await command.ExecuteNonQueryAsync();
 
+        // The restored invoice brings its stock in and puts its unpaid part on the supplier again,
+        // as saving it did; the caches follow once it commits.
+        command.CommandText = @"update inventory_balance_by_location set currentbalance = currentbalance + 
+                (select sum(qty) from purchaseline where txid = @id and itmid = inventoryid) 
+                where locationid = (select locationid from purchase where id = @id) 
+                and inventoryid in (select itmid from purchaseline where txid = @id);
+                update supplier set currentbalance = currentbalance + (select total - discount - amountpaid from purchase where id = @id) 
+                where id = (select suppid from purchase where id = @id);
+                select itmid, qty from purchaseline where txid = @id;
+                select suppid, total - discount - amountpaid from purchase where id = @id";
+        var stock = new List<(int item, decimal quantity)>();
+        (int supplier, decimal balance) owed = default;
+        await using (var reader = await command.ExecuteReaderAsync())
+        {
+            while (await reader.ReadAsync())
+                stock.Add((reader.GetInt32(0), reader.GetDecimal(1)));
+            await reader.NextResultAsync();
+            while (await reader.ReadAsync())
+                owed = (reader.GetInt32(0), reader.GetDecimal(1));
+        }
+
         command.CommandText = "delete from backupschema.purchaseline where txid = @id";
         await command.ExecuteNonQueryAsync();
 
@@ -54,6 +75,9 @@ public class DeletedPurchaseSqlRepository
             return new FensatixResponse(false, "Failure; " + sqlex.Message);
         }
         transaction.Commit();
+        foreach (var (item, quantity) in stock)
+            InventorySqlRepository.AllById[item].QuantityOnHand += quantity;
+        SupplierSqlRepository.AllById[owed.supplier].CurrentBalance += owed.balance;
         return new FensatixResponse(true, "Success");
     }
 

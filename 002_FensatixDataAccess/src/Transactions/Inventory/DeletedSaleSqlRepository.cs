@@ -34,18 +34,39 @@ public class DeletedSaleSqlRepository
                 command.CommandText = @"set identity_insert sales on;
                 INSERT INTO sales (id, transactiondate, created, userass, total, sessionID, custid, 
                 note, othercharges, discount, duedate, iscredit_userass, dispensedsessionid, invoicestatus, 
-                locationid, iscredit_sessionID) select id, transactiondate, created, userass, total, sessionID, custid, 
+                locationid, iscredit_sessionID, amountpaid) select id, transactiondate, created, userass, total, sessionID, custid, 
                 note, othercharges, discount, duedate, iscredit_userass, dispensedsessionid, invoicestatus, 
-                locationid, iscredit_sessionID from backupschema.sales where id = @id;
+                locationid, iscredit_sessionID, amountpaid from backupschema.sales where id = @id;
                 set identity_insert sales off";
 
                 await command.ExecuteNonQueryAsync();
 
                 // The lines are copied with their original txid, which matches the restored header
                 // because its id was kept.
-                command.CommandText = @"insert into salesline (txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue)
-                SELECT txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue from backupschema.salesline where txid = @id";
+                command.CommandText = @"insert into salesline (txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue, serviceid)
+                SELECT txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue, serviceid from backupschema.salesline where txid = @id";
                 await command.ExecuteNonQueryAsync();
+
+                // The restored invoice takes its stock out and puts its unpaid part on the
+                // customer again, as saving it did; the caches follow once it commits.
+                command.CommandText = @"update inventory_balance_by_location set currentbalance = currentbalance - 
+                    (select sum(qty) from salesline where txid = @id and serviceid is null and itmid = inventoryid) 
+                    where locationid = (select locationid from sales where id = @id) 
+                    and inventoryid in (select itmid from salesline where txid = @id and serviceid is null);
+                update customer set currentbalance = currentbalance + (select total - amountpaid from sales where id = @id) 
+                    where person_id = (select custid from sales where id = @id);
+                select itmid, qty from salesline where txid = @id and serviceid is null;
+                select custid, total - amountpaid from sales where id = @id";
+                var stock = new List<(int item, decimal quantity)>();
+                (int customer, decimal balance) owed = default;
+                await using (var reader = await command.ExecuteReaderAsync())
+                {
+                    while (await reader.ReadAsync())
+                        stock.Add((reader.GetInt32(0), reader.GetDecimal(1)));
+                    await reader.NextResultAsync();
+                    while (await reader.ReadAsync())
+                        owed = (reader.GetInt32(0), reader.GetDecimal(1));
+                }
 
                 // The backup lines are removed before the backup header, the reverse of the insert
                 // order.
@@ -70,6 +91,9 @@ public class DeletedSaleSqlRepository
                 // The restore becomes visible only here, so all four statements take effect
                 // together.
                 transaction.Commit();
+                foreach (var (item, quantity) in stock)
+                    InventorySqlRepository.AllById[item].QuantityOnHand -= quantity;
+                ClientSqlRepository.AllById[owed.customer].CurrentBalance += owed.balance;
 
                 return new FensatixResponse(true, "Success");
             }
@@ -182,13 +206,13 @@ public class DeletedSaleSqlRepository
                 await rd.CloseAsync();
 
                 // All backup lines are read in one query and matched to their sale in memory.
-                command.CommandText = @"select txid, itmid, qty, unitcost, unitprice, discounttype, discountvalue 
+                command.CommandText = @"select txid, itmid, qty, unitcost, unitprice, discounttype, discountvalue, serviceid 
                     from backupschema.salesline";
 
                 var rd2 = await command.ExecuteReaderAsync();
                 while (await rd2.ReadAsync())
                 {
-                    var c = new CartItem(InventorySqlRepository.AllById[rd2.GetInt32("itmid")], rd2.GetDecimal("qty"),
+                    var c = new CartItem(rd2["serviceid"] is System.DBNull ? InventorySqlRepository.AllById[rd2.GetInt32("itmid")] : ServiceSqlRepository.AllById[rd2.GetInt32("serviceid")], rd2.GetDecimal("qty"),
                     (DiscountType)rd2.GetInt32("discounttype"), rd2.GetDecimal("discountvalue"))
                     {
                         UnitPrice = rd2.GetDecimal("unitprice"),

@@ -157,8 +157,8 @@ public class SaleSqlRepository : ITransactionRepository<Sale>
                 locationid, iscredit_sessionID, amountpaid, @deletedbyname, @deletedbyid from sales where id = @id";
         await command.ExecuteNonQueryAsync();
 
-        command.CommandText = @"INSERT INTO backupschema.salesline (txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue)
-                select txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue from salesline where txid = @id";
+        command.CommandText = @"INSERT INTO backupschema.salesline (txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue, serviceid)
+                select txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue, serviceid from salesline where txid = @id";
         await command.ExecuteNonQueryAsync();
 
         command.CommandText = "delete from salesline where txid = @id";
