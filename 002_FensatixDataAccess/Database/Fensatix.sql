@@ -1029,6 +1029,13 @@ set identity_insert dbo.shelf on;
 insert into dbo.shelf (id, shelfname, userass) values (1, 'Main Shelf', 2);
 set identity_insert dbo.shelf off;
 
+-- Active ingredients the New Drug Product screen offers; no screen adds them.
+set identity_insert dbo.drug on;
+insert into dbo.drug (id, drug_name, max_daily_dose) values (1, 'Paracetamol', '4000 mg'),
+    (2, 'Amoxicillin', '3000 mg'), (3, 'Clavulanic Acid', '375 mg'), (4, 'Ibuprofen', '2400 mg'),
+    (5, 'Metronidazole', '2000 mg');
+set identity_insert dbo.drug off;
+
 -- Settings, each with the value FensatixSettings.LoadSettings falls back to when the row is
 -- missing; flags are '1'/'0' (read with cast(settingvalue as bit)), maxallowableshortage is read
 -- with cast(settingvalue as decimal). allowcashiertomaketransfer and defaultcustomer are only

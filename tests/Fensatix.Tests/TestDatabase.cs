@@ -1,9 +1,8 @@
-using System.Runtime.CompilerServices;
 using Fensatix.Core;
 using FensatixUI.NonUI_Classes;
 using Xunit;
 
-// The tests share one database file and the repositories' static caches, so they run one at a time.
+// The tests share the repositories' static caches, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Fensatix.Tests;
@@ -17,28 +16,21 @@ internal static class TestDatabase
     public const string AdminEmail = "admin@fensatix.local";
     public const string AdminPassword = "Admin#2026";
 
-    private static readonly string Home = Path.Combine(Path.GetTempPath(), "fensatix-tests-" + Environment.UserName);
+    private static readonly string Root = Path.Combine(Path.GetTempPath(), "fensatix-tests-" + Guid.NewGuid().ToString("N"));
+    private static int count;
 
     /// <summary>
-    /// The database lives in the working folder and the local caches under ApplicationData, so
-    /// both are pointed at places of the tests' own before anything runs.
+    /// The database lives under the working folder and the local caches under ApplicationData.
+    /// Each test gets new ones, so nothing a previous test left open or behind is seen.
     /// </summary>
-    [ModuleInitializer]
-    internal static void Initialize()
-    {
-        Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
-    }
-
     public static SessionInitializer Start()
     {
-        // Pooled SQLite connections would keep the deleted files open.
-        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        if (Directory.Exists("data"))
-            Directory.Delete("data", true);
-        if (Directory.Exists(Home))
-            foreach (var file in Directory.GetFiles(Home, "*.db", SearchOption.AllDirectories))
-                File.Delete(file);
+        string folder = Path.Combine(Root, (++count).ToString());
+        Directory.CreateDirectory(folder);
+        Directory.SetCurrentDirectory(folder);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+        foreach (var cache in new[] { "Galrirex Worxpace", "Galrirex Dranerel", "Example Vendor Workspace" })
+            Directory.CreateDirectory(Path.Combine(folder, cache));
         ActivitySession.SetCurrentSession(null);
         Thread.CurrentPrincipal = null;
 
@@ -46,5 +38,20 @@ internal static class TestDatabase
         initializer.LoadDataAsync().GetAwaiter().GetResult();
         Assert.True(initializer.SignInAsync(AdminEmail, AdminPassword).GetAwaiter().GetResult());
         return initializer;
+    }
+
+    /// <summary>
+    /// Runs SQL on the program's database and returns the first column of the first row: for what
+    /// no screen sets (a past created date) and what no repository reads (a backup table's rows).
+    /// </summary>
+    public static object Sql(string sql, params (string Name, object Value)[] parameters)
+    {
+        using var connection = new Microsoft.Data.SqlClient.SqlConnection(FensatixSettings.ConnectionString);
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        foreach (var (name, value) in parameters)
+            command.Parameters.AddWithValue(name, value);
+        return command.ExecuteScalar();
     }
 }

@@ -171,6 +171,10 @@ namespace Fensatix.DataAccess.Inventory
                 await transaction.CommitAsync();
                 All.Add(drug);
                 allById[drug.ID] = drug;
+                // Stock items find their product through ProductSqlRepository, so the new drug
+                // product joins its caches too.
+                ProductSqlRepository.All.Add(drug);
+                ProductSqlRepository.AllById[drug.ID] = drug;
                 return new(true, "Success");
             }
             finally

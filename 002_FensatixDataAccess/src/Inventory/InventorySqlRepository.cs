@@ -117,6 +117,8 @@ namespace Fensatix.DataAccess.Inventory
                 await transaction.CommitAsync();
                 all.Add(inventory);
                 allById[inventory.ID] = inventory;
+                // The screens reload from the local copy, so it takes the new item at once.
+                await SaveAllLocalAsync(all);
                 return new FensatixResponse(true, "Success");
             }
         }
@@ -509,8 +511,8 @@ namespace Fensatix.DataAccess.Inventory
             return new FensatixResponse(true, "Success");
         }
         /// <summary>
-        /// This reads quantity from activeinventory.quantity_on_hand, not from the balance table,
-        /// and writes the rows straight to the local copy.
+        /// This reads each item's balance at its location, as RefreshRemoteAsync does, and writes
+        /// the rows straight to the local copy.
         /// </summary>
         public static async Task UpdateLocalFromRemoteAsync(string connectionStrng)
         {
@@ -518,8 +520,9 @@ namespace Fensatix.DataAccess.Inventory
             using var command = connection.CreateCommand();
             await connection.OpenAsync();
             command.CommandText = @"SELECT batch_no, manufacturingDate, exp_date, 
-            unit_cost, markup, unit_price, quantity_on_hand, unitOfSale, shelfname, 
-            business_location, created, userass, id, product, usagecount, lastused FROM activeinventory;";
+            unit_cost, markup, unit_price, b.currentbalance quantity_on_hand, unitOfSale, shelfname, 
+            b.locationid business_location, created, userass, id, product, usagecount, lastused FROM activeinventory a
+            inner join inventory_balance_by_location b on a.id = b.inventoryid;";
             using var reader = await command.ExecuteReaderAsync();
             var items = new List<Core.Inventory>();
             while (await reader.ReadAsync())

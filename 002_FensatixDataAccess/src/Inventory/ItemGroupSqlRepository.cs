@@ -72,10 +72,10 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
             
             command.Parameters.AddWithValue("@par1", id);
             
-            command.CommandText = "select count(*) from product where groupid = @par1 or subgroupid = @par1";
+            // Products are filed under their group's name, so a product with this group's name
+            // blocks the deletion.
+            command.CommandText = "select count(*) from product where groupname = (select groupname from invgroup where id = @par1)";
 
-            // A product that uses this group either as its group or as its subgroup blocks the
-            // deletion.
             if((await command.ExecuteScalarAsync() as int?).GetValueOrDefault() == 0)
             {
                 command.CommandText = "delete from invgroup where id = @par1";

@@ -34,13 +34,13 @@ namespace Fensatix.DataAccess.Inventory
             SqlTransaction transaction = newcon.BeginTransaction();
             command.Transaction = transaction;
             command.Parameters.AddWithValue("@par1", id);
+            // Stock is filed under its shelf's name. count(*) comes back boxed as an int, so the
+            // cast succeeds; GetValueOrDefault turns anything else into 0.
             command.CommandText = @"select count(*) from activeinventory 
-                where shelfid = @par1 or subshelfid = @par1";
-            // count(*) comes back boxed as an int, so the cast succeeds; GetValueOrDefault turns
-            // anything else into 0. A shelf is counted both as a main shelf and as a subshelf.
+                where shelfname = (select shelfname from shelf where id = @par1)";
             int activeInventory = (await command.ExecuteScalarAsync() as int?).GetValueOrDefault();
             command.CommandText = @"select count(*) from inactiveinventory 
-                where shelfid = @par1 or subshelfid = @par1";
+                where shelfname = (select shelfname from shelf where id = @par1)";
             int x = (await command.ExecuteScalarAsync() as int?).GetValueOrDefault();
 
             if (activeInventory + x == 0)

@@ -29,6 +29,7 @@ public class NewInventoryItemControl : UserControl
         {
             item.MarkUp = product.DefaultMarkUpPercent;
             item.ExpiryDate = DateTime.Today.AddYears(1);
+            item.UnitOfSale ??= "Pieces";
         }
         UnitComboBox.Items.AddRange(InventorySqlRepository.Units.ToArray());
         ShelfComboBox.Items.AddRange(InventorySqlRepository.Shelves.ToArray());

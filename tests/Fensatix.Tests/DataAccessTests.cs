@@ -1,0 +1,63 @@
+using Fensatix.Core;
+using Fensatix.DataAccess;
+using Fensatix.DataAccess.Inventory;
+using Fensatix.DataAccess.Transactions;
+using Fensatix.DataAccess.Transactions.Inventory;
+using Xunit;
+
+namespace Fensatix.Tests;
+
+public class DataAccessTests
+{
+    private static Purchase NewPurchase(params (Fensatix.Core.Inventory item, decimal quantity)[] lines)
+    {
+        var session = ActivitySession.CurrentSession;
+        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
+        foreach (var (item, quantity) in lines)
+            purchase.CartItems.Add(new CartItem(item, quantity));
+        return purchase;
+    }
+
+    private static decimal Stock(Fensatix.Core.Inventory item)
+    {
+        InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
+        return InventorySqlRepository.AllById[item.ID].QuantityOnHand;
+    }
+
+    [Fact]
+    public void AlteringAPurchaseUndoesItsOriginalLinesAndAppliesTheNewOnes()
+    {
+        TestDatabase.Start();
+        var gauze = Ui.Stock("Gauze roll", 10, 4, 6);
+        var saline = Ui.Stock("Saline 500ml", 10, 7, 10);
+        var session = ActivitySession.CurrentSession;
+        var original = NewPurchase((gauze, 5));
+        Ui.Assert(session.AddTransactionAsync(original).GetAwaiter().GetResult());
+
+        var altered = original.DeepCopy();
+        altered.CartItems.Clear();
+        altered.CartItems.Add(new CartItem(gauze, 2));
+        altered.CartItems.Add(new CartItem(saline, 3));
+        Ui.Assert(session.AlterTransactionAsync(original, altered).GetAwaiter().GetResult());
+
+        var stored = PurchaseSqlRepository.RetrieveAsync(original.ID).GetAwaiter().GetResult();
+        Assert.Equal(new[] { (gauze.ID, 2m), (saline.ID, 3m) }, stored.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(12, Stock(gauze));
+        Assert.Equal(13, Stock(saline));
+        SupplierSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
+        Assert.Equal(2 * 4 + 3 * 7, SupplierSqlRepository.Default.CurrentBalance);
+    }
+
+    [Fact]
+    public void AGroupOrShelfHoldingStockCannotBeDeleted()
+    {
+        TestDatabase.Start();
+        Ui.Stock("Gauze roll", 10, 4, 6);
+        var empty = new ItemGroup("Empty group", ActivitySession.CurrentSession.HostUser.ID);
+        Ui.Assert(new ItemGroupSqlRepository().SaveAsync(empty).GetAwaiter().GetResult());
+
+        Assert.False(new ItemGroupSqlRepository().DeleteAsync(ItemGroupSqlRepository.Default.ID).GetAwaiter().GetResult().Status);
+        Assert.False(new ShelfLocationSqlRepository().DeleteAsync(1).GetAwaiter().GetResult().Status);
+        Ui.Assert(new ItemGroupSqlRepository().DeleteAsync(empty.ID).GetAwaiter().GetResult());
+    }
+}
