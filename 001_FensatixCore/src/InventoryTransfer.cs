@@ -75,6 +75,14 @@ namespace Fensatix.Core
             TotalAmount = cartitems.Select(x => x.TotalCost).Sum() + OtherCharges - Discount;
         }
 
+        /// <summary>
+        /// A line edit values the transfer at cost as well; the base handler would use sale price.
+        /// </summary>
+        public override void CartItem_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            TotalAmount = cartitems.Select(x => x.TotalCost).Sum() + OtherCharges - Discount;
+        }
+
         public InventoryTransfer ShallowCopy()
         {
             // The copy shares the same cart collection and its event subscriptions with the

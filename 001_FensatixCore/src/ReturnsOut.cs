@@ -76,6 +76,14 @@ namespace Fensatix.Core
             TotalAmount = CartItems.Select(x => x.TotalCost).Sum() + OtherCharges - Discount;
         }
 
+        /// <summary>
+        /// A line edit totals on cost as well; the base handler would total on sale price.
+        /// </summary>
+        public override void CartItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            TotalAmount = CartItems.Select(x => x.TotalCost).Sum() + OtherCharges - Discount;
+        }
+
         public ReturnsOut ShallowCopy()
         {
             return (ReturnsOut)this.MemberwiseClone();

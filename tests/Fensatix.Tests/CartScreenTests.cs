@@ -1,7 +1,12 @@
+using System.Runtime.ExceptionServices;
 using Fensatix.Core;
+using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;
+using Fensatix.DataAccess.Transactions;
 using Fensatix.DataAccess.Transactions.Inventory;
+using Fensatix.DataAccess.Transactions.Monetary;
 using FensatixUI.Controls;
+using Microsoft.Data.SqlClient;
 using Xunit;
 
 namespace Fensatix.Tests;
@@ -13,22 +18,117 @@ public class CartScreenTests
         var form = new Form { Size = new Size(1200, 800) };
         form.Controls.Add(screen);
         form.Show();
-        Ui.Until(() => screen.Transaction is not null);
+        // Loading starts the screen's empty transaction. SrvControl holds it in a property of its
+        // own, so the base Transaction is no sign of that; being created is.
+        Ui.Until(() => screen.Created);
         screen.ReloadDataAsync().GetAwaiter().GetResult();
         return screen;
     }
 
+    /// <summary>
+    /// Clicks the item's tile; an inventory item is listed once for each location that holds it,
+    /// and the tile of the item's own location is the one taken.
+    /// </summary>
     private static void Pick(CartControl screen, ISaleable item, decimal quantity)
     {
         screen.Quantity = quantity;
-        var tile = screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == item.ID && x.Item.GetType() == item.GetType());
+        var tile = screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == item.ID && x.Item.GetType() == item.GetType()
+            && (x.Item as Fensatix.Core.Inventory)?.Location.ID == (item as Fensatix.Core.Inventory)?.Location.ID);
         Ui.Click(tile, () => true);
     }
 
-    private static decimal StockAt(Fensatix.Core.Inventory item)
+    /// <summary>
+    /// The item's stored balance at a location, its own by default.
+    /// </summary>
+    private static decimal StockAt(Fensatix.Core.Inventory item, IBusinessLocation? location = null)
     {
         InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
-        return InventorySqlRepository.AllById[item.ID].QuantityOnHand;
+        return InventorySqlRepository.All.Single(x => x.ID == item.ID && x.Location.ID == (location ?? item.Location).ID).QuantityOnHand;
+    }
+
+    private static void Choose(ComboBox box, IBusinessObject choice) =>
+        box.SelectedItem = box.Items.Cast<IBusinessObject>().Single(x => x.ID == choice.ID);
+
+    private static Supplier NewSupplier(string name)
+    {
+        var supplier = new Supplier(name, ActivitySession.CurrentSession.HostUser.ID);
+        Ui.Assert(new SupplierSqlRepository().SaveAsync(supplier).GetAwaiter().GetResult());
+        // The screens list the suppliers of the local copy, which a save does not write.
+        SupplierSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
+        return supplier;
+    }
+
+    private static BusinessLocation NewLocation(string name)
+    {
+        var session = ActivitySession.CurrentSession;
+        var location = new BusinessLocation(name, session.HostUser, session.HostUser.ID, session.Location.ID) { IsStore = true, ContainsInventory = true };
+        Ui.Assert(new BusinessLocationSqlRepository().SaveAsync(location).GetAwaiter().GetResult());
+        return location;
+    }
+
+    /// <summary>
+    /// A balance for the item at another location. No screen makes one but a transfer, so it is
+    /// written straight to the database.
+    /// </summary>
+    private static void StockAlsoAt(IBusinessLocation location, Fensatix.Core.Inventory item, decimal quantity)
+    {
+        using var connection = new SqlConnection(FensatixSettings.ConnectionString);
+        using var command = connection.CreateCommand();
+        connection.Open();
+        command.CommandText = "insert into inventory_balance_by_location (inventoryid, currentbalance, locationid) values (@item, @quantity, @location)";
+        command.Parameters.AddWithValue("@item", item.ID);
+        command.Parameters.AddWithValue("@quantity", quantity);
+        command.Parameters.AddWithValue("@location", location.ID);
+        command.ExecuteNonQuery();
+    }
+
+    private static decimal SupplierBalance(ISupplier supplier)
+    {
+        SupplierSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
+        return SupplierSqlRepository.AllById[supplier.ID].CurrentBalance;
+    }
+
+    private static decimal AccountBalance(CashAccount account)
+    {
+        CashAccountSqlRepository.RefreshAsync().GetAwaiter().GetResult();
+        return CashAccountSqlRepository.AllById[account.ID].CurrentBalance;
+    }
+
+    private static T Saved<T>() where T : BusinessTransaction =>
+        ActivitySession.CurrentSession.TransactionHistory.OfType<T>().Single();
+
+    /// <summary>
+    /// Submits the cart as paid and answers the payment window it opens with ShowDialog. The
+    /// dialog's modal loop keeps running WinForms timers, so a timer finds the window among the
+    /// open forms and hands its control to answer; should answer throw, the window is closed and
+    /// the exception thrown here.
+    /// </summary>
+    private static void SubmitPaid<T>(CartControl screen, Action<T> answer) where T : Control
+    {
+        ExceptionDispatchInfo? failure = null;
+        bool answered = false;
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            var payment = Application.OpenForms.Cast<Form>().SelectMany(x => x.Controls.OfType<T>()).FirstOrDefault();
+            if (payment is null) return;
+            timer.Stop();
+            var window = payment.FindForm()!;
+            try
+            {
+                answer(payment);
+            }
+            catch (Exception exception)
+            {
+                failure = ExceptionDispatchInfo.Capture(exception);
+                window.Close();
+            }
+            answered = true;
+        };
+        timer.Start();
+        screen.PaidCheckBox.Checked = true;
+        Ui.Click(screen.SubmitButton, () => answered && screen.Transaction.CartItems.Count == 0);
+        failure?.Throw();
     }
 
     [Fact]
@@ -67,5 +167,228 @@ public class CartScreenTests
 
         Assert.Empty(screen.Transaction.CartItems);
         Assert.Equal("Cannot Sell more than you have!", Ui.Messages.Last());
+    }
+
+    [Fact]
+    public void PurchaseRaisesStockSetsCostsAndIsOwedToTheSupplier()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var emzor = NewSupplier("Emzor");
+        var screen = Show(new PurchaseControl(new SupplierView(), null));
+
+        Choose(screen.SupplierView.SupplierComboBox, emzor);
+        Pick(screen, amoxil, 5);
+        Pick(screen, flagyl, 2);
+        screen.Panel1.Controls.OfType<PurchaseItemView>().Single(x => x.CartItem.Item.ID == amoxil.ID).UnitCostNumericUpDown!.Value = 15;
+        Ui.Click(screen.SubmitButton, () => screen.Transaction.CartItems.Count == 0);
+
+        var purchase = PurchaseSqlRepository.RetrieveAsync(Saved<Purchase>().ID).GetAwaiter().GetResult();
+        Assert.Equal(emzor.ID, purchase.Supplier.ID);
+        Assert.Equal(new[] { (amoxil.ID, 5m, 15m), (flagyl.ID, 2m, 5m) },
+            purchase.CartItems.Select(x => (x.Item.ID, x.Quantity, x.UnitCost)).OrderBy(x => x.ID));
+        Assert.Equal(6, StockAt(flagyl));
+        Assert.Equal(15, StockAt(amoxil));
+        // As StockAt read it back from the database.
+        Assert.Equal(15, InventorySqlRepository.AllById[amoxil.ID].UnitCost);
+        Assert.Equal(5 * 15 + 2 * 5, SupplierBalance(emzor));
+    }
+
+    [Fact]
+    public void PurchaseOrderIsStoredAndLeavesStockAlone()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var emzor = NewSupplier("Emzor");
+        var screen = Show(new OrderControl(new SupplierView(), null));
+
+        Choose(screen.SupplierView.SupplierComboBox, emzor);
+        Pick(screen, amoxil, 20);
+        Pick(screen, flagyl, 30);
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        var orderID = screen.Transaction.ID;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+
+        var order = PurchaseOrderSqlRepository.RetrieveAsync(orderID).GetAwaiter().GetResult();
+        Assert.Equal(emzor.ID, order.Supplier.ID);
+        Assert.Equal(new[] { (amoxil.ID, 20m), (flagyl.ID, 30m) }, order.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(10, StockAt(amoxil));
+        Assert.Equal(4, StockAt(flagyl));
+    }
+
+    [Fact]
+    public void ReturnsInwardsIsStoredAndBringsStockBack()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var screen = Show(new ReturnsInControl(new CustomerView(), null));
+
+        Choose(screen.CustomerView.CustomerComboBox, ClientSqlRepository.Default);
+        Pick(screen, amoxil, 2);
+        Pick(screen, flagyl, 1);
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        var returnID = screen.Transaction.ID;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+
+        var returns = ReturnsInSqlRepository.RetrieveAsync(returnID).GetAwaiter().GetResult();
+        Assert.Equal(new[] { (amoxil.ID, 2m), (flagyl.ID, 1m) }, returns.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(12, StockAt(amoxil));
+        Assert.Equal(5, StockAt(flagyl));
+    }
+
+    [Fact]
+    public void ReturnsOutwardsIsStoredAndTakesStockOut()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var emzor = NewSupplier("Emzor");
+        var screen = Show(new ReturnsOutControl(new SupplierView(), null));
+
+        Choose(screen.SupplierView.SupplierComboBox, emzor);
+        Pick(screen, amoxil, 2);
+        Pick(screen, flagyl, 4);
+        screen.Panel1.Controls.OfType<PurchaseItemView>().Single(x => x.CartItem.Item.ID == amoxil.ID).QuantityNumericUpDown.Value = 3;
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+
+        var returns = ReturnsOutSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single();
+        Assert.Equal(emzor.ID, returns.Supplier.ID);
+        Assert.Equal(new[] { (amoxil.ID, 3m), (flagyl.ID, 4m) }, returns.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(7, StockAt(amoxil));
+        Assert.Equal(0, StockAt(flagyl));
+        // The goods go back at cost, and their value comes off what the supplier is owed.
+        Assert.Equal(-(3 * 12 + 4 * 5), SupplierBalance(emzor));
+    }
+
+    [Fact]
+    public void StoresReceivingVoucherIsStoredWithItsLines()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var warehouse = NewLocation("Warehouse");
+        var screen = Show(new SrvControl(null));
+
+        Choose((ComboBox)screen.TableLayoutPanel1.GetControlFromPosition(0, 0), warehouse);
+        Pick(screen, amoxil, 6);
+        Pick(screen, flagyl, 8);
+        // The voucher reaches the server from a thread of its own after the local save.
+        Ui.Click(screen.SaveButton, () => screen.EditMode && SrvSqlRepository.RetrieveAsync(screen.Transaction.ID).GetAwaiter().GetResult() is not null);
+        var srvID = screen.Transaction.ID;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+
+        var srv = SrvSqlRepository.RetrieveAsync(srvID).GetAwaiter().GetResult();
+        Assert.Equal("Warehouse", srv.Source);
+        Assert.Equal(new[] { (amoxil.ID, 6m), (flagyl.ID, 8m) }, srv.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(16, StockAt(amoxil));
+        Assert.Equal(12, StockAt(flagyl));
+    }
+
+    [Fact]
+    public void InventoryTransferMovesTheBalanceBetweenLocations()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var main = ActivitySession.CurrentSession.Location;
+        var ward = NewLocation("Ward Store");
+        // Amoxil is stocked at the ward as well; Flagyl gets its first balance there from the transfer.
+        StockAlsoAt(ward, amoxil, 3);
+        var screen = Show(new InventoryTransferControl(new LocationsControl(), null));
+
+        Choose(screen.LocationsControl.fromLocationComboBox, main);
+        Choose(screen.LocationsControl.toLocationcomboBox, ward);
+        Pick(screen, amoxil, 4);
+        Pick(screen, flagyl, 1);
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        var transferID = screen.Transaction.ID;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+
+        var transfer = InventoryTransferSqlRepository.RetrieveAsync(transferID).GetAwaiter().GetResult()!;
+        Assert.Equal((main.ID, ward.ID), (transfer.FromLocation.ID, transfer.ToLocation.ID));
+        Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
+        Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
+    }
+
+    [Fact]
+    public void PaidSaleStoresAReceiptAgainstTheSale()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 10, 5, 9);
+        var bank = CashAccountSqlRepository.All.Single(x => x.Name == "Bank Account");
+        var screen = Show(new SaleControl(new CustomerView(), null));
+
+        Pick(screen, amoxil, 2);
+        Pick(screen, flagyl, 3);
+        SubmitPaid<NewReceiptControl>(screen, receipt =>
+        {
+            Choose(receipt.AccountComboBox, bank);
+            Ui.Click(receipt.PayButton, () => receipt.Parent is null);
+        });
+
+        var sale = SaleSqlRepository.RetrieveAsync(Saved<Sale>().ID).GetAwaiter().GetResult();
+        var receipt = ReceiptSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single();
+        Assert.Equal((sale.ID, 2 * 20 + 3 * 9m, bank.ID), (receipt.AssociatedSale.ID, receipt.TotalAmount, receipt.Account.ID));
+        Assert.Equal((2 * 20 + 3 * 9m, InvoiceStatus.Paid), (sale.AmountPaid, sale.Status));
+        Assert.Equal(2 * 20 + 3 * 9, AccountBalance(bank));
+    }
+
+    [Fact]
+    public void PaidSaleRefusesMoreThanIsDueAndStoresNoReceipt()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 10, 5, 9);
+        var screen = Show(new SaleControl(new CustomerView(), null));
+        string shown = null!;
+
+        Pick(screen, amoxil, 2);
+        Pick(screen, flagyl, 3);
+        SubmitPaid<NewReceiptControl>(screen, receipt =>
+        {
+            receipt.AmountNumericUpDown.Value = 2 * 20 + 3 * 9 + 1;
+            Ui.Click(receipt.PayButton, () => receipt.PayButton.Enabled || receipt.Parent is null);
+            shown = receipt.MessageLabel.Text;
+            receipt.FindForm()?.Close();
+        });
+
+        var sale = SaleSqlRepository.RetrieveAsync(Saved<Sale>().ID).GetAwaiter().GetResult();
+        Assert.Equal("Amount paid cannot be more than invoice total!", shown);
+        Assert.Empty(ReceiptSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult());
+        Assert.Equal((0m, InvoiceStatus.Unpaid), (sale.AmountPaid, sale.Status));
+        Assert.Equal(0, AccountBalance(CashAccountSqlRepository.Default));
+    }
+
+    [Fact]
+    public void PaidPurchaseStoresASupplierPayment()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var emzor = NewSupplier("Emzor");
+        var cash = CashAccountSqlRepository.Default;
+        var screen = Show(new PurchaseControl(new SupplierView(), null));
+
+        Choose(screen.SupplierView.SupplierComboBox, emzor);
+        Pick(screen, amoxil, 5);
+        Pick(screen, flagyl, 2);
+        SubmitPaid<NewSupplierPaymentControl>(screen, payment =>
+        {
+            payment.AmountNumericUpDown.Value = 50;
+            Ui.Click(payment.PayButton, () => payment.Parent is null);
+        });
+
+        var purchase = PurchaseSqlRepository.RetrieveAsync(Saved<Purchase>().ID).GetAwaiter().GetResult();
+        var payment = SupplierPaymentSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single();
+        Assert.Equal((purchase.ID, emzor.ID, 50m, cash.ID), (payment.Purchase.ID, payment.Supplier.ID, payment.TotalAmount, payment.Account.ID));
+        Assert.Equal((50m, InvoiceStatus.Unpaid), (purchase.AmountPaid, purchase.Status));
+        Assert.Equal(5 * 12 + 2 * 5 - 50, SupplierBalance(emzor));
+        Assert.Equal(-50, AccountBalance(cash));
     }
 }

@@ -42,11 +42,42 @@ internal static class Ui
         Until(done);
     }
 
+    /// <summary>
+    /// Clicks a menu item and runs the queue until done() holds.
+    /// </summary>
+    public static void Click(ToolStripItem item, Func<bool> done)
+    {
+        Until(() => true);
+        item.PerformClick();
+        Until(done);
+    }
+
+    private static DialogResult answer = DialogResult.None;
+
+    /// <summary>
+    /// Runs act with the message boxes that open answered by that button (Yes to a confirmation)
+    /// instead of closed unanswered.
+    /// </summary>
+    public static void Answering(DialogResult button, Action act)
+    {
+        answer = button;
+        try
+        {
+            act();
+        }
+        finally
+        {
+            answer = DialogResult.None;
+        }
+    }
+
     private static void CloseMessageBoxes()
     {
         foreach (Form form in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "MessageBoxForm").ToList())
         {
             Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(form));
+            if (answer != DialogResult.None)
+                form.DialogResult = answer;
             form.Close();
         }
     }

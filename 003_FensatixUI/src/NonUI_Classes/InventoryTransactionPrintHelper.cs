@@ -39,6 +39,10 @@ public class InventoryTransactionPrintHelper
 
     public PrintDialog PrintDialog1;
     private readonly PrintDocument PrintDocument1;
+    /// <summary>
+    /// The document Print sends, for rendering it elsewhere (a preview, or the tests).
+    /// </summary>
+    internal PrintDocument Document => PrintDocument1;
     private readonly bool atCost;
     /// <summary>
     /// Page 1 is the only page that gets the header block. BeginPrint sets this back to 1.

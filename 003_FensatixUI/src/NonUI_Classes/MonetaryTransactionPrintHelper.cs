@@ -53,6 +53,10 @@ public class MonetaryTransactionPrintHelper
     public PrintPreviewDialog PrintPreviewDialog1;
     private readonly PrintDocument PrintDocument1;
     /// <summary>
+    /// The document Print and Preview send, for rendering it elsewhere (the tests).
+    /// </summary>
+    internal PrintDocument Document => PrintDocument1;
+    /// <summary>
     /// Page 1 is the only page that gets the header block. BeginPrint sets this back to 1 so every
     /// print or preview run starts with the header.
     /// </summary>
