@@ -50,6 +50,8 @@ public class InventoryTransferControl : CartControl
                     MessageBox.Show(response.Response, "Galrirex Says:");
                     return;
                 }
+                // The stored state is the baseline of the next alteration.
+                TransactionCopy = transfer.DeepCopy();
             }
             else
             {

@@ -38,6 +38,8 @@ namespace FensatixUI.Controls
                         MessageBox.Show(x.Response, "Galrirex Says:");
                         return;
                     }
+                    // The stored state is the baseline of the next alteration.
+                    TransactionCopy = order.DeepCopy();
                 }
                 else
                 {

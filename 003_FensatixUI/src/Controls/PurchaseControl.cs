@@ -39,6 +39,8 @@ namespace FensatixUI.Controls
                             tran.Item.UnitCost = tran.UnitCost;
                             await UpdateItem(tran.Item);
                         }
+                        // The stored state is the baseline of the next alteration.
+                        TransactionCopy = purchase.DeepCopy();
                     }
                     else
                     {

@@ -36,6 +36,8 @@ public class ReturnsInControl : CartControl
                     MessageBox.Show(response.Response, @"Galrirex Says:");
                     return;
                 }
+                // The stored state is the baseline of the next alteration.
+                TransactionCopy = returnIn.DeepCopy();
             }
             else
             {

@@ -38,6 +38,8 @@ public class ReturnsOutControl : CartControl
                     MessageBox.Show(response.Response, @"Galrirex Says:");
                     return;
                 }
+                // The stored state is the baseline of the next alteration.
+                TransactionCopy = returnOut.DeepCopy();
             }
             else
             {

@@ -82,10 +82,10 @@ public class SaleControl : CartControl
     /// <param name="item"></param>
     protected override bool AddCartItem(ISaleable item, decimal quantity)
     {
-        // Stock is checked only when negative inventory is disallowed. QuantityOnHand is lowered
-        // on every add, so later checks already count what is in the cart: with 5 on hand, adding
-        // 3 leaves 2, and adding 3 more is refused.
-        if (FensatixSettings.Default.AllowNegativeInventory == false)
+        // Stock is checked only when negative inventory is disallowed, and services hold none.
+        // QuantityOnHand is lowered on every add, so later checks already count what is in the
+        // cart: with 5 on hand, adding 3 leaves 2, and adding 3 more is refused.
+        if (FensatixSettings.Default.AllowNegativeInventory == false && !(item is Service))
         {
             if (item.QuantityOnHand <= 0)
             {
@@ -158,6 +158,8 @@ public class SaleControl : CartControl
                     MessageBox.Show(fensatixResponse.Response, "Galrirex Says:");
                     return;
                 }
+                // The stored state is the baseline of the next alteration.
+                TransactionCopy = (Sale)saleCopy.DeepCopy();
             }
             else
             {

@@ -104,6 +104,8 @@ public class SrvControl : CartControl
                 MessageBox.Show(response.Response, "Galrirex Says:");
                 return;
             }
+            // The stored state is the baseline of the next alteration.
+            TransactionCopy = transaction.DeepCopy();
 
         }
         else
