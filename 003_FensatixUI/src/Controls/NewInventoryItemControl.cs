@@ -50,7 +50,8 @@ public class NewInventoryItemControl : UserControl
         MarkUpNumericUpDown.ValueChanged += (_, _) => PriceNumericUpDown.Value = CostNumericUpDown.Value * (1 + MarkUpNumericUpDown.Value / 100);
         SaveButton.Click += SaveButton_Click;
 
-        var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 10, AutoSize = true };
+        // The fields wrap to the width the product screen gives the item.
+        var layout = new FlowLayoutPanel { Dock = DockStyle.Fill };
         (string, Control)[] fields =
         [
             ("Batch", BatchTextBox), ("Expiry", ExpiryDatePicker), ("Unit", UnitComboBox), ("Cost", CostNumericUpDown),
@@ -67,7 +68,7 @@ public class NewInventoryItemControl : UserControl
         }
         layout.Controls.Add(SaveButton);
         Controls.Add(layout);
-        Height = 60;
+        Height = 290;
     }
 
     private static NumericUpDown Money() => new() { DecimalPlaces = 2, Maximum = 100000000 };

@@ -326,8 +326,8 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
         var rd = await command.ExecuteReaderAsync();
         while (await rd.ReadAsync())
         {
-            transfers.Add(new InventoryTransfer(BusinessLocationSqlRepository.AllById[rd.GetInt32("tolocation")],
-                BusinessLocationSqlRepository.AllById[rd.GetInt32("fromlocation")],
+            transfers.Add(new InventoryTransfer(BusinessLocationSqlRepository.AllById[rd.GetInt32("fromlocation")],
+                BusinessLocationSqlRepository.AllById[rd.GetInt32("tolocation")],
                 rd.GetInt32("userass"), BusinessLocationSqlRepository.AllById[rd.GetInt32("locationid")])
             {
                 Created = rd.GetDateTime("created"),
