@@ -216,18 +216,11 @@ public class RecycleBinPage : IFensatixPage
         if (IsBusy) return;
         IsBusy = true;
 
-        // The finally block clears IsBusy even when a repository throws, so a later reload can
-        // still run.
-        try
-        {
-            await RestoreTransactionsAsync();
-            dgvBin.AutoGenerateColumns = false;
-            dgvBin.DataSource = Items;
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        await RestoreTransactionsAsync();
+        dgvBin.AutoGenerateColumns = false;
+        dgvBin.DataSource = Items;
+
+        IsBusy = false;
     }
     
     #region PropertyChanged
