@@ -133,6 +133,16 @@ public class SaleControl : CartControl
     }
 
     /// <summary>
+    /// A line leaving the cart gives back the stock its add took.
+    /// </summary>
+    public override void Panel1_ControlRemoved(object? sender, ControlEventArgs e)
+    {
+        if (e.Control is CartItemView cartItemView)
+            cartItemView.CartItem.Item.QuantityOnHand += cartItemView.CartItem.Quantity;
+        base.Panel1_ControlRemoved(sender, e);
+    }
+
+    /// <summary>
     /// Keeps the sale's customer in step with the customer picker.
     /// </summary>
     private void CustomerView_CustomerChanged(object? sender, EventArgs e)
