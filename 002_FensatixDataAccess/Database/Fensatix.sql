@@ -155,6 +155,8 @@ create table dbo.supplier (
 
 -- Money transactions. payment holds customer refunds (custid, returnid), supplier payments
 -- (suppid, purchid) and expense payments (expenseid); the other two party columns stay null.
+-- The last three columns are backupschema.payment's, in its order: the expense payment's delete
+-- copies a row with select *, while the supplier payment's names the columns it fills.
 create table dbo.payment (
     id int identity(1,1) primary key,
     transactiondate datetime not null default getdate(),
@@ -169,7 +171,10 @@ create table dbo.payment (
     suppid int null,
     expenseid int null,
     purchid int null,
-    returnid int null
+    returnid int null,
+    backupdate datetime not null default getdate(),
+    deletedbyname nvarchar(200) not null default '',
+    deletedbyid int not null default 0
 );
 
 create table dbo.receipt (
@@ -1001,7 +1006,8 @@ insert into dbo.customer (person_id, isdefault) values (1, 1);
 
 set identity_insert dbo.business_location on;
 insert into dbo.business_location (id, loc_name, is_store, contains_inventory, administrator, is_inactive, userass, isdefault, business_location) values
-    (1, 'Main Store', 1, 1, 2, 0, 2, 1, 1);
+    (1, 'Main Store', 1, 1, 2, 0, 2, 1, 1),
+    (2, 'Ward Store', 1, 1, 2, 0, 2, 0, 1);
 set identity_insert dbo.business_location off;
 
 insert into dbo.userlocations (userid, locationid) values (2, 1);

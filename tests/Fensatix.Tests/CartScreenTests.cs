@@ -142,7 +142,7 @@ public class CartScreenTests
 
         Pick(screen, amoxil, 2);
         Pick(screen, consultation, 1);
-        screen.Panel1.Controls.OfType<CartItemView>().Single(x => x.CartItem.Item is Fensatix.Core.Inventory).QuantityNumericUpDown.Value = 3;
+        Pick(screen, amoxil, 1);
         Ui.Click(screen.SaveButton, () => screen.EditMode);
         Pick(screen, amoxil, 1);
         var saleID = screen.Transaction.ID;
@@ -157,16 +157,21 @@ public class CartScreenTests
     }
 
     [Fact]
-    public void SalesInvoiceRefusesMoreThanTheStockOnHand()
+    public void SalesInvoiceRefusesMoreThanTheStockOnHandAndClearGivesItBack()
     {
         TestDatabase.Start();
         var amoxil = Ui.Stock("Amoxil 500mg", 5, 12, 20);
         var screen = Show(new SaleControl(new CustomerView(), null));
+        var tile = screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == amoxil.ID);
 
-        Pick(screen, amoxil, 6);
+        Pick(screen, amoxil, 3);
+        // A further pick of the line's item counts what the line already holds.
+        Pick(screen, amoxil, 3);
 
-        Assert.Empty(screen.Transaction.CartItems);
+        Assert.Equal(3, Assert.Single(screen.Transaction.CartItems).Quantity);
         Assert.Equal("Cannot Sell more than you have!", Ui.Messages.Last());
+        Ui.Click(screen.ClearButton, () => screen.Transaction.CartItems.Count == 0);
+        Assert.Equal(5, tile.Item.QuantityOnHand);
     }
 
     [Fact]
@@ -251,7 +256,7 @@ public class CartScreenTests
         Choose(screen.SupplierView.SupplierComboBox, emzor);
         Pick(screen, amoxil, 2);
         Pick(screen, flagyl, 4);
-        screen.Panel1.Controls.OfType<PurchaseItemView>().Single(x => x.CartItem.Item.ID == amoxil.ID).QuantityNumericUpDown.Value = 3;
+        Pick(screen, amoxil, 1);
         Ui.Click(screen.SaveButton, () => screen.EditMode);
         Ui.Click(screen.SubmitButton, () => !screen.EditMode);
 
@@ -295,7 +300,7 @@ public class CartScreenTests
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var main = ActivitySession.CurrentSession.Location;
-        var ward = NewLocation("Ward Store");
+        var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
         // Amoxil is stocked at the ward as well; Flagyl gets its first balance there from the transfer.
         StockAlsoAt(ward, amoxil, 3);
         var screen = Show(new InventoryTransferControl(new LocationsControl(), null));
@@ -337,6 +342,37 @@ public class CartScreenTests
         Assert.Equal((sale.ID, 2 * 20 + 3 * 9m, bank.ID), (receipt.AssociatedSale.ID, receipt.TotalAmount, receipt.Account.ID));
         Assert.Equal((2 * 20 + 3 * 9m, InvoiceStatus.Paid), (sale.AmountPaid, sale.Status));
         Assert.Equal(2 * 20 + 3 * 9, AccountBalance(bank));
+    }
+
+    /// <summary>
+    /// The jobs the printer queues have taken, finished ones included.
+    /// </summary>
+    private static int PrintJobs()
+    {
+        using var lpstat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("lpstat", "-W all -o") { RedirectStandardOutput = true, UseShellExecute = false });
+        string jobs = lpstat.StandardOutput.ReadToEnd();
+        lpstat.WaitForExit();
+        return jobs.Split('\n').Count(x => x.Length > 0);
+    }
+
+    [Fact]
+    public void PaidSalePrintsItsReceiptOnlyWhenTheSettingIsOn()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var screen = Show(new SaleControl(new CustomerView(), null));
+        var jobs = new List<int> { PrintJobs() };
+
+        // The seed turns printreceiptafterpayment on, and leaves the invoice unprinted.
+        foreach (bool on in new[] { true, false })
+        {
+            FensatixSettings.Default.PrintReceiptOnPayment = on;
+            Pick(screen, amoxil, 1);
+            SubmitPaid<NewReceiptControl>(screen, receipt => Ui.Click(receipt.PayButton, () => receipt.Parent is null));
+            jobs.Add(PrintJobs());
+        }
+
+        Assert.Equal(new[] { 1, 0 }, jobs.Zip(jobs.Skip(1), (before, after) => after - before));
     }
 
     [Fact]

@@ -38,6 +38,13 @@ public class PrintTests
         return preview.GetPreviewPageInfo().Select(x => (Bitmap)x.Image).ToList();
     }
 
+    private static byte[] Png(InventoryTransactionPrintHelper slip)
+    {
+        using var png = new MemoryStream();
+        Assert.Single(Render(slip.Document)).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+        return png.ToArray();
+    }
+
     private static int InkedPixels(Bitmap page)
     {
         int inked = 0;
@@ -58,6 +65,25 @@ public class PrintTests
 
         var page = Assert.Single(pages);
         Assert.True(InkedPixels(page) > 1000, $"{InkedPixels(page)} dark pixels");
+    }
+
+    /// <summary>
+    /// The register reprints every inventory kind without saying how to value its lines: a
+    /// purchase totals at cost, a sale at price.
+    /// </summary>
+    [Fact]
+    public void ReprintValuesTheLinesAsTheTotalIsMade()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
+        purchase.CartItems.Add(new CartItem(Ui.Stock("Panadol", 0, 2.5m, 4), 10));
+        Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
+        var sale = SaleOfTwoLines();
+
+        Assert.Equal(Png(new InventoryTransactionPrintHelper(purchase, true)), Png(new InventoryTransactionPrintHelper(purchase)));
+        Assert.NotEqual(Png(new InventoryTransactionPrintHelper(purchase, false)), Png(new InventoryTransactionPrintHelper(purchase)));
+        Assert.Equal(Png(new InventoryTransactionPrintHelper(sale, false)), Png(new InventoryTransactionPrintHelper(sale)));
     }
 
     [Fact]

@@ -189,4 +189,26 @@ public class RegisterTests
         Assert.Equal(60m, Convert.ToDecimal(TestDatabase.Sql("select amount from backupschema.receipt where id = @id", ("@id", receipt.ID))));
         Assert.Equal(0m, SaleSqlRepository.RetrieveAsync(sale.ID).GetAwaiter().GetResult().AmountPaid);
     }
+
+    /// <summary>
+    /// Expense and supplier payments share the payment table and its backup, which the expense
+    /// delete fills with select * and the supplier payment delete column by column.
+    /// </summary>
+    [Fact]
+    public void DeleteMovesExpenseAndSupplierPaymentsIntoTheBackup()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
+        purchase.CartItems.Add(new CartItem(Ui.Stock("Amoxil 500mg", 0, 12, 20), 2));
+        Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(purchase, 20, SupplierSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+
+        Delete(Show(typeof(ExpensePayment)), session.TransactionHistory.OfType<ExpensePayment>().Single().ID);
+        Delete(Show(typeof(SupplierPayment)), session.TransactionHistory.OfType<SupplierPayment>().Single().ID);
+
+        Assert.Equal(0, Convert.ToInt32(TestDatabase.Sql("select count(*) from payment")));
+        Assert.Equal(50m, Convert.ToDecimal(TestDatabase.Sql("select sum(amount) from backupschema.payment")));
+    }
 }

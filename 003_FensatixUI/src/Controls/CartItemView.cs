@@ -4,16 +4,18 @@ using Fensatix.Core;
 namespace FensatixUI.Controls;
 
 /// <summary>
-/// One line of a cart: the item, a quantity box, the unit price, the line total and a button that
+/// One line of a cart: the item, its quantity, the unit price, the line total and a button that
 /// takes the line out of the cart panel (the screen's ControlRemoved handler then drops it from the
-/// transaction). The boxes write straight to the CartItem, and changes made to the CartItem
-/// elsewhere (a merged add, wholesale repricing) are shown again.
+/// transaction). The quantity changes only through the screen, which checks stock: a further pick
+/// of the item merges into the line, and removing the line gives its quantity back. The price boxes
+/// write straight to the CartItem, and changes made to the CartItem elsewhere (a merged add,
+/// wholesale repricing) are shown again.
 /// </summary>
 public class CartItemView : UserControl
 {
     protected readonly TableLayoutPanel LinePanel = new() { Dock = DockStyle.Fill, RowCount = 1 };
     private readonly Label NameLabel = new() { Dock = DockStyle.Fill, AutoEllipsis = true, TextAlign = ContentAlignment.MiddleLeft };
-    internal readonly NumericUpDown QuantityNumericUpDown = NewNumberBox(0);
+    private readonly Label QuantityLabel = new() { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleRight };
     private readonly Label PriceLabel = new() { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleRight };
     private readonly Label TotalLabel = new() { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleRight };
     internal readonly Button RemoveButton = new() { Dock = DockStyle.Fill, Text = "X" };
@@ -38,7 +40,7 @@ public class CartItemView : UserControl
         var cells = new List<(Control control, ColumnStyle style)>
         {
             (NameLabel, new ColumnStyle(SizeType.Percent, 100F)),
-            (QuantityNumericUpDown, new ColumnStyle(SizeType.Absolute, 70F)),
+            (QuantityLabel, new ColumnStyle(SizeType.Absolute, 70F)),
         };
         if (editablePrices)
         {
@@ -62,7 +64,6 @@ public class CartItemView : UserControl
 
         NameLabel.Text = cartItem.Item.Name;
         ShowLine();
-        QuantityNumericUpDown.ValueChanged += (_, _) => CartItem.Quantity = QuantityNumericUpDown.Value;
         if (UnitCostNumericUpDown is not null && UnitPriceNumericUpDown is not null)
         {
             UnitCostNumericUpDown.ValueChanged += (_, _) => CartItem.UnitCost = UnitCostNumericUpDown.Value;
@@ -86,7 +87,7 @@ public class CartItemView : UserControl
     /// </summary>
     private void ShowLine()
     {
-        QuantityNumericUpDown.Value = CartItem.Quantity;
+        QuantityLabel.Text = CartItem.Quantity.ToString("0.##");
         if (UnitCostNumericUpDown is not null && UnitPriceNumericUpDown is not null)
         {
             UnitCostNumericUpDown.Value = CartItem.UnitCost;

@@ -20,11 +20,13 @@ public class InventoryTransactionPrintHelper
     /// </summary>
     /// <param name="transaction">The inventory transaction to be printed. Must not be null.</param>
     /// <param name="atCost">True prints each line at its unit cost and cost total, as a store receipt
-    /// voucher is valued; false prints its price and line total.</param>
-    public InventoryTransactionPrintHelper(InventoryTransaction transaction, bool atCost = false)
+    /// voucher is valued; false prints its price and line total. Left out, the lines are valued as
+    /// the transaction's own total is made: at price for sales, returns inwards and issue
+    /// vouchers, at cost for the rest.</param>
+    public InventoryTransactionPrintHelper(InventoryTransaction transaction, bool? atCost = null)
     {
         Transaction = transaction;
-        this.atCost = atCost;
+        this.atCost = atCost ?? transaction is not (Sale or ReturnsIn or SIV);
         PrintDocument1 = new PrintDocument();
         PrintDocument1.BeginPrint += new PrintEventHandler(this.PrintDocument1_BeginPrint);
         PrintDocument1.PrintPage += new PrintPageEventHandler(this.PrintDocument1_PrintPage);
