@@ -345,14 +345,14 @@ public class CartScreenTests
     }
 
     /// <summary>
-    /// The jobs the printer queues have taken, finished ones included.
+    /// The number of the newest job the printer queues have taken (as PDF-12), finished ones included.
     /// </summary>
     private static int PrintJobs()
     {
         using var lpstat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("lpstat", "-W all -o") { RedirectStandardOutput = true, UseShellExecute = false });
         string jobs = lpstat.StandardOutput.ReadToEnd();
         lpstat.WaitForExit();
-        return jobs.Split('\n').Count(x => x.Length > 0);
+        return jobs.Split('\n').Where(x => x.Length > 0).Select(x => int.Parse(x.Split(' ')[0].Split('-').Last())).DefaultIfEmpty().Max();
     }
 
     [Fact]
