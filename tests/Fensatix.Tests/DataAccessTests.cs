@@ -9,15 +9,6 @@ namespace Fensatix.Tests;
 
 public class DataAccessTests
 {
-    private static Purchase NewPurchase(params (Fensatix.Core.Inventory item, decimal quantity)[] lines)
-    {
-        var session = ActivitySession.CurrentSession;
-        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
-        foreach (var (item, quantity) in lines)
-            purchase.CartItems.Add(new CartItem(item, quantity));
-        return purchase;
-    }
-
     private static decimal Stock(Fensatix.Core.Inventory item)
     {
         InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
@@ -31,7 +22,7 @@ public class DataAccessTests
         var gauze = Ui.Stock("Gauze roll", 10, 4, 6);
         var saline = Ui.Stock("Saline 500ml", 10, 7, 10);
         var session = ActivitySession.CurrentSession;
-        var original = NewPurchase((gauze, 5));
+        var original = Ui.NewPurchase((gauze, 5));
         Ui.Assert(session.AddTransactionAsync(original).GetAwaiter().GetResult());
 
         var altered = original.DeepCopy();

@@ -76,8 +76,7 @@ public class PrintTests
     {
         TestDatabase.Start();
         var session = ActivitySession.CurrentSession;
-        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
-        purchase.CartItems.Add(new CartItem(Ui.Stock("Panadol", 0, 2.5m, 4), 10));
+        var purchase = Ui.NewPurchase((Ui.Stock("Panadol", 0, 2.5m, 4), 10));
         Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
         var sale = SaleOfTwoLines();
 

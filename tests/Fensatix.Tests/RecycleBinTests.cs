@@ -43,9 +43,7 @@ public class RecycleBinTests
     private static Purchase DeletedPurchase()
     {
         var session = ActivitySession.CurrentSession;
-        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
-        purchase.CartItems.Add(new CartItem(Ui.Stock("Amoxil 500mg", 0, 12, 20), 5));
-        purchase.CartItems.Add(new CartItem(Ui.Stock("Panadol Extra", 0, 3, 5), 8));
+        var purchase = Ui.NewPurchase((Ui.Stock("Amoxil 500mg", 0, 12, 20), 5), (Ui.Stock("Panadol Extra", 0, 3, 5), 8));
         Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
         Ui.Assert(session.RemoveTransactionAsync(purchase).GetAwaiter().GetResult());
         return purchase;

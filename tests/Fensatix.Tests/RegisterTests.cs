@@ -142,8 +142,7 @@ public class RegisterTests
         var purchases = new[] { 1, 2, 3 }.Select(quantity =>
         {
             var session = ActivitySession.CurrentSession;
-            var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
-            purchase.CartItems.Add(new CartItem(amoxil, quantity));
+            var purchase = Ui.NewPurchase((amoxil, quantity));
             Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
             return purchase.ID;
         }).ToList();
@@ -199,8 +198,7 @@ public class RegisterTests
     {
         TestDatabase.Start();
         var session = ActivitySession.CurrentSession;
-        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
-        purchase.CartItems.Add(new CartItem(Ui.Stock("Amoxil 500mg", 0, 12, 20), 2));
+        var purchase = Ui.NewPurchase((Ui.Stock("Amoxil 500mg", 0, 12, 20), 2));
         Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
         Ui.Assert(PaymentRouter.PayAsync(purchase, 20, SupplierSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
         Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());

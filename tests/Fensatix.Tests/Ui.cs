@@ -2,6 +2,7 @@ using System.Reflection;
 using Fensatix.Core;
 using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;
+using Fensatix.DataAccess.Transactions;
 
 namespace Fensatix.Tests;
 
@@ -97,6 +98,18 @@ internal static class Ui
         };
         Assert(new InventorySqlRepository().SaveAsync(item).GetAwaiter().GetResult());
         return item;
+    }
+
+    /// <summary>
+    /// A purchase from the default supplier at the session's location, not yet saved.
+    /// </summary>
+    public static Purchase NewPurchase(params (Fensatix.Core.Inventory item, decimal quantity)[] lines)
+    {
+        var session = ActivitySession.CurrentSession;
+        var purchase = new Purchase(SupplierSqlRepository.Default, session.HostUser.ID, session.Location);
+        foreach (var (item, quantity) in lines)
+            purchase.CartItems.Add(new CartItem(item, quantity));
+        return purchase;
     }
 
     public static void Assert(FensatixResponse response) => Xunit.Assert.True(response.Status, response.Response);
