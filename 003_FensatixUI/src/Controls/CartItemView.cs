@@ -44,8 +44,8 @@ public class CartItemView : UserControl
         };
         if (editablePrices)
         {
-            cells.Add((UnitCostNumericUpDown = NewNumberBox(2), new ColumnStyle(SizeType.Absolute, 90F)));
-            cells.Add((UnitPriceNumericUpDown = NewNumberBox(2), new ColumnStyle(SizeType.Absolute, 90F)));
+            cells.Add((UnitCostNumericUpDown = NewMoneyBox(), new ColumnStyle(SizeType.Absolute, 90F)));
+            cells.Add((UnitPriceNumericUpDown = NewMoneyBox(), new ColumnStyle(SizeType.Absolute, 90F)));
         }
         else
         {
@@ -101,11 +101,11 @@ public class CartItemView : UserControl
         }
     }
 
-    private static NumericUpDown NewNumberBox(int decimalPlaces) => new()
+    private static NumericUpDown NewMoneyBox() => new()
     {
         Dock = DockStyle.Fill,
-        DecimalPlaces = decimalPlaces,
+        DecimalPlaces = 2,
         Maximum = 1000000000M,
-        ThousandsSeparator = decimalPlaces > 0,
+        ThousandsSeparator = true,
     };
 }
