@@ -267,6 +267,10 @@ public class CartScreenTests
         Assert.Equal(0, StockAt(flagyl));
         // The goods go back at cost, and their value comes off what the supplier is owed.
         Assert.Equal(-(3 * 12 + 4 * 5), SupplierBalance(emzor));
+        // After the submit the screen's picks check the stored balances.
+        Pick(screen, flagyl, 1);
+        Assert.Equal("Item is Out of Stock!", Ui.Messages.Last());
+        Assert.Empty(screen.Transaction.CartItems);
     }
 
     [Fact]

@@ -243,8 +243,8 @@ public class ReturnsOutControl : CartControl
                     {
                         DataBindings[0]?.WriteValue();
                     }
-                    // foreach gives each pass its own ct, so every tile adds its own item.
-                    AddCartItem(ct, Quantity);
+                    // A reload gives the tile a fresh item, so the tile's current item is added.
+                    AddCartItem(tile.Item, Quantity);
                 };
                 tile.KeyDown += RaiseShortcuts;
             }
