@@ -1,5 +1,6 @@
 using System.Runtime.ExceptionServices;
 using Fensatix.Core;
+using Fensatix.DataAccess;
 using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;
 using Fensatix.DataAccess.Transactions;
@@ -279,22 +280,35 @@ public class CartScreenTests
         TestDatabase.Start();
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
+        var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
+        // Gauze is held only at the ward, so the store has no balance of it before the receipt.
+        var gauze = Ui.Stock("Gauze roll", 2, 4, 6, ward);
         var warehouse = NewLocation("Warehouse");
         var screen = Show(new SrvControl(null));
 
         Choose((ComboBox)screen.TableLayoutPanel1.GetControlFromPosition(0, 0), warehouse);
         Pick(screen, amoxil, 6);
         Pick(screen, flagyl, 8);
+        screen.Transaction.OtherCharges = 5;
         // The voucher reaches the server from a thread of its own after the local save.
         Ui.Click(screen.SaveButton, () => screen.EditMode && SrvSqlRepository.RetrieveAsync(screen.Transaction.ID).GetAwaiter().GetResult() is not null);
         var srvID = screen.Transaction.ID;
+        Assert.Equal(5, SrvSqlRepository.RetrieveAsync(srvID).GetAwaiter().GetResult().OtherCharges);
+        // A line added while editing.
+        Pick(screen, gauze, 3);
         Ui.Click(screen.SubmitButton, () => !screen.EditMode);
 
         var srv = SrvSqlRepository.RetrieveAsync(srvID).GetAwaiter().GetResult();
         Assert.Equal("Warehouse", srv.Source);
-        Assert.Equal(new[] { (amoxil.ID, 6m), (flagyl.ID, 8m) }, srv.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal(new[] { (amoxil.ID, 6m), (flagyl.ID, 8m), (gauze.ID, 3m) }, srv.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(16, StockAt(amoxil));
         Assert.Equal(12, StockAt(flagyl));
+        Assert.Equal(3, StockAt(gauze, ActivitySession.CurrentSession.Location));
+        // Moved to the ward, the receipt's stock leaves the store for the ward.
+        var moved = srv.DeepCopy();
+        moved.Location = ward;
+        Ui.Assert(ActivitySession.CurrentSession.AlterTransactionAsync(srv, moved).GetAwaiter().GetResult());
+        Assert.Equal((10, 6), (StockAt(amoxil), StockAt(amoxil, ward)));
     }
 
     [Fact]

@@ -84,14 +84,14 @@ internal static class Ui
     }
 
     /// <summary>
-    /// A product with a stock item of that quantity at the session's location.
+    /// A product with a stock item of that quantity at the session's location, or the one given.
     /// </summary>
-    public static Fensatix.Core.Inventory Stock(string name, decimal quantity, decimal cost, decimal price)
+    public static Fensatix.Core.Inventory Stock(string name, decimal quantity, decimal cost, decimal price, IBusinessLocation? location = null)
     {
         var session = ActivitySession.CurrentSession;
         var product = new Product(name, session.HostUser.ID, ItemGroupSqlRepository.Default.Name);
         Assert(new ProductSqlRepository().SaveAsync(product).GetAwaiter().GetResult());
-        var item = new Fensatix.Core.Inventory(product, session.HostUser.ID, session.Location, "Main Shelf")
+        var item = new Fensatix.Core.Inventory(product, session.HostUser.ID, location ?? session.Location, "Main Shelf")
         {
             UnitCost = cost, UnitPrice = price, WholesalePrice = price, QuantityOnHand = quantity,
             UnitOfSale = "Pieces", ExpiryDate = DateTime.Today.AddYears(1), ManufacturingDate = DateTime.Today

@@ -97,7 +97,7 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
         command.Transaction = transaction;
         command.Parameters.AddWithValue("@id", srv.ID);
         command.Parameters.AddWithValue("@locationid", srv.Location.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? "");
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The header and its lines are copied into backupschema, together with who deleted them,
         // before anything is removed. All statements share one transaction, so if any of them
@@ -113,7 +113,7 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
                 SELECT txid, itmid, qty, unitprice, unitcost, discounttype, discountvalue from srvline where txid = @id";
         await command.ExecuteNonQueryAsync();
         SqlParameter itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
-        SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Int);
+        SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Decimal);
 
         foreach (var ct in srv.CartItems)
         {
@@ -279,22 +279,23 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
         command.Transaction = transaction;
         command.Parameters.AddWithValue("@id", newSrv.ID);
         command.Parameters.AddWithValue("@sourceid", newSrv.Source);
-        // @locationid comes from newSrv and is used both to reverse the original lines and to
-        // apply the new ones. The UPDATE below does not change the stored locationid.
+        // The original lines are reversed at originalSrv's location and the new ones applied at
+        // newSrv's, which the UPDATE below stores.
         command.Parameters.AddWithValue("@locationid", newSrv.Location.ID);
+        command.Parameters.AddWithValue("@original_locationid", originalSrv.Location.ID);
         command.Parameters.AddWithValue("@total", newSrv.TotalAmount);
         command.Parameters.AddWithValue("@othercharges", newSrv.OtherCharges);
         command.Parameters.AddWithValue("@discount", newSrv.Discount);
         command.Parameters.AddWithValue("@note", newSrv.Note ?? (object)DBNull.Value);
         command.Parameters.AddWithValue("@invoicestatus", newSrv.Status);
-        command.CommandText = @"Update srv set sourceid = @sourceid, discount = @discount, othercharges = @othercharges, 
+        command.CommandText = @"Update srv set sourceid = @sourceid, locationid = @locationid, discount = @discount, othercharges = @othercharges, 
                 note = @note, total = @total, 
                 invoicestatus = @invoicestatus where id = @id";
         await command.ExecuteNonQueryAsync();
         // These names are separate from @itmid and @qty, which are added to the same command later
         // for the new lines, so the two sets of values never mix.
         SqlParameter originalItemParameter = command.Parameters.Add("@original_itmid", SqlDbType.Int);
-        SqlParameter originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Int);
+        SqlParameter originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Decimal);
         // Every original line is reversed before any new line is applied, so each item's balance
         // moves by the new quantity minus the old one. For example, a line first received as 10
         // and edited to 12 gives -10 then +12, which leaves the balance 2 higher.
@@ -307,7 +308,7 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
             command.CommandText = @"update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @original_itmid";
             await command.ExecuteNonQueryAsync();
             command.CommandText = @"update inventory_balance_by_location set currentbalance = currentbalance - @original_qty 
-                            where inventoryid = @original_itmid and locationid = @locationid";
+                            where inventoryid = @original_itmid and locationid = @original_locationid";
             await command.ExecuteNonQueryAsync();
             ct.Item.CutQuantityOnHand(ct.Quantity);
         }
@@ -335,7 +336,14 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
             await command.ExecuteNonQueryAsync();
             command.CommandText = @"update inventory_balance_by_location set currentbalance = currentbalance + @qty 
                             where inventoryid = @itmid and locationid = @locationid";
-            await command.ExecuteNonQueryAsync();
+            // An item with no balance row at the location yet gets one holding the quantity, as in
+            // SaveRemoteAsync.
+            if (await command.ExecuteNonQueryAsync() == 0)
+            {
+                command.CommandText = @"insert into inventory_balance_by_location (inventoryid, currentbalance, locationid) values 
+                            (@itmid, @qty, @locationid)";
+                await command.ExecuteNonQueryAsync();
+            }
             ct.Item.RaiseQuantityOnHand(ct.Quantity);
 
         }
@@ -366,9 +374,9 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
             // OUTPUT returns the server-assigned id and created time. They replace the values on
             // srv, and the id keys the line inserts.
             command.CommandText = @"insert into srv (transactiondate, userass, total, sessionID, sourceid,
-                invoicestatus, locationid, note) 
+                invoicestatus, locationid, note, othercharges, discount) 
                 output inserted.id, inserted.created values (@transactiondate, @userass, @total, @sessionID, 
-                @sourceid, @invoicestatus, @locationid, @note)";
+                @sourceid, @invoicestatus, @locationid, @note, @othercharges, @discount)";
             await using SqlDataReader reader = await command.ExecuteReaderAsync();
             {
                 while (await reader.ReadAsync())
