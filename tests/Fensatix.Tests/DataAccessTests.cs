@@ -1,5 +1,6 @@
 using Fensatix.Core;
 using Fensatix.DataAccess;
+using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;
 using Fensatix.DataAccess.Transactions;
 using Fensatix.DataAccess.Transactions.Inventory;
@@ -37,6 +38,33 @@ public class DataAccessTests
         Assert.Equal(13, Stock(saline));
         SupplierSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
         Assert.Equal(2 * 4 + 3 * 7, SupplierSqlRepository.Default.CurrentBalance);
+    }
+
+    [Fact]
+    public void AlteringAnSivUndoesItsOriginalIssueAtItsOriginalDestination()
+    {
+        TestDatabase.Start();
+        var gauze = Ui.Stock("Gauze roll", 10, 4, 6);
+        var session = ActivitySession.CurrentSession;
+        var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
+        var theatre = new BusinessLocation("Theatre", session.HostUser, session.HostUser.ID, session.Location.ID) { IsStore = true, ContainsInventory = true };
+        Ui.Assert(new BusinessLocationSqlRepository().SaveAsync(theatre).GetAwaiter().GetResult());
+        var original = new SIV(ward, session.HostUser.ID, session.Location) { OtherCharges = 5 };
+        original.CartItems.Add(new CartItem(gauze, 4));
+        Ui.Assert(session.AddTransactionAsync(original).GetAwaiter().GetResult());
+        // The voucher reaches the server from a thread of its own after the local save.
+        Ui.Until(() => original.ID != 0 && SivSqlRepository.RetrieveAsync(original.ID).GetAwaiter().GetResult() is not null);
+        var stored = SivSqlRepository.RetrieveAsync(original.ID).GetAwaiter().GetResult()!;
+        Assert.Equal((5m, 4m), (stored.OtherCharges, stored.CartItems.Single().Quantity));
+
+        var altered = original.DeepCopy();
+        altered.Destination = theatre;
+        Ui.Assert(session.AlterTransactionAsync(original, altered).GetAwaiter().GetResult());
+
+        decimal StockAt(IBusinessLocation location) =>
+            InventorySqlRepository.All.Single(x => x.ID == gauze.ID && x.Location.ID == location.ID).QuantityOnHand;
+        InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
+        Assert.Equal((6m, 0m, 4m), (StockAt(session.Location), StockAt(ward), StockAt(theatre)));
     }
 
     [Fact]

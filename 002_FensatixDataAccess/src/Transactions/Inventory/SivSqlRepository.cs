@@ -30,7 +30,7 @@ public class SivSqlRepository : ITransactionRepository<SIV>
             // The destination is matched with First(), which throws if no cached location has that
             // ID. The source location indexer throws if the ID is absent.
             siv = new SIV(BusinessLocationSqlRepository.All.Where(x => x.ID == reader.GetInt32("destinationid")).First(),
-            reader.GetInt32("userass"), BusinessLocationSqlRepository.AllById[reader.GetInt32("locationid")]).TakeData(reader);
+            reader.GetInt32("userass"), BusinessLocationSqlRepository.AllById[reader.GetInt32("locationid")]) { ID = id }.TakeData(reader);
         }
         await reader.CloseAsync();
         if (siv == null)
@@ -92,7 +92,7 @@ public class SivSqlRepository : ITransactionRepository<SIV>
         command.Parameters.AddWithValue("@locationid", siv.Location.ID);
         command.Parameters.AddWithValue("@destinationid", siv.Destination.ID);
         command.Parameters.AddWithValue("@deletedbyname",
-            System.Threading.Thread.CurrentPrincipal?.Identity?.Name);
+            System.Threading.Thread.CurrentPrincipal?.Identity?.Name ?? "");
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
 
         // The backup must be taken before any delete, because it selects from the live siv and
@@ -107,7 +107,7 @@ public class SivSqlRepository : ITransactionRepository<SIV>
         await command.ExecuteNonQueryAsync();
 
         SqlParameter itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
-        SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Int);
+        SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Decimal);
 
         // Stock is reversed from the in-memory CartItems, not from the stored lines. Each quantity
         // goes back to the source location and is taken away from the destination. For example, a
@@ -300,23 +300,25 @@ public class SivSqlRepository : ITransactionRepository<SIV>
         command.Parameters.AddWithValue("@id", newSiv.ID);
         command.Parameters.AddWithValue("@destinationid", newSiv.Destination.ID);
         command.Parameters.AddWithValue("@locationid", newSiv.Location.ID);
+        command.Parameters.AddWithValue("@original_destinationid", originalSiv.Destination.ID);
+        command.Parameters.AddWithValue("@original_locationid", originalSiv.Location.ID);
         command.Parameters.AddWithValue("@total", newSiv.TotalAmount);
         command.Parameters.AddWithValue("@othercharges", newSiv.OtherCharges);
         command.Parameters.AddWithValue("@discount", newSiv.Discount);
         command.Parameters.AddWithValue("@note", (object?)newSiv.Note ?? DBNull.Value);
         command.Parameters.AddWithValue("@invoicestatus", newSiv.Status);
 
-        // Only these header columns change. The source location, transaction date, user and
-        // session keep their stored values.
-        command.CommandText = "Update siv set destinationid = @destinationid, discount = @discount, othercharges = @othercharges, \r\n                note = @note, total = @total, \r\n                invoicestatus = @invoicestatus where id = @id";
+        // Only these header columns change. The transaction date, user and session keep their
+        // stored values.
+        command.CommandText = "Update siv set destinationid = @destinationid, locationid = @locationid, discount = @discount, othercharges = @othercharges, \r\n                note = @note, total = @total, \r\n                invoicestatus = @invoicestatus where id = @id";
         await command.ExecuteNonQueryAsync();
         
         SqlParameter originalItemParameter = command.Parameters.Add("@original_itmid", SqlDbType.Int);
-        SqlParameter originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Int);
+        SqlParameter originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Decimal);
         
         // Lines are reversed from originalSiv, which the caller must supply as the voucher's state
-        // before editing. Any stored line whose item is not in that list is neither deleted nor
-        // reversed.
+        // before editing, at its own source and destination. Any stored line whose item is not in
+        // that list is neither deleted nor reversed.
         foreach (var item in originalSiv.CartItems)
         {
             originalItemParameter.Value = item.Item.ID;
@@ -326,9 +328,9 @@ public class SivSqlRepository : ITransactionRepository<SIV>
             await command.ExecuteNonQueryAsync();
             
             
-            command.CommandText = "update inventory_balance_by_location set currentbalance = currentbalance + @original_qty \r\n                            where inventoryid = @original_itmid and locationid = @locationid";
+            command.CommandText = "update inventory_balance_by_location set currentbalance = currentbalance + @original_qty \r\n                            where inventoryid = @original_itmid and locationid = @original_locationid";
             await command.ExecuteNonQueryAsync();
-            command.CommandText = "update inventory_balance_by_location set currentbalance = currentbalance - @original_qty \r\n                            where inventoryid = @original_itmid and locationid = @destinationid";
+            command.CommandText = "update inventory_balance_by_location set currentbalance = currentbalance - @original_qty \r\n                            where inventoryid = @original_itmid and locationid = @original_destinationid";
             await command.ExecuteNonQueryAsync();
         }
         
@@ -403,110 +405,119 @@ public class SivSqlRepository : ITransactionRepository<SIV>
         await using SqlConnection newcon = new SqlConnection(FensatixSettings.ConnectionString);
         await using SqlCommand command = newcon.CreateCommand();
         
-        await newcon.OpenAsync();
-        
-        SqlTransaction transaction = newcon.BeginTransaction();
-
-        command.Transaction = transaction;
-        command.Parameters.AddWithValue("@destinationid", siv.Destination.ID);
-        command.Parameters.AddWithValue("@transactiondate", siv.TransactionDate);
-        command.Parameters.AddWithValue("@total", siv.TotalAmount);
-        command.Parameters.AddWithValue("@othercharges", siv.OtherCharges);
-        command.Parameters.AddWithValue("@discount", siv.Discount);
-        command.Parameters.AddWithValue("@note", (object?)siv.Note ?? DBNull.Value);
-        command.Parameters.AddWithValue("@sessionID", siv.sessionID);
-        command.Parameters.AddWithValue("@invoicestatus", siv.Status);
-        command.Parameters.AddWithValue("@userass", siv.AssociatedUser);
-        command.Parameters.AddWithValue("@locationid", siv.Location.ID);
-
-        // OUTPUT returns the server-assigned id and created time, so the voucher gets its central
-        // ID without a second query.
-        command.CommandText =
-            "insert into siv (transactiondate, userass, total, sessionID, destinationid,\r\n                invoicestatus, locationid, note) " +
-            "output inserted.id, inserted.created values (@transactiondate, @userass, @total, @sessionID, " +
-            "@destinationid, @invoicestatus, @locationid, @note)";
-        SqlDataReader reader = await command.ExecuteReaderAsync();
         try
         {
-            while (await reader.ReadAsync())
+            await newcon.OpenAsync();
+        
+            SqlTransaction transaction = newcon.BeginTransaction();
+
+            command.Transaction = transaction;
+            command.Parameters.AddWithValue("@destinationid", siv.Destination.ID);
+            command.Parameters.AddWithValue("@transactiondate", siv.TransactionDate);
+            command.Parameters.AddWithValue("@total", siv.TotalAmount);
+            command.Parameters.AddWithValue("@othercharges", siv.OtherCharges);
+            command.Parameters.AddWithValue("@discount", siv.Discount);
+            command.Parameters.AddWithValue("@note", (object?)siv.Note ?? DBNull.Value);
+            command.Parameters.AddWithValue("@sessionID", siv.sessionID);
+            command.Parameters.AddWithValue("@invoicestatus", siv.Status);
+            command.Parameters.AddWithValue("@userass", siv.AssociatedUser);
+            command.Parameters.AddWithValue("@locationid", siv.Location.ID);
+
+            // OUTPUT returns the server-assigned id and created time, so the voucher gets its central
+            // ID without a second query.
+            command.CommandText =
+                "insert into siv (transactiondate, userass, total, sessionID, destinationid,\r\n                invoicestatus, locationid, note, othercharges, discount) " +
+                "output inserted.id, inserted.created values (@transactiondate, @userass, @total, @sessionID, " +
+                "@destinationid, @invoicestatus, @locationid, @note, @othercharges, @discount)";
+            SqlDataReader reader = await command.ExecuteReaderAsync();
+            try
             {
-                siv.ID = reader.GetInt32(0);
-                siv.Created = reader.GetDateTime(1);
-            }
-
-            // The reader must be closed before the same command runs the line statements.
-            await reader.CloseAsync();
-            command.Parameters.AddWithValue("@txid", siv.ID);
-            SqlParameter itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
-            SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Decimal);
-            SqlParameter priceParameter = command.Parameters.Add("@unitprice", SqlDbType.Decimal);
-            SqlParameter discountTypeParameter = command.Parameters.Add("@discounttype", SqlDbType.Int);
-            SqlParameter discountValueParameter = command.Parameters.Add("@discountvalue", SqlDbType.Decimal);
-            SqlParameter costParameter = command.Parameters.Add("@unitcost", SqlDbType.Decimal);
-
-            foreach (var item in siv.CartItems)
-            {
-                itemParameter.Value = item.Item.ID;
-                qtyParameter.Value = item.Quantity;
-                priceParameter.Value = item.UnitPrice;
-                discountTypeParameter.Value = item.DiscountType;
-                discountValueParameter.Value = item.DiscountAmount;
-                costParameter.Value = item.UnitCost;
-
-                command.CommandText =
-                    "Insert into sivline (txid, itmid, qty, unitcost, unitprice, discounttype, discountvalue)\r\n                    values (@txid, @itmid, @qty, @unitcost, @unitprice, @discounttype, @discountvalue)";
-                await command.ExecuteNonQueryAsync();
-
-                command.CommandText =
-                    "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
-                await command.ExecuteNonQueryAsync();
-
-                command.CommandText =
-                    "update inventory_balance_by_location set currentbalance = currentbalance - @qty \r\n                            where inventoryid = @itmid and locationid = @locationid";
-                await command.ExecuteNonQueryAsync();
-
-                // The same rule as in UpdateAsync applies: a count of exactly 1 updates the
-                // existing destination balance, and anything else inserts a new row seeded with
-                // the quantity.
-                command.CommandText =
-                    "select count(*) from inventory_balance_by_location where inventoryid = @itmid and locationid = @destinationid";
-                var balanceCount = await command.ExecuteScalarAsync() as int?;
-                if (balanceCount == 1)
+                while (await reader.ReadAsync())
                 {
+                    siv.ID = reader.GetInt32(0);
+                    siv.Created = reader.GetDateTime(1);
+                }
+
+                // The reader must be closed before the same command runs the line statements.
+                await reader.CloseAsync();
+                command.Parameters.AddWithValue("@txid", siv.ID);
+                SqlParameter itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
+                SqlParameter qtyParameter = command.Parameters.Add("@qty", SqlDbType.Decimal);
+                SqlParameter priceParameter = command.Parameters.Add("@unitprice", SqlDbType.Decimal);
+                SqlParameter discountTypeParameter = command.Parameters.Add("@discounttype", SqlDbType.Int);
+                SqlParameter discountValueParameter = command.Parameters.Add("@discountvalue", SqlDbType.Decimal);
+                SqlParameter costParameter = command.Parameters.Add("@unitcost", SqlDbType.Decimal);
+
+                foreach (var item in siv.CartItems)
+                {
+                    itemParameter.Value = item.Item.ID;
+                    qtyParameter.Value = item.Quantity;
+                    priceParameter.Value = item.UnitPrice;
+                    discountTypeParameter.Value = item.DiscountType;
+                    discountValueParameter.Value = item.DiscountAmount;
+                    costParameter.Value = item.UnitCost;
+
+                    command.CommandText =
+                        "Insert into sivline (txid, itmid, qty, unitcost, unitprice, discounttype, discountvalue)\r\n                    values (@txid, @itmid, @qty, @unitcost, @unitprice, @discounttype, @discountvalue)";
+                    await command.ExecuteNonQueryAsync();
+
                     command.CommandText =
                         "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
                     await command.ExecuteNonQueryAsync();
-                    command.CommandText =
-                        "update inventory_balance_by_location set currentbalance = currentbalance + @qty \r\n                            where inventoryid = @itmid and locationid = @destinationid";
-                    await command.ExecuteNonQueryAsync();
-                }
-                else
-                {
-                    command.CommandText =
-                        "insert into inventory_balance_by_location (inventoryid, currentbalance, locationid) values \r\n                            (@itmid, @qty, @destinationid)";
-                    await command.ExecuteNonQueryAsync();
-                    command.CommandText =
-                        "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
-                    await command.ExecuteNonQueryAsync();
-                }
-            }
-            // The central commit happens before the local delete. If DeleteLocalAsync then fails,
-            // the voucher is saved centrally while its local copy stays in unsaved_siv.
-            await transaction.CommitAsync();
-            await DeleteLocalAsync(siv);
-            foreach (var item in siv.CartItems)
-            {
-                // In-memory quantities are cut only after a successful commit, so a failed remote
-                // save leaves them unchanged.
-                item.Item.CutQuantityOnHand(item.Quantity);
-            }
 
-            return new FensatixResponse(true, "Success");
+                    command.CommandText =
+                        "update inventory_balance_by_location set currentbalance = currentbalance - @qty \r\n                            where inventoryid = @itmid and locationid = @locationid";
+                    await command.ExecuteNonQueryAsync();
+
+                    // The same rule as in UpdateAsync applies: a count of exactly 1 updates the
+                    // existing destination balance, and anything else inserts a new row seeded with
+                    // the quantity.
+                    command.CommandText =
+                        "select count(*) from inventory_balance_by_location where inventoryid = @itmid and locationid = @destinationid";
+                    var balanceCount = await command.ExecuteScalarAsync() as int?;
+                    if (balanceCount == 1)
+                    {
+                        command.CommandText =
+                            "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
+                        await command.ExecuteNonQueryAsync();
+                        command.CommandText =
+                            "update inventory_balance_by_location set currentbalance = currentbalance + @qty \r\n                            where inventoryid = @itmid and locationid = @destinationid";
+                        await command.ExecuteNonQueryAsync();
+                    }
+                    else
+                    {
+                        command.CommandText =
+                            "insert into inventory_balance_by_location (inventoryid, currentbalance, locationid) values \r\n                            (@itmid, @qty, @destinationid)";
+                        await command.ExecuteNonQueryAsync();
+                        command.CommandText =
+                            "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
+                        await command.ExecuteNonQueryAsync();
+                    }
+                }
+                // The central commit happens before the local delete. If DeleteLocalAsync then fails,
+                // the voucher is saved centrally while its local copy stays in unsaved_siv.
+                await transaction.CommitAsync();
+                await DeleteLocalAsync(siv);
+                foreach (var item in siv.CartItems)
+                {
+                    // In-memory quantities are cut only after a successful commit, so a failed remote
+                    // save leaves them unchanged.
+                    item.Item.CutQuantityOnHand(item.Quantity);
+                }
+
+                return new FensatixResponse(true, "Success");
+            }
+            finally
+            {
+                // The reader is disposed even when a statement inside the try throws.
+                await reader.DisposeAsync();
+            }
         }
-        finally
+        catch
         {
-            // The reader is disposed even when a statement inside the try throws.
-            await reader.DisposeAsync();
+            // Any exception, including one from the local delete, becomes a failed response. The
+            // uncommitted transaction is rolled back when the connection is disposed.
+            return new FensatixResponse(false, "Failed to Save!");
         }
     }
 
