@@ -68,6 +68,21 @@ public class DataAccessTests
     }
 
     [Fact]
+    public void ARequisitionReachesTheServerWithItsOtherChargesAndDiscount()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var requisition = new Requisition("Ward Store", session.HostUser.ID, session.Location) { OtherCharges = 5, Discount = 2 };
+        requisition.CartItems.Add(new CartItem(Ui.Stock("Gauze roll", 10, 4, 6), 4));
+        Ui.Assert(session.AddTransactionAsync(requisition).GetAwaiter().GetResult());
+        // The requisition reaches the server from a thread of its own after the local save.
+        Ui.Until(() => requisition.ID != 0 && RequisitionSqlRepository.RetrieveAsync(requisition.ID).GetAwaiter().GetResult() is not null);
+
+        var stored = RequisitionSqlRepository.RetrieveAsync(requisition.ID).GetAwaiter().GetResult()!;
+        Assert.Equal((5m, 2m), (stored.OtherCharges, stored.Discount));
+    }
+
+    [Fact]
     public void AGroupOrShelfHoldingStockCannotBeDeleted()
     {
         TestDatabase.Start();

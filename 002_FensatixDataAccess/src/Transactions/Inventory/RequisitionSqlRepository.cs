@@ -96,7 +96,7 @@ public class RequisitionSqlRepository : Fensatix.DataAccess.Base.ITransactionRep
         command.Transaction = transaction;
         // The deleting user's name and ID are written only to the backup rows.
         command.Parameters.AddWithValue("@id", requisition.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? "");
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The backup copy must be taken before the deletes. Otherwise the select would find no
         // rows to copy.
@@ -342,9 +342,9 @@ public class RequisitionSqlRepository : Fensatix.DataAccess.Base.ITransactionRep
             // The server supplies both the new ID and Created through the output clause, so
             // neither value is needed from the caller.
             command.CommandText = @"insert into requisition (transactiondate, userass, total, sessionID, destinationid,
-                invoicestatus, locationid, note) 
+                invoicestatus, locationid, note, othercharges, discount) 
                 output inserted.id, inserted.created values (@transactiondate, @userass, @total, @sessionID, 
-                @destinationid, @invoicestatus, @locationid, @note)";
+                @destinationid, @invoicestatus, @locationid, @note, @othercharges, @discount)";
             await using var reader = await command.ExecuteReaderAsync();
             while (await reader.ReadAsync())
             {
