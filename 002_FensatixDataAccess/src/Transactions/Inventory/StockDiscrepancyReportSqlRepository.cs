@@ -221,7 +221,7 @@ values (@id, @itmid, @actualstockbalance, @differenceinquantity, @differenceinto
                     {
                         // Only items with a nonzero discrepancy go into the report. An item
                         // counted at 12 with 12 on hand is left out.
-                        if (reader.GetInt32(2) != 0)
+                        if (reader.GetDecimal(2) != 0)
                         {
                             // The item is built from the counted quantity in column 1, not from
                             // the discrepancy.
