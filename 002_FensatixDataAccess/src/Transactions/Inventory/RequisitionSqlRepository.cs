@@ -96,7 +96,7 @@ public class RequisitionSqlRepository : Fensatix.DataAccess.Base.ITransactionRep
         command.Transaction = transaction;
         // The deleting user's name and ID are written only to the backup rows.
         command.Parameters.AddWithValue("@id", requisition.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? "");
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The backup copy must be taken before the deletes. Otherwise the select would find no
         // rows to copy.

@@ -92,7 +92,7 @@ public class SivSqlRepository : ITransactionRepository<SIV>
         command.Parameters.AddWithValue("@locationid", siv.Location.ID);
         command.Parameters.AddWithValue("@destinationid", siv.Destination.ID);
         command.Parameters.AddWithValue("@deletedbyname",
-            System.Threading.Thread.CurrentPrincipal?.Identity?.Name ?? "");
+            System.Threading.Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
 
         // The backup must be taken before any delete, because it selects from the live siv and

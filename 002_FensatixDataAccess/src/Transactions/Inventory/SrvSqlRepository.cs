@@ -97,7 +97,7 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
         command.Transaction = transaction;
         command.Parameters.AddWithValue("@id", srv.ID);
         command.Parameters.AddWithValue("@locationid", srv.Location.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? "");
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The header and its lines are copied into backupschema, together with who deleted them,
         // before anything is removed. All statements share one transaction, so if any of them
