@@ -35,6 +35,8 @@ public class DrugProductTests
         var screen = Show();
 
         Press(Field<Button>(screen, "BTNAddInventory"), "Save Current Product First!");
+        // A refused save leaves nothing half made: the next one saves the product.
+        Press(Field<Button>(screen, "BTNSave"), "Invalid Name!");
         Field<TextBox>(screen, "TBXName").Text = "Augmentin 625mg";
         foreach (var name in new[] { "Amoxicillin", "Clavulanic Acid" })
         {

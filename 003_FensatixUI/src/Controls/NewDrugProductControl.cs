@@ -94,9 +94,10 @@ namespace FensatixUI.Controls
         private async void BTNSave_Click(object sender, EventArgs e)
         {
             if (Product is null){
-                // Whitespace-only barcode is stored as null. After this assignment the controls
-                // are bound to the new object, so a later save takes the update branch.
-                Product= new DrugProduct(TBXName.Text,Fensatix.Core.ActivitySession.CurrentSession.HostUser.ID,CBXGroup.Text,(int)NUDOpeningBalance.Value)
+                // Whitespace-only barcode is stored as null. Only once it is saved does the new
+                // object become Product, binding the controls to it, so a later save takes the
+                // update branch; after a failed save the next one saves a new object again.
+                var product= new DrugProduct(TBXName.Text,Fensatix.Core.ActivitySession.CurrentSession.HostUser.ID,CBXGroup.Text,(int)NUDOpeningBalance.Value)
                 {
                     Barcode= string.IsNullOrWhiteSpace(TBXBarcode.Text)?null:TBXBarcode.Text,
                     OrderLevel=(int)NUDOrderLevel.Value,
@@ -113,9 +114,9 @@ namespace FensatixUI.Controls
                     Manufacturer=ManufacturerTextBox.Text
                 };
             try{
-            var response = await new DrugProductSqlRepository().SaveAsync(Product);
-            if(response.Status) MessageBox.Show("Success!", "Galrirex Says: ");
-            else{ MessageBox.Show(response.Response, "Galrirex Says: ");Product = null;}
+            var response = await new DrugProductSqlRepository().SaveAsync(product);
+            if(response.Status){ Product = product; MessageBox.Show("Success!", "Galrirex Says: ");}
+            else MessageBox.Show(response.Response, "Galrirex Says: ");
             }catch (Exception ex){
                 MessageBox.Show(ex.Message+": Failed", "Galrirex Says: ");
             }
