@@ -6,6 +6,7 @@ namespace FensatixUI.NonUI_Classes
     public static class RecurringTransactionsHelper
     {
         private static System.Windows.Forms.Timer timer;
+        private static DateTime lastTick = DateTime.Now;
 
         /// <summary>
         /// Runs the first time the class is touched, so calling Register is enough to start the
@@ -20,12 +21,15 @@ namespace FensatixUI.NonUI_Classes
         }
 
         /// <summary>
-        /// Polls once a minute and acts only during the 12:00 minute, raising a new sale for every
-        /// active recurring sale.
+        /// Polls once a minute and acts on the first tick at or after 12:00, raising a new sale for
+        /// every active recurring sale. Ticks come a little later than a minute apart, so the
+        /// 12:00 minute itself may get none.
         /// </summary>
         async static void Timer_Tick(object? sender, System.EventArgs? e)
         {
-            if (DateTime.Now.Hour == 12 && DateTime.Now.Minute == 0)
+            DateTime previousTick = lastTick;
+            lastTick = DateTime.Now;
+            if (previousTick < DateTime.Today.AddHours(12) && lastTick >= DateTime.Today.AddHours(12))
             {
                 var recurringTransactions = await RecurringSaleSqlRepository.GetActiveAsync(FensatixSettings.ConnectionString);
 
