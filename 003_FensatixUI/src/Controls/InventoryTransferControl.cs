@@ -44,10 +44,18 @@ public class InventoryTransferControl : CartControl
             // it is added as new.
             if (transfer.ID > 0 && this.TransactionCopy != null)
             {
-                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, "Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
                     return;
                 }
                 // The stored state is the baseline of the next alteration.
@@ -97,10 +105,18 @@ public class InventoryTransferControl : CartControl
 
             if (this.EditMode && this.TransactionCopy != null)
             {
-                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, "Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Galrirex Says:");
                     return;
                 }
             }

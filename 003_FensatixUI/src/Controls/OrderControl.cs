@@ -32,10 +32,18 @@ namespace FensatixUI.Controls
                 // A saved order with a snapshot is altered against that snapshot, not added again.
                 if (order.ID > 0 && TransactionCopy != null)
                 {
-                    var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                    if (!x.Status)
+                    try
                     {
-                        MessageBox.Show(x.Response, "Galrirex Says:");
+                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!x.Status)
+                        {
+                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
                         return;
                     }
                     // The stored state is the baseline of the next alteration.
@@ -82,10 +90,18 @@ namespace FensatixUI.Controls
                 order.Supplier = SupplierView.Supplier;
                 if (EditMode && TransactionCopy != null)
                 {
-                    var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                    if (!x.Status)
+                    try
                     {
-                        MessageBox.Show(x.Response, "Galrirex Says:");
+                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!x.Status)
+                        {
+                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Galrirex Says:");
                         return;
                     }
                 }

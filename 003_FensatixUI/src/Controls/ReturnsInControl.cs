@@ -30,10 +30,18 @@ public class ReturnsInControl : CartControl
             // An ID above zero together with a snapshot means this draft is already stored.
             if (returnIn.ID > 0 && TransactionCopy != null)
             {
-                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy,returnIn);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, @"Galrirex Says:");
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy,returnIn);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, @"Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message);
                     return;
                 }
                 // The stored state is the baseline of the next alteration.
@@ -95,10 +103,17 @@ public class ReturnsInControl : CartControl
                 returnsIn.Customer = CustomerView.Customer;
                 if (EditMode && TransactionCopy != null)
                 {
-                    var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsIn);
-                    if (!result.Status) return;
-                    Reset();
-                    NotifyTransactionSaved();
+                    try
+                    {
+                        var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsIn);
+                        if (!result.Status) return;
+                        Reset();
+                        NotifyTransactionSaved();
+                    }
+                    catch (Exception exception)
+                    {
+                        MessageBox.Show(exception.Message, @"Galrirex Says:");
+                    }
                 }
                 else
                 {

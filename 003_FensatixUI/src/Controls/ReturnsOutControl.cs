@@ -31,11 +31,19 @@ public class ReturnsOutControl : CartControl
 
             if (returnOut.ID > 0 && TransactionCopy != null)
             {
-                var response =
-                    await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnOut);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, @"Galrirex Says:");
+                    var response =
+                        await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnOut);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, @"Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message);
                     return;
                 }
                 // The stored state is the baseline of the next alteration.
@@ -78,15 +86,22 @@ public class ReturnsOutControl : CartControl
             returnsOut.Supplier = SupplierView.Supplier;
             if (EditMode && TransactionCopy != null)
             {
-                var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsOut);
-                if (!result.Status)
+                try
                 {
-                    MessageBox.Show(result.Response, @"Galrirex Says:");
-                    return;
-                }
+                    var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsOut);
+                    if (!result.Status)
+                    {
+                        MessageBox.Show(result.Response, @"Galrirex Says:");
+                        return;
+                    }
 
-                Reset();
-                NotifyTransactionSaved();
+                    Reset();
+                    NotifyTransactionSaved();
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message, @"Galrirex Says:");
+                }
             }
             else
             {

@@ -98,10 +98,18 @@ public class SrvControl : CartControl
         // snapshot instead of being added again.
         if (transaction.ID > 0 && TransactionCopy != null)
         {
-            var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
-            if (!response.Status)
+            try
             {
-                MessageBox.Show(response.Response, "Galrirex Says:");
+                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
+                if (!response.Status)
+                {
+                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
                 return;
             }
             // The stored state is the baseline of the next alteration.
@@ -150,17 +158,24 @@ public class SrvControl : CartControl
         transaction.Source = Cbx.Text;
         if (EditMode && TransactionCopy != null)
         {
-            var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
-            if (response.Status)
+            try
             {
-                Print();
-                Reset();
-                NotifyTransactionSaved();
+                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
+                if (response.Status)
+                {
+                    Print();
+                    Reset();
+                    NotifyTransactionSaved();
+                }
+                else
+                {
+                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    return;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                MessageBox.Show(response.Response, "Galrirex Says:");
-                return;
+                MessageBox.Show(ex.Message, "Galrirex Says:");
             }
         }
         else
