@@ -207,6 +207,7 @@ public class CartScreenTests
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var emzor = NewSupplier("Emzor");
+        var sample = Ui.Stock("Free Sample", 5, 0, 0);
         var screen = Show(new OrderControl(new SupplierView(), null));
 
         Choose(screen.SupplierView.SupplierComboBox, emzor);
@@ -221,6 +222,12 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 20m), (flagyl.ID, 30m) }, order.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(10, StockAt(amoxil));
         Assert.Equal(4, StockAt(flagyl));
+        // An order the store refuses (nothing to pay for) keeps its cart.
+        Pick(screen, sample, 1);
+        int messages = Ui.Messages.Count;
+        Ui.Click(screen.SubmitButton, () => Ui.Messages.Count > messages);
+        Assert.Equal("Total Cannot be 0", Ui.Messages.Last());
+        Assert.Single(screen.Transaction.CartItems);
     }
 
     [Fact]
@@ -242,6 +249,13 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 2m), (flagyl.ID, 1m) }, returns.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(12, StockAt(amoxil));
         Assert.Equal(5, StockAt(flagyl));
+        // A saved draft submitted as paid is stored once.
+        Pick(screen, amoxil, 1);
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        screen.PaidCheckBox.Checked = true;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+        Assert.Equal(2, ReturnsInSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Count);
+        Assert.Equal(13, StockAt(amoxil));
     }
 
     [Fact]

@@ -122,7 +122,7 @@ namespace FensatixUI.Controls
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message, "Galrirex Says:");
-
+                        return;
                     }
 
                 }

@@ -87,7 +87,10 @@ public class ReturnsInControl : CartControl
                 returnsIn.Customer = CustomerView.Customer;
                 try
                 {
-                    var result = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, returnsIn);
+                    // A stored draft is altered against its snapshot, not added a second time.
+                    var result = EditMode && TransactionCopy != null
+                        ? await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsIn)
+                        : await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, returnsIn);
                     // On a false Status the cart is kept as it is and no message is shown.
                     if (!result.Status) return;
                     Reset();
