@@ -58,6 +58,9 @@ public class CartScreenTests
         return supplier;
     }
 
+    private static SmallItemView Tile(CartControl screen, ISaleable item) =>
+        screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == item.ID && x.Item.GetType() == item.GetType());
+
     private static BusinessLocation NewLocation(string name)
     {
         var session = ActivitySession.CurrentSession;
@@ -309,6 +312,16 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 6m), (flagyl.ID, 8m) }, srv.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(16, StockAt(amoxil));
         Assert.Equal(12, StockAt(flagyl));
+        // A line cleared away leaves the stock shown as it was.
+        Pick(screen, amoxil, 2);
+        Ui.Click(screen.ClearButton, () => screen.Transaction.CartItems.Count == 0);
+        Assert.Equal(16, Tile(screen, amoxil).Item.QuantityOnHand);
+        // A voucher submitted unsaved prints as a saved one does.
+        FensatixSettings.Default.SalesPrintOption = "Print 1";
+        int jobs = PrintJobs();
+        Pick(screen, flagyl, 1);
+        Ui.Click(screen.SubmitButton, () => screen.Transaction.CartItems.Count == 0);
+        Assert.Equal(jobs + 1, PrintJobs());
     }
 
     [Fact]

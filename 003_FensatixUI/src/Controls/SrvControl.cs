@@ -88,8 +88,7 @@ public class SrvControl : CartControl
             .FirstOrDefault();
         if (existingItem != null)
             transaction.CartItems.Remove(existingItem);
-        // Removing a view adds the line's quantity back to the item's quantity on hand.
-        ct.CartItem.Item.QuantityOnHand += ct.CartItem.Quantity;
+        // Adding a line left the item's quantity on hand alone, so removing its view does too.
     }
     private async void SaveButton_Click(object? sender, EventArgs e)
     {
@@ -182,9 +181,13 @@ public class SrvControl : CartControl
         {
             try
             {
-                var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction.DeepCopy());
+                SRV srvCopy = transaction.DeepCopy();
+                var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, srvCopy);
                 if (response.Status)
                 {
+                    // Print works from the live voucher, so it takes the stored copy's ID first.
+                    transaction.ID = srvCopy.ID;
+                    Print();
                     Reset();
                     NotifyTransactionSaved();
                 }
