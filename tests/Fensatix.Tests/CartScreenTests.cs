@@ -58,6 +58,14 @@ public class CartScreenTests
         return supplier;
     }
 
+    private static Service NewService(string name)
+    {
+        var session = ActivitySession.CurrentSession;
+        var service = new Service(name, session.HostUser.ID, session.Location, 50, "Visit", "General");
+        Ui.Assert(new ServiceSqlRepository().SaveAsync(service).GetAwaiter().GetResult());
+        return service;
+    }
+
     private static SmallItemView Tile(CartControl screen, ISaleable item) =>
         screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == item.ID && x.Item.GetType() == item.GetType());
 
@@ -211,7 +219,9 @@ public class CartScreenTests
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var emzor = NewSupplier("Emzor");
         var sample = Ui.Stock("Free Sample", 5, 0, 0);
+        var visit = NewService("Delivery");
         var screen = Show(new OrderControl(new SupplierView(), null));
+        var visitTile = Tile(screen, visit);
 
         Choose(screen.SupplierView.SupplierComboBox, emzor);
         Pick(screen, amoxil, 20);
@@ -225,6 +235,9 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 20m), (flagyl.ID, 30m) }, order.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(10, StockAt(amoxil));
         Assert.Equal(4, StockAt(flagyl));
+        // The reload after the submit leaves the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
         // An order the store refuses (nothing to pay for) keeps its cart.
         Pick(screen, sample, 1);
         int messages = Ui.Messages.Count;
@@ -268,7 +281,9 @@ public class CartScreenTests
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var emzor = NewSupplier("Emzor");
+        var visit = NewService("Injection");
         var screen = Show(new ReturnsOutControl(new SupplierView(), null));
+        var visitTile = Tile(screen, visit);
 
         Choose(screen.SupplierView.SupplierComboBox, emzor);
         Pick(screen, amoxil, 2);
@@ -288,6 +303,9 @@ public class CartScreenTests
         Pick(screen, flagyl, 1);
         Assert.Equal("Item is Out of Stock!", Ui.Messages.Last());
         Assert.Empty(screen.Transaction.CartItems);
+        // The reload leaves the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
     }
 
     [Fact]
@@ -334,7 +352,9 @@ public class CartScreenTests
         var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
         // Amoxil is stocked at the ward as well; Flagyl gets its first balance there from the transfer.
         StockAlsoAt(ward, amoxil, 3);
+        var visit = NewService("Dressing");
         var screen = Show(new InventoryTransferControl(new LocationsControl(), null));
+        var visitTile = Tile(screen, visit);
 
         Choose(screen.LocationsControl.fromLocationComboBox, main);
         Choose(screen.LocationsControl.toLocationcomboBox, ward);
@@ -349,6 +369,9 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
         Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
+        // The reloads leave the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
     }
 
     [Fact]

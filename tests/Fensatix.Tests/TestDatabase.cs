@@ -32,6 +32,9 @@ internal static class TestDatabase
         foreach (var cache in new[] { "Galrirex Worxpace", "Galrirex Dranerel", "Example Vendor Workspace" })
             Directory.CreateDirectory(Path.Combine(folder, cache));
         ActivitySession.SetCurrentSession(null);
+        // A services refresh that finds none keeps what it held, so an earlier test's would stay listed.
+        Fensatix.DataAccess.Inventory.ServiceSqlRepository.All.Clear();
+        Fensatix.DataAccess.Inventory.ServiceSqlRepository.AllById.Clear();
         Thread.CurrentPrincipal = null;
 
         var initializer = new SessionInitializer();

@@ -225,7 +225,7 @@ public class InventoryTransferControl : CartControl
 
     /// <summary>
     /// Equal counts refresh existing views, more items add views, and fewer items remove views.
-    /// Views are matched to items by ID.
+    /// Views are matched to items by kind and ID.
     /// </summary>
     protected override Task PopulateViewsAsync()
     {
@@ -233,7 +233,7 @@ public class InventoryTransferControl : CartControl
         {
             foreach (var itemView in this.allItemControls)
             {
-                var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(nextItem);
                 itemView.SetActualQuantity(nextItem.QuantityOnHand);
             }
@@ -251,7 +251,7 @@ public class InventoryTransferControl : CartControl
 
             foreach (var itemView in this.allItemControls)
             {
-                var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(nextItem);
                 itemView.SetActualQuantity(nextItem.QuantityOnHand);
             }
@@ -268,7 +268,8 @@ public class InventoryTransferControl : CartControl
                     {
                         this.DataBindings[0]?.WriteValue();
                     }
-                    this.AddCartItem(ct, Quantity);
+                    // A reload gives the tile a fresh item, so the tile's current item is added.
+                    this.AddCartItem(itemView.Item, Quantity);
                 };
                 itemView.KeyDown += this.RaiseShortcuts;
                 this.allItemControls.Add(itemView);
@@ -287,7 +288,7 @@ public class InventoryTransferControl : CartControl
 
         foreach (var itemView in this.allItemControls)
         {
-            var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+            var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
             itemView.SetItem(nextItem);
             itemView.SetActualQuantity(nextItem.QuantityOnHand);
         }

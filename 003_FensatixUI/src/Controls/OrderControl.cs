@@ -180,13 +180,13 @@ namespace FensatixUI.Controls
         protected override Task PopulateViewsAsync()
         {
 
-            // With equal counts, each view is rebound to the fresh item with the same ID. First
-            // throws if that ID is gone.
+            // With equal counts, each view is rebound to the fresh item of the same kind and ID.
+            // First throws if that item is gone.
             if (allItemControls.Count == Items.Count)
             {
                 foreach (var itemView in allItemControls)
                 {
-                    var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                    var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                     itemView.SetItem(item);
                     itemView.SetActualQuantity(item.QuantityOnHand);
                 }
@@ -199,7 +199,7 @@ namespace FensatixUI.Controls
 
                 foreach (var itemView in allItemControls)
                 {
-                    var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                    var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                     itemView.SetItem(item);
                     itemView.SetActualQuantity(item.QuantityOnHand);
                 }
@@ -232,7 +232,7 @@ namespace FensatixUI.Controls
 
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }

@@ -218,7 +218,7 @@ public class ReturnsOutControl : CartControl
     /// <summary>
     /// Tiles are kept and reused. Equal counts refresh every tile, a larger Items list also gets
     /// tiles for new entries, and a smaller one drops tiles whose item is gone. Each remaining
-    /// tile's ID must still be in Items, or First() throws.
+    /// tile's kind and ID must still be in Items, or First() throws.
     /// </summary>
     protected override Task PopulateViewsAsync()
     {
@@ -227,7 +227,7 @@ public class ReturnsOutControl : CartControl
         {
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }
@@ -241,7 +241,7 @@ public class ReturnsOutControl : CartControl
             var differences = Items.Where(x=> !allItemsWithControls.Contains(x));
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }
@@ -273,7 +273,7 @@ public class ReturnsOutControl : CartControl
         }
         foreach (var itemView in allItemControls)
         {
-            var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+            var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
             itemView.SetItem(item);
             itemView.SetActualQuantity(item.QuantityOnHand);
         }
