@@ -356,6 +356,11 @@ public class CartScreenTests
         var screen = Show(new InventoryTransferControl(new LocationsControl(), null));
         var visitTile = Tile(screen, visit);
 
+        // A reload drops the chosen locations along with the lists' selection.
+        Choose(screen.LocationsControl.fromLocationComboBox, main);
+        Choose(screen.LocationsControl.toLocationcomboBox, ward);
+        screen.ReloadDataAsync().GetAwaiter().GetResult();
+        Assert.Equal((null, null), (screen.LocationsControl.SourceLocation, screen.LocationsControl.DestinationLocation));
         Choose(screen.LocationsControl.fromLocationComboBox, main);
         Choose(screen.LocationsControl.toLocationcomboBox, ward);
         Pick(screen, amoxil, 4);

@@ -69,6 +69,9 @@ public partial class LocationsControl : UserControl
 
         fromLocationComboBox.Items.Clear();
         toLocationcomboBox.Items.Clear();
+        // Clearing drops the selection without raising SelectedIndexChanged, so the locations go too.
+        SourceLocation = null;
+        DestinationLocation = null;
 
         // Only locations that hold inventory are offered, and both lists get the same set.
         fromLocationComboBox.Items.AddRange(BusinessLocationSqlRepository.All.Where(x => x.ContainsInventory).ToArray());
