@@ -59,6 +59,17 @@ public class CartScreenTests
         return supplier;
     }
 
+    private static Service NewService(string name)
+    {
+        var session = ActivitySession.CurrentSession;
+        var service = new Service(name, session.HostUser.ID, session.Location, 50, "Visit", "General");
+        Ui.Assert(new ServiceSqlRepository().SaveAsync(service).GetAwaiter().GetResult());
+        return service;
+    }
+
+    private static SmallItemView Tile(CartControl screen, ISaleable item) =>
+        screen.ItemsFlowLayoutPanel.Controls.Cast<SmallItemView>().Single(x => x.Item.ID == item.ID && x.Item.GetType() == item.GetType());
+
     private static BusinessLocation NewLocation(string name)
     {
         var session = ActivitySession.CurrentSession;
@@ -208,7 +219,10 @@ public class CartScreenTests
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var emzor = NewSupplier("Emzor");
+        var sample = Ui.Stock("Free Sample", 5, 0, 0);
+        var visit = NewService("Delivery");
         var screen = Show(new OrderControl(new SupplierView(), null));
+        var visitTile = Tile(screen, visit);
 
         Choose(screen.SupplierView.SupplierComboBox, emzor);
         Pick(screen, amoxil, 20);
@@ -222,6 +236,15 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 20m), (flagyl.ID, 30m) }, order.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(10, StockAt(amoxil));
         Assert.Equal(4, StockAt(flagyl));
+        // The reload after the submit leaves the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
+        // An order the store refuses (nothing to pay for) keeps its cart.
+        Pick(screen, sample, 1);
+        int messages = Ui.Messages.Count;
+        Ui.Click(screen.SubmitButton, () => Ui.Messages.Count > messages);
+        Assert.Equal("Total Cannot be 0", Ui.Messages.Last());
+        Assert.Single(screen.Transaction.CartItems);
     }
 
     [Fact]
@@ -243,6 +266,13 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 2m), (flagyl.ID, 1m) }, returns.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(12, StockAt(amoxil));
         Assert.Equal(5, StockAt(flagyl));
+        // A saved draft submitted as paid is stored once.
+        Pick(screen, amoxil, 1);
+        Ui.Click(screen.SaveButton, () => screen.EditMode);
+        screen.PaidCheckBox.Checked = true;
+        Ui.Click(screen.SubmitButton, () => !screen.EditMode);
+        Assert.Equal(2, ReturnsInSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Count);
+        Assert.Equal(13, StockAt(amoxil));
     }
 
     [Fact]
@@ -252,7 +282,9 @@ public class CartScreenTests
         var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
         var flagyl = Ui.Stock("Flagyl 400mg", 4, 5, 9);
         var emzor = NewSupplier("Emzor");
+        var visit = NewService("Injection");
         var screen = Show(new ReturnsOutControl(new SupplierView(), null));
+        var visitTile = Tile(screen, visit);
 
         Choose(screen.SupplierView.SupplierComboBox, emzor);
         Pick(screen, amoxil, 2);
@@ -272,6 +304,9 @@ public class CartScreenTests
         Pick(screen, flagyl, 1);
         Assert.Equal("Item is Out of Stock!", Ui.Messages.Last());
         Assert.Empty(screen.Transaction.CartItems);
+        // The reload leaves the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
     }
 
     [Fact]
@@ -304,6 +339,16 @@ public class CartScreenTests
         Assert.Equal(16, StockAt(amoxil));
         Assert.Equal(12, StockAt(flagyl));
         Assert.Equal(3, StockAt(gauze, ActivitySession.CurrentSession.Location));
+        // A line cleared away leaves the stock shown as it was.
+        Pick(screen, amoxil, 2);
+        Ui.Click(screen.ClearButton, () => screen.Transaction.CartItems.Count == 0);
+        Assert.Equal(16, Tile(screen, amoxil).Item.QuantityOnHand);
+        // A voucher submitted unsaved prints as a saved one does.
+        FensatixSettings.Default.SalesPrintOption = "Print 1";
+        int jobs = PrintJobs();
+        Pick(screen, flagyl, 1);
+        Ui.Click(screen.SubmitButton, () => screen.Transaction.CartItems.Count == 0);
+        Assert.Equal(jobs + 1, PrintJobs());
         // Moved to the ward, the receipt's stock leaves the store for the ward.
         var moved = srv.DeepCopy();
         moved.Location = ward;
@@ -321,8 +366,15 @@ public class CartScreenTests
         var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
         // Amoxil is stocked at the ward as well; Flagyl gets its first balance there from the transfer.
         StockAlsoAt(ward, amoxil, 3);
+        var visit = NewService("Dressing");
         var screen = Show(new InventoryTransferControl(new LocationsControl(), null));
+        var visitTile = Tile(screen, visit);
 
+        // A reload drops the chosen locations along with the lists' selection.
+        Choose(screen.LocationsControl.fromLocationComboBox, main);
+        Choose(screen.LocationsControl.toLocationcomboBox, ward);
+        screen.ReloadDataAsync().GetAwaiter().GetResult();
+        Assert.Equal((null, null), (screen.LocationsControl.SourceLocation, screen.LocationsControl.DestinationLocation));
         Choose(screen.LocationsControl.fromLocationComboBox, main);
         Choose(screen.LocationsControl.toLocationcomboBox, ward);
         Pick(screen, amoxil, 4);
@@ -336,6 +388,9 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
         Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
+        // The reloads leave the service's tile on the service, though Amoxil has its ID.
+        Assert.Equal(amoxil.ID, visit.ID);
+        Assert.Same(visit.GetType(), visitTile.Item.GetType());
     }
 
     [Fact]

@@ -44,10 +44,18 @@ public class InventoryTransferControl : CartControl
             // it is added as new.
             if (transfer.ID > 0 && this.TransactionCopy != null)
             {
-                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, "Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
                     return;
                 }
                 // The stored state is the baseline of the next alteration.
@@ -97,10 +105,18 @@ public class InventoryTransferControl : CartControl
 
             if (this.EditMode && this.TransactionCopy != null)
             {
-                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, this.TransactionCopy, transfer);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, "Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Galrirex Says:");
                     return;
                 }
             }
@@ -209,7 +225,7 @@ public class InventoryTransferControl : CartControl
 
     /// <summary>
     /// Equal counts refresh existing views, more items add views, and fewer items remove views.
-    /// Views are matched to items by ID.
+    /// Views are matched to items by kind and ID.
     /// </summary>
     protected override Task PopulateViewsAsync()
     {
@@ -217,7 +233,7 @@ public class InventoryTransferControl : CartControl
         {
             foreach (var itemView in this.allItemControls)
             {
-                var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(nextItem);
                 itemView.SetActualQuantity(nextItem.QuantityOnHand);
             }
@@ -235,7 +251,7 @@ public class InventoryTransferControl : CartControl
 
             foreach (var itemView in this.allItemControls)
             {
-                var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(nextItem);
                 itemView.SetActualQuantity(nextItem.QuantityOnHand);
             }
@@ -252,7 +268,8 @@ public class InventoryTransferControl : CartControl
                     {
                         this.DataBindings[0]?.WriteValue();
                     }
-                    this.AddCartItem(ct, Quantity);
+                    // A reload gives the tile a fresh item, so the tile's current item is added.
+                    this.AddCartItem(itemView.Item, Quantity);
                 };
                 itemView.KeyDown += this.RaiseShortcuts;
                 this.allItemControls.Add(itemView);
@@ -271,7 +288,7 @@ public class InventoryTransferControl : CartControl
 
         foreach (var itemView in this.allItemControls)
         {
-            var nextItem = this.CartControl.Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+            var nextItem = this.CartControl.Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
             itemView.SetItem(nextItem);
             itemView.SetActualQuantity(nextItem.QuantityOnHand);
         }

@@ -32,10 +32,18 @@ namespace FensatixUI.Controls
                 // A saved order with a snapshot is altered against that snapshot, not added again.
                 if (order.ID > 0 && TransactionCopy != null)
                 {
-                    var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                    if (!x.Status)
+                    try
                     {
-                        MessageBox.Show(x.Response, "Galrirex Says:");
+                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!x.Status)
+                        {
+                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
                         return;
                     }
                     // The stored state is the baseline of the next alteration.
@@ -82,10 +90,18 @@ namespace FensatixUI.Controls
                 order.Supplier = SupplierView.Supplier;
                 if (EditMode && TransactionCopy != null)
                 {
-                    var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                    if (!x.Status)
+                    try
                     {
-                        MessageBox.Show(x.Response, "Galrirex Says:");
+                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!x.Status)
+                        {
+                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Galrirex Says:");
                         return;
                     }
                 }
@@ -106,7 +122,7 @@ namespace FensatixUI.Controls
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message, "Galrirex Says:");
-
+                        return;
                     }
 
                 }
@@ -164,13 +180,13 @@ namespace FensatixUI.Controls
         protected override Task PopulateViewsAsync()
         {
 
-            // With equal counts, each view is rebound to the fresh item with the same ID. First
-            // throws if that ID is gone.
+            // With equal counts, each view is rebound to the fresh item of the same kind and ID.
+            // First throws if that item is gone.
             if (allItemControls.Count == Items.Count)
             {
                 foreach (var itemView in allItemControls)
                 {
-                    var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                    var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                     itemView.SetItem(item);
                     itemView.SetActualQuantity(item.QuantityOnHand);
                 }
@@ -183,7 +199,7 @@ namespace FensatixUI.Controls
 
                 foreach (var itemView in allItemControls)
                 {
-                    var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                    var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                     itemView.SetItem(item);
                     itemView.SetActualQuantity(item.QuantityOnHand);
                 }
@@ -216,7 +232,7 @@ namespace FensatixUI.Controls
 
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }

@@ -31,11 +31,19 @@ public class ReturnsOutControl : CartControl
 
             if (returnOut.ID > 0 && TransactionCopy != null)
             {
-                var response =
-                    await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnOut);
-                if (!response.Status)
+                try
                 {
-                    MessageBox.Show(response.Response, @"Galrirex Says:");
+                    var response =
+                        await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnOut);
+                    if (!response.Status)
+                    {
+                        MessageBox.Show(response.Response, @"Galrirex Says:");
+                        return;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message);
                     return;
                 }
                 // The stored state is the baseline of the next alteration.
@@ -78,15 +86,22 @@ public class ReturnsOutControl : CartControl
             returnsOut.Supplier = SupplierView.Supplier;
             if (EditMode && TransactionCopy != null)
             {
-                var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsOut);
-                if (!result.Status)
+                try
                 {
-                    MessageBox.Show(result.Response, @"Galrirex Says:");
-                    return;
-                }
+                    var result = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, returnsOut);
+                    if (!result.Status)
+                    {
+                        MessageBox.Show(result.Response, @"Galrirex Says:");
+                        return;
+                    }
 
-                Reset();
-                NotifyTransactionSaved();
+                    Reset();
+                    NotifyTransactionSaved();
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message, @"Galrirex Says:");
+                }
             }
             else
             {
@@ -203,7 +218,7 @@ public class ReturnsOutControl : CartControl
     /// <summary>
     /// Tiles are kept and reused. Equal counts refresh every tile, a larger Items list also gets
     /// tiles for new entries, and a smaller one drops tiles whose item is gone. Each remaining
-    /// tile's ID must still be in Items, or First() throws.
+    /// tile's kind and ID must still be in Items, or First() throws.
     /// </summary>
     protected override Task PopulateViewsAsync()
     {
@@ -212,7 +227,7 @@ public class ReturnsOutControl : CartControl
         {
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }
@@ -226,7 +241,7 @@ public class ReturnsOutControl : CartControl
             var differences = Items.Where(x=> !allItemsWithControls.Contains(x));
             foreach (var itemView in allItemControls)
             {
-                var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+                var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
                 itemView.SetItem(item);
                 itemView.SetActualQuantity(item.QuantityOnHand);
             }
@@ -258,7 +273,7 @@ public class ReturnsOutControl : CartControl
         }
         foreach (var itemView in allItemControls)
         {
-            var item = Items.Where(x => x.ID.Equals(itemView.Item.ID)).First();
+            var item = Items.Where(x => x.GetType() == itemView.Item.GetType() && x.ID.Equals(itemView.Item.ID)).First();
             itemView.SetItem(item);
             itemView.SetActualQuantity(item.QuantityOnHand);
         }

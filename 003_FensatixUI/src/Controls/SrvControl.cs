@@ -88,8 +88,7 @@ public class SrvControl : CartControl
             .FirstOrDefault();
         if (existingItem != null)
             transaction.CartItems.Remove(existingItem);
-        // Removing a view adds the line's quantity back to the item's quantity on hand.
-        ct.CartItem.Item.QuantityOnHand += ct.CartItem.Quantity;
+        // Adding a line left the item's quantity on hand alone, so removing its view does too.
     }
     private async void SaveButton_Click(object? sender, EventArgs e)
     {
@@ -98,10 +97,18 @@ public class SrvControl : CartControl
         // snapshot instead of being added again.
         if (transaction.ID > 0 && TransactionCopy != null)
         {
-            var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
-            if (!response.Status)
+            try
             {
-                MessageBox.Show(response.Response, "Galrirex Says:");
+                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
+                if (!response.Status)
+                {
+                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
                 return;
             }
             // The stored state is the baseline of the next alteration.
@@ -150,26 +157,37 @@ public class SrvControl : CartControl
         transaction.Source = Cbx.Text;
         if (EditMode && TransactionCopy != null)
         {
-            var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
-            if (response.Status)
+            try
             {
-                Print();
-                Reset();
-                NotifyTransactionSaved();
+                var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, transaction);
+                if (response.Status)
+                {
+                    Print();
+                    Reset();
+                    NotifyTransactionSaved();
+                }
+                else
+                {
+                    MessageBox.Show(response.Response, "Galrirex Says:");
+                    return;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                MessageBox.Show(response.Response, "Galrirex Says:");
-                return;
+                MessageBox.Show(ex.Message, "Galrirex Says:");
             }
         }
         else
         {
             try
             {
-                var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction.DeepCopy());
+                SRV srvCopy = transaction.DeepCopy();
+                var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, srvCopy);
                 if (response.Status)
                 {
+                    // Print works from the live voucher, so it takes the stored copy's ID first.
+                    transaction.ID = srvCopy.ID;
+                    Print();
                     Reset();
                     NotifyTransactionSaved();
                 }
