@@ -39,7 +39,7 @@ namespace Fensatix.Core
         {
             get => AmountCharged - amountPaid;
         }
-        public decimal AmountCharged => TotalAmount - discount;
+        public decimal AmountCharged => TotalAmount;
 
         public override string TransactionStatus => Status.ToString();
         public string ExternalReference { get => externalReference; set => SetProperty(value, ref externalReference, "ExternalReference"); }

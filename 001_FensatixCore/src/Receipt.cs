@@ -16,8 +16,8 @@ namespace Fensatix.Core
         public IClient Customer { get => _customer; set => SetProperty(value, ref _customer, "Customer"); }
         public ISale AssociatedSale { get => _associatedsale; set => SetProperty(value, ref _associatedsale, "AssociatedSale"); }
         /// <summary>
-        /// Every change credits the full new value to the sale's AmountPaid. The sale turns Paid
-        /// only when its balance is exactly zero.
+        /// Every change credits the difference from the old value to the sale's AmountPaid. The
+        /// sale turns Paid only when its balance is exactly zero.
         /// </summary>
         public override decimal TotalAmount
         {
@@ -26,10 +26,11 @@ namespace Fensatix.Core
             {
                 if (_total != value)
                 {
+                    decimal difference = value - _total;
                     _total = value;
                     if (AssociatedSale != null)
                     {
-                        AssociatedSale.AmountPaid += value;
+                        AssociatedSale.AmountPaid += difference;
                         if (AssociatedSale.Balance == 0)
                         {
                             AssociatedSale.Status = InvoiceStatus.Paid;

@@ -22,11 +22,12 @@ namespace Fensatix.Core
             {
                 if(_total!=value)
                 {
+                    decimal difference = value - _total;
                     _total = value;
 
                     if(this.Purchase!=null)
                     {
-                        this.Purchase.AmountPaid += value;
+                        this.Purchase.AmountPaid += difference;
                         if(this.Purchase.Balance== decimal.Zero)
                         {
                             this.Purchase.Status = InvoiceStatus.Paid;

@@ -40,6 +40,25 @@ public class CoreRulesTests
     }
 
     [Fact]
+    public void PaymentsCreditTheChangeOfTheirAmountToTheInvoice()
+    {
+        ActivitySession.SetCurrentSession(new ActivitySession(null, null) { ID = 7 });
+        var sale = new Sale(new Client("Ama", 1), 1, null);
+        sale.CartItems.Add(new CartItem(Stock(20, 12, 10), 3));
+        var purchase = new Purchase(new Supplier("Emzor", 1), 1, null);
+        purchase.CartItems.Add(new CartItem(Stock(20, 12, 10), 5));
+        purchase.Discount = 5;
+
+        var receipt = new Receipt(1, sale.Customer, null, null, sale, 30);
+        var payment = new SupplierPayment(1, purchase.Supplier, null, null, purchase, 20);
+        receipt.TotalAmount = 60;
+        payment.TotalAmount = 55;
+
+        Assert.Equal((60m, InvoiceStatus.Paid), (sale.AmountPaid, sale.Status));
+        Assert.Equal((55m, 0m, InvoiceStatus.Paid), (purchase.AmountPaid, purchase.Balance, purchase.Status));
+    }
+
+    [Fact]
     public void StockRisesAndFallsButAServiceKeepsItsQuantity()
     {
         var stock = Stock(20, 12, 10);
