@@ -93,6 +93,8 @@ namespace Fensatix.Core
         public InventoryTransfer DeepCopy()
         {
             var other = (InventoryTransfer)MemberwiseClone();
+            other.PropertyChanged -= InventoryTransfer_PropertyChanged;
+            other.PropertyChanged += other.InventoryTransfer_PropertyChanged;
             // Rebuilds each line from item, quantity and discount, and assigning through the
             // property subscribes the copy's own handlers.
             other.CartItems = new ObservableCollection<ICartItem>(CartItems.Select(x => new CartItem(x.Item, x.Quantity,

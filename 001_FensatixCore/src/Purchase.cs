@@ -77,6 +77,8 @@ namespace Fensatix.Core
         public Purchase DeepCopy()
         {
             var other = (Purchase)this.MemberwiseClone();
+            other.PropertyChanged -= Purchase_PropertyChanged;
+            other.PropertyChanged += other.Purchase_PropertyChanged;
             other.Supplier = this.Supplier.ShallowCopy();
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice, UnitCost = x.UnitCost }).ToList());
             return other;

@@ -91,6 +91,8 @@ namespace Fensatix.Core
         public PurchaseOrder DeepCopy()
         {
             var other = (PurchaseOrder)this.MemberwiseClone();
+            other.PropertyChanged -= PurchaseOrder_PropertyChanged;
+            other.PropertyChanged += other.PurchaseOrder_PropertyChanged;
             other.Supplier = this.Supplier.ShallowCopy();
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice, UnitCost = x.UnitCost }).ToList());
             return other;

@@ -60,6 +60,8 @@ namespace Fensatix.Core
         public Requisition DeepCopy()
         {
             var other = (Requisition)this.MemberwiseClone();
+            other.PropertyChanged -= SIV_PropertyChanged;
+            other.PropertyChanged += other.SIV_PropertyChanged;
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice }).ToList());
             return other;
         }

@@ -62,6 +62,8 @@ namespace Fensatix.Core
         public ReturnsIn DeepCopy()
         {
             var other = (ReturnsIn)this.MemberwiseClone();
+            other.PropertyChanged -= ReturnsIn_PropertyChanged;
+            other.PropertyChanged += other.ReturnsIn_PropertyChanged;
             other.Customer = this.Customer.ShallowCopy();
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount)).ToList());
             return other;

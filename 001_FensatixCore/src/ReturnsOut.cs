@@ -95,6 +95,8 @@ namespace Fensatix.Core
         public ReturnsOut DeepCopy()
         {
             var other = (ReturnsOut)this.MemberwiseClone();
+            other.PropertyChanged -= ReturnsOut_PropertyChanged;
+            other.PropertyChanged += other.ReturnsOut_PropertyChanged;
             other.Supplier = this.Supplier.ShallowCopy();
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount)).ToList());
             return other;

@@ -66,6 +66,8 @@ public class SIV : InventoryTransaction
         // The cart is rebuilt so the copy's lines are separate objects; the destination is still
         // shared.
         SIV copy = (SIV)MemberwiseClone();
+        copy.PropertyChanged -= SIV_PropertyChanged;
+        copy.PropertyChanged += copy.SIV_PropertyChanged;
         copy.CartItems = new(
             CartItems
                 .Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice })

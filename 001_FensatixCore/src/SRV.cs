@@ -57,6 +57,8 @@ public class SRV : InventoryTransaction
     public SRV DeepCopy()
     {
         SRV copy = (SRV)MemberwiseClone();
+        copy.PropertyChanged -= SRV_PropertyChanged;
+        copy.PropertyChanged += copy.SRV_PropertyChanged;
         copy.CartItems = new(
             CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount)
             {

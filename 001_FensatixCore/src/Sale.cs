@@ -58,9 +58,11 @@ public class Sale : InventoryTransaction, IPayableTransaction, ISale
 
     public ISale DeepCopy()
     {
-        // MemberwiseClone shares the cart collection and customer with the original, so both are
-        // replaced below to keep edits to the copy off the original.
+        // MemberwiseClone shares the cart collection, customer and property handler with the
+        // original, so all three are replaced below to keep edits to the copy off the original.
         Sale copy = (Sale)MemberwiseClone();
+        copy.PropertyChanged -= Sale_PropertyChanged;
+        copy.PropertyChanged += copy.Sale_PropertyChanged;
         copy.Customer = Customer.ShallowCopy();
         // Each line is rebuilt with the stored unit price, so a price already reduced by the
         // insurer stays as it is.

@@ -40,6 +40,27 @@ public class CoreRulesTests
     }
 
     [Fact]
+    public void ADeepCopyTotalsItsOwnCharges()
+    {
+        ActivitySession.SetCurrentSession(new ActivitySession(null, null) { ID = 7 });
+        var supplier = new Supplier("Emzor", 1);
+        var client = new Client("Ama", 1);
+        InventoryTransaction[] originals = [new Sale(client, 1, null), new ReturnsOut(supplier, 1, null),
+            new Purchase(supplier, 1, null), new PurchaseOrder(supplier, 1, null), new ReturnsIn(client, 1, null),
+            new Requisition("Ward", 1, null), new SRV("Emzor", 1, null), new SIV(null, 1, null),
+            new InventoryTransfer(null, null, 1, null)];
+
+        foreach (var original in originals)
+        {
+            original.CartItems.Add(new CartItem(Stock(20, 20, 10), 3));
+            var copy = (InventoryTransaction)original.GetType().GetMethod("DeepCopy")!.Invoke(original, null);
+            copy.Discount = 10;
+
+            Assert.Equal((original.TypeName, 60m, 50m), (copy.TypeName, original.TotalAmount, copy.TotalAmount));
+        }
+    }
+
+    [Fact]
     public void PaymentsCreditTheChangeOfTheirAmountToTheInvoice()
     {
         ActivitySession.SetCurrentSession(new ActivitySession(null, null) { ID = 7 });
