@@ -1,4 +1,5 @@
 using Fensatix.Core;
+using Fensatix.Core.StockTaking;
 using Xunit;
 
 namespace Fensatix.Tests;
@@ -77,6 +78,21 @@ public class CoreRulesTests
 
         Assert.Equal((60m, InvoiceStatus.Paid), (sale.AmountPaid, sale.Status));
         Assert.Equal((55m, 0m, InvoiceStatus.Paid), (purchase.AmountPaid, purchase.Balance, purchase.Status));
+    }
+
+    [Fact]
+    public void AStockTakeAnnouncesItsTotalsForANewListOfLines()
+    {
+        ActivitySession.SetCurrentSession(new ActivitySession(null, null) { ID = 7 });
+        var document = new StockTakeDocument { Items = new() };
+        var line = new StockItem(Stock(20, 12, 10), 2, null);
+        var heard = new List<string>();
+        document.PropertyChanged += (_, e) => heard.Add(e.PropertyName);
+
+        document.Items.Add(line);
+        line.Quantity = 3;
+
+        Assert.Equal(["TotalValueAtCost", "TotalValueAtSale", "TotalValueAtCost", "TotalValueAtSale"], heard);
     }
 
     [Fact]

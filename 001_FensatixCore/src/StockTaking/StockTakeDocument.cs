@@ -75,6 +75,9 @@ namespace Fensatix.Core.StockTaking
             set
             {
                 items = value;
+                foreach (var item in items)
+                    item.PropertyChanged += St_PropertyChanged;
+                items.CollectionChanged += Items_CollectionChanged;
             }
         }
 
@@ -137,7 +140,7 @@ namespace Fensatix.Core.StockTaking
         /// <summary>
         /// Every added item must be a StockItem, because the foreach cast throws on any other
         /// IStockItem type. Any collection change, or any change to a hooked item, raises
-        /// PropertyChanged on the document.
+        /// PropertyChanged on the document for both totals.
         /// </summary>
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -151,12 +154,14 @@ namespace Fensatix.Core.StockTaking
                     }
                 }
             }
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(nameof(TotalValueAtCost));
+            NotifyPropertyChanged(nameof(TotalValueAtSale));
         }
 
         private void St_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(nameof(TotalValueAtCost));
+            NotifyPropertyChanged(nameof(TotalValueAtSale));
         }
     }
 }
