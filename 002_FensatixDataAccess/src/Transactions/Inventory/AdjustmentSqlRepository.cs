@@ -28,7 +28,7 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
 
         command.Parameters.AddWithValue("@id", adjustment.ID);
         command.Parameters.AddWithValue("@locationid", ((IBusinessObject)adjustment.Location!).ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ((IBusinessObject)ActivitySession.CurrentSession.HostUser!).ID);
 
         // The header and its lines are copied into the backup tables before anything is deleted,

@@ -21,7 +21,7 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
         var transaction = newcon.BeginTransaction();
         command.Transaction = transaction;
         command.Parameters.AddWithValue("@id", transfer.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The backup copy has to run before any delete, because it selects from the live rows. It
         // stamps the current principal's name and the host user's ID on the copy.

@@ -77,7 +77,7 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
         command.Transaction = transaction;
         // The same @id, @deletedbyname and @deletedbyid parameters serve all four statements.
         command.Parameters.AddWithValue("@id", purchaseOrder.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         command.CommandText = @"INSERT INTO backupschema.purchaseorder (id, total, transactiondate, duedate, created, userass, 
                 sessionID, locationID, supplierid, orderstatus, deletedbyname, deletedbyid) select id, total, transactiondate, duedate, created, 

@@ -19,7 +19,7 @@ public class PurchaseSqlRepository : ITransactionRepository<Purchase>
         command.Parameters.AddWithValue("@id", purchase.ID);
         command.Parameters.AddWithValue("@locationid", purchase.Location.ID);
 
-        command.Parameters.AddWithValue("@deletedbyname", System.Threading.Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", System.Threading.Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
 
         // The header row is copied into the backup schema before any row is deleted, so the copy

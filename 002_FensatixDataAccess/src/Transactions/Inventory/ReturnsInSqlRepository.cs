@@ -99,7 +99,7 @@ public class ReturnsInSqlRepository : ITransactionRepository<ReturnsIn>
 
         command.Parameters.AddWithValue("@id", returnsIn.ID);
         command.Parameters.AddWithValue("@locationid", returnsIn.Location.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         command.CommandText = @"INSERT INTO backupschema.returnsin (id, created, userass, sessionID, locationid, transactiondate, note, discount, 
                 othercharges, total, amountpaid, salesid, custid, refundstatus, deletedbyname, deletedbyid) select id, created, userass, 

@@ -97,7 +97,7 @@ public class ReturnsOutSqlRepository : ITransactionRepository<ReturnsOut>
 
         command.Parameters.AddWithValue("@id", returnsOut.ID);
         command.Parameters.AddWithValue("@locationid", returnsOut.Location.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         command.CommandText = @"INSERT INTO backupschema.returnsout (id, created, userass, sessionID, locationid, transactiondate, note, 
                 total, purchaseid, suppid, refundstatus, deletedbyname, deletedbyid) select id, created, userass, sessionID, locationid, 

@@ -147,7 +147,7 @@ public class SaleSqlRepository : ITransactionRepository<Sale>
 
         command.Parameters.AddWithValue("@id", sale.ID);
         command.Parameters.AddWithValue("@locationid", sale.Location.ID);
-        command.Parameters.AddWithValue("@deletedbyname", System.Threading.Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", System.Threading.Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
 
         command.CommandText = @"INSERT INTO backupschema.sales (id, transactiondate, created, userass, total, sessionID, custid, 
