@@ -315,12 +315,15 @@ public class CartScreenTests
         Pick(screen, flagyl, 1);
         Ui.Click(screen.SaveButton, () => screen.EditMode);
         var transferID = screen.Transaction.ID;
+        // The save leaves the 6 Amoxil the pick left, so 5 more can still go; the submit alters the
+        // saved transfer.
+        Pick(screen, amoxil, 5);
         Ui.Click(screen.SubmitButton, () => !screen.EditMode);
 
         var transfer = InventoryTransferSqlRepository.RetrieveAsync(transferID).GetAwaiter().GetResult()!;
         Assert.Equal((main.ID, ward.ID), (transfer.FromLocation.ID, transfer.ToLocation.ID));
-        Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
-        Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
+        Assert.Equal(new[] { (amoxil.ID, 9m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal((1, 12), (StockAt(amoxil), StockAt(amoxil, ward)));
         Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
     }
 

@@ -1,5 +1,6 @@
 using Fensatix.Core;
 using Fensatix.DataAccess;
+using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Inventory;
 using Fensatix.DataAccess.Transactions;
 using Fensatix.DataAccess.Transactions.Inventory;
@@ -171,6 +172,32 @@ public class RegisterTests
         Assert.Equal(sale.ID, deleted.ID);
         Assert.Equal(3, Assert.Single(deleted.CartItems).Quantity);
         Assert.Equal(10, StockAt(amoxil));
+    }
+
+    /// <summary>
+    /// The stock goes back from the destination to the source, in the database and in the cached
+    /// items of the two locations.
+    /// </summary>
+    [Fact]
+    public void DeleteMovesATransfersStockBack()
+    {
+        TestDatabase.Start();
+        var amoxil = Ui.Stock("Amoxil 500mg", 10, 12, 20);
+        var session = ActivitySession.CurrentSession;
+        var main = session.Location;
+        var ward = BusinessLocationSqlRepository.All.Single(x => x.Name == "Ward Store");
+        var transfer = new InventoryTransfer(main, ward, session.HostUser.ID, main);
+        transfer.CartItems.Add(new CartItem(amoxil, 4));
+        Ui.Assert(session.AddTransactionAsync(transfer).GetAwaiter().GetResult());
+        // Read back as the transfer screen does after a submit: Amoxil at both locations.
+        InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
+        decimal Cached(IBusinessLocation location) => InventorySqlRepository.All.Single(x => x.ID == amoxil.ID && x.Location.ID == location.ID).QuantityOnHand;
+
+        Delete(Show(typeof(InventoryTransfer)), transfer.ID);
+
+        Assert.Equal((10, 0), (Cached(main), Cached(ward)));
+        InventorySqlRepository.RefreshRemoteAsync().GetAwaiter().GetResult();
+        Assert.Equal((10, 0), (Cached(main), Cached(ward)));
     }
 
     [Fact]

@@ -23,6 +23,8 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
         command.Parameters.AddWithValue("@id", transfer.ID);
         command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
+        command.Parameters.AddWithValue("@fromlocation", transfer.FromLocation.ID);
+        command.Parameters.AddWithValue("@tolocation", transfer.ToLocation.ID);
         // The backup copy has to run before any delete, because it selects from the live rows. It
         // stamps the current principal's name and the host user's ID on the copy.
         command.CommandText = """
@@ -47,15 +49,22 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
             qtyParameter.Value = ct.Quantity;
             command.CommandText = "delete from inventorytransferline where txid = @id and itmid = @itmid";
             await command.ExecuteNonQueryAsync();
-            // Gives each deleted quantity back to activeinventory. For example, an item with 20 on
-            // hand and a line of 5 ends at 25.
+            // Moves each deleted quantity back from the destination's balance to the source's,
+            // undoing the save. For example, balances of 7 and 7 after a line of 3 end at 10 and 4.
             command.CommandText =
-                "update activeinventory set quantity_on_hand = quantity_on_hand + @qty, usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
+                "update activeinventory set usagecount = usagecount + 1, lastused = getdate() where id = @itmid";
             await command.ExecuteNonQueryAsync();
-            ct.Item.RaiseQuantityOnHand(ct.Quantity);
-            // Mirrors the database increase on the item object and on the cached entry for the
-            // same ID.
-            InventorySqlRepository.AllById[ct.Item.ID].QuantityOnHand += ct.Quantity;
+            command.CommandText =
+                "update inventory_balance_by_location set currentbalance = currentbalance + @qty where inventoryid = @itmid and locationid = @fromlocation";
+            await command.ExecuteNonQueryAsync();
+            command.CommandText =
+                "update inventory_balance_by_location set currentbalance = currentbalance - @qty where inventoryid = @itmid and locationid = @tolocation";
+            await command.ExecuteNonQueryAsync();
+            // Mirrors both balance changes on the cached items at the two locations.
+            foreach (var cached in InventorySqlRepository.All.Where(x => x.ID == ct.Item.ID && x.Location.ID == transfer.FromLocation.ID))
+                cached.RaiseQuantityOnHand(ct.Quantity);
+            foreach (var cached in InventorySqlRepository.All.Where(x => x.ID == ct.Item.ID && x.Location.ID == transfer.ToLocation.ID))
+                cached.CutQuantityOnHand(ct.Quantity);
         }
         // The header goes last, after its lines are gone.
         command.CommandText = "delete from inventorytransfer where id = @id";
@@ -194,7 +203,6 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
                             where inventoryid = @itmid and locationid = @fromlocation
                 """;
             await command.ExecuteNonQueryAsync();
-            ct.Item.CutQuantityOnHand(ct.Quantity);
             command.CommandText = """
                 select count(*) from inventory_balance_by_location where inventoryid = @itmid and locationid = @tolocation
                 """;
@@ -233,7 +241,8 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
 
     /// <summary>
     /// Only from/to location, date and total are rewritten on the header. All lines are deleted and
-    /// reinserted from currentTransfer.
+    /// reinserted from currentTransfer; originalTransfer's moves between its locations are undone
+    /// first and currentTransfer's are then made between its own.
     /// </summary>
     public async Task<FensatixResponse> UpdateAsync(InventoryTransfer originalTransfer, InventoryTransfer currentTransfer)
     {
@@ -258,6 +267,25 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
         command.CommandText =
             "delete from inventorytransferline where txid=@id";
         await command.ExecuteNonQueryAsync();
+        command.Parameters.AddWithValue("@original_fromlocation", originalTransfer.FromLocation.ID);
+        command.Parameters.AddWithValue("@original_tolocation", originalTransfer.ToLocation.ID);
+        var originalItemParameter = command.Parameters.Add("@original_itmid", SqlDbType.Int);
+        var originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Decimal);
+        foreach (CartItem ct in originalTransfer.CartItems)
+        {
+            originalItemParameter.Value = ct.Item.ID;
+            originalQtyParameter.Value = ct.Quantity;
+            command.CommandText = """
+                update inventory_balance_by_location set currentbalance = currentbalance + @original_qty 
+                            where inventoryid = @original_itmid and locationid = @original_fromlocation
+                """;
+            await command.ExecuteNonQueryAsync();
+            command.CommandText = """
+                update inventory_balance_by_location set currentbalance = currentbalance - @original_qty 
+                            where inventoryid = @original_itmid and locationid = @original_tolocation
+                """;
+            await command.ExecuteNonQueryAsync();
+        }
         var itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
         var qtyParameter = command.Parameters.Add("@qty", SqlDbType.Decimal);
         var priceParameter = command.Parameters.Add("@unitprice", SqlDbType.Decimal);
@@ -278,6 +306,24 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
                             (@id, @itmid, @qty, @unitcost, @discounttype, @discountvalue, @unitprice)
                 """;
             await command.ExecuteNonQueryAsync();
+            command.CommandText = """
+                update inventory_balance_by_location set currentbalance = currentbalance - @qty 
+                            where inventoryid = @itmid and locationid = @fromlocation
+                """;
+            await command.ExecuteNonQueryAsync();
+            // As in SaveAsync, a destination with no balance row for the item gets one.
+            command.CommandText = """
+                update inventory_balance_by_location set currentbalance = currentbalance + @qty 
+                            where inventoryid = @itmid and locationid = @tolocation
+                """;
+            if (await command.ExecuteNonQueryAsync() == 0)
+            {
+                command.CommandText = """
+                    insert into inventory_balance_by_location (inventoryid, currentbalance, locationid) values 
+                                (@itmid, @qty, @tolocation)
+                    """;
+                await command.ExecuteNonQueryAsync();
+            }
         }
         transaction.Commit();
         return new FensatixResponse(true, "Success");
