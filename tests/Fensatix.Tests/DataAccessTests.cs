@@ -39,6 +39,38 @@ public class DataAccessTests
         Assert.Equal(2 * 4 + 3 * 7, SupplierSqlRepository.Default.CurrentBalance);
     }
 
+    /// <summary>
+    /// A write-off's save adds each line's quantity to the balance at its location and takes its
+    /// total off the expense account; an alteration and a deletion undo exactly that.
+    /// </summary>
+    [Fact]
+    public void AlteringOrDeletingAWriteOffUndoesWhatItsSaveDid()
+    {
+        TestDatabase.Start();
+        var gauze = Ui.Stock("Gauze roll", 10, 4, 6);
+        var saline = Ui.Stock("Saline 500ml", 10, 7, 10);
+        var session = ActivitySession.CurrentSession;
+        var expense = ExpenseSqlRepository.Default;
+        decimal ExpenseBalance() => Convert.ToDecimal(TestDatabase.Sql("select currentbalance from expenseitems where id = @id", ("@id", expense.ID)));
+        var original = new Adjustment(expense, session.HostUser.ID, session.Location);
+        original.CartItems.Add(new CartItem(gauze, 5));
+        Ui.Assert(session.AddTransactionAsync(original).GetAwaiter().GetResult());
+
+        var altered = new Adjustment(expense, session.HostUser.ID, session.Location) { ID = original.ID };
+        altered.CartItems.Add(new CartItem(gauze, 2));
+        altered.CartItems.Add(new CartItem(saline, 3));
+        Ui.Assert(session.AlterTransactionAsync(original, altered).GetAwaiter().GetResult());
+
+        Assert.Equal((12, 13), (Stock(gauze), Stock(saline)));
+        Assert.Equal(-(2 * 4 + 3 * 7), ExpenseBalance());
+        ExpenseSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
+        // Loaded as the register loads it, with the cached items on its lines.
+        Ui.Assert(session.RemoveTransactionAsync(AdjustmentSqlRepository.RetrieveAsync(original.ID).GetAwaiter().GetResult()!).GetAwaiter().GetResult());
+        // The cached items and expense account follow the database without a reload.
+        Assert.Equal((10, 10, 0), (InventorySqlRepository.AllById[gauze.ID].QuantityOnHand, InventorySqlRepository.AllById[saline.ID].QuantityOnHand, ExpenseSqlRepository.AllById[expense.ID].CurrentBalance));
+        Assert.Equal((10, 10, 0), (Stock(gauze), Stock(saline), ExpenseBalance()));
+    }
+
     [Fact]
     public void AGroupOrShelfHoldingStockCannotBeDeleted()
     {

@@ -78,22 +78,20 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
 
             await command.ExecuteNonQueryAsync();
 
-            // The item object and the cached copy in InventorySqlRepository.AllById change here,
-            // before the transaction commits. A later rollback restores only the database, not
-            // these values.
-            ct.Item.RaiseQuantityOnHand(ct.Quantity);
-
-            InventorySqlRepository.AllById[ct.Item.ID].QuantityOnHand += ct.Quantity;
+            // The cached item in InventorySqlRepository.AllById follows the balance here, before
+            // the transaction commits. A later rollback restores only the database, not this value.
+            InventorySqlRepository.AllById[ct.Item.ID].QuantityOnHand -= ct.Quantity;
         }
 
         command.Parameters.AddWithValue("@expenseid", adjustment.ExpenseAccount!.ID);
         command.Parameters.AddWithValue("@amount", adjustment.TotalAmount);
 
-        command.CommandText = "Update expenseitems set currentbalance = currentbalance - @amount where id = @expenseid";
+        // This gives back the amount SaveAsync took off the expense balance.
+        command.CommandText = "Update expenseitems set currentbalance = currentbalance + @amount where id = @expenseid";
         await command.ExecuteNonQueryAsync();
 
         // The cached expense account is kept in step with the database update above.
-        ExpenseSqlRepository.AllById[adjustment.ExpenseAccount.ID].CurrentBalance -= adjustment.TotalAmount;
+        ExpenseSqlRepository.AllById[adjustment.ExpenseAccount.ID].CurrentBalance += adjustment.TotalAmount;
 
         command.CommandText = "delete from writeoff where id = @id";
         // Only this last statement is caught. An exception from an earlier statement leaves the
@@ -275,9 +273,10 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
             command.Parameters.AddWithValue("@total", currentAdjustment.TotalAmount);
             command.Parameters.AddWithValue("@writeoffstatus", currentAdjustment.Status);
             command.Parameters.AddWithValue("@id", currentAdjustment.ID);
+            command.Parameters.AddWithValue("@locationid", ((IBusinessObject)currentAdjustment.Location!).ID);
 
-            // Location, user and session are not changed by an update. Stock, usage counts and
-            // expense balances are also left as they are.
+            // Location, user and session are not changed by an update, and usage counts are left
+            // as they are.
             command.CommandText = "Update writeoff set expenseid = @expenseid, transactiondate = @transactiondate, " +
                 "total = @total, explanation = @explanation, " +
                 "writeoffstatus = @writeoffstatus where id = @id";
@@ -287,6 +286,31 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
             // All existing lines are removed and rebuilt from currentAdjustment. Lines dropped
             // from the cart disappear, and changed quantities are stored as given.
             command.CommandText = "delete from writeoffline where txid = @id";
+            await command.ExecuteNonQueryAsync();
+
+            // What SaveAsync did for the original lines and total is undone first, then done for
+            // the current ones below.
+            var originalItemParameter = command.Parameters.Add("@original_itmid", SqlDbType.Int);
+            var originalQtyParameter = command.Parameters.Add("@original_qty", SqlDbType.Decimal);
+
+            foreach (var ct in originalAdjustment.CartItems)
+            {
+                originalItemParameter.Value = ct.Item.ID;
+                originalQtyParameter.Value = ct.Quantity;
+
+                command.CommandText = "update inventory_balance_by_location set currentbalance = currentbalance - @original_qty " +
+                    "where inventoryid = @original_itmid and locationid = @locationid";
+
+                await command.ExecuteNonQueryAsync();
+            }
+
+            command.Parameters.AddWithValue("@original_expenseid", originalAdjustment.ExpenseAccount!.ID);
+            command.Parameters.AddWithValue("@original_amount", originalAdjustment.TotalAmount);
+
+            command.CommandText = "Update expenseitems set currentbalance = currentbalance + @original_amount where id = @original_expenseid";
+            await command.ExecuteNonQueryAsync();
+
+            command.CommandText = "Update expenseitems set currentbalance = currentbalance - @total where id = @expenseid";
             await command.ExecuteNonQueryAsync();
 
             var itemParameter = command.Parameters.Add("@itmid", SqlDbType.Int);
@@ -304,6 +328,13 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
                 command.CommandText = """
                     Insert into writeoffline (txid, itmid, qty, unitcost, unitprice)
                     values (@id, @itmid, @qty, @unitcost, @unitprice)
+                    """;
+
+                await command.ExecuteNonQueryAsync();
+
+                command.CommandText = """
+                    update inventory_balance_by_location set currentbalance = currentbalance + @qty 
+                            where inventoryid = @itmid and locationid = @locationid
                     """;
 
                 await command.ExecuteNonQueryAsync();
