@@ -221,6 +221,14 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 20m), (flagyl.ID, 30m) }, order.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal(10, StockAt(amoxil));
         Assert.Equal(4, StockAt(flagyl));
+
+        // A restock order takes what each item lacks of its optimum quantity, 20 unless set, and
+        // Flagyl's 4 are above its 3.
+        flagyl.Product.OptimumQuantity = 3;
+        Ui.Assert(new ProductSqlRepository().UpdateAsync(flagyl.Product).GetAwaiter().GetResult());
+        Ui.Assert(PurchaseOrderSqlRepository.CreateNewAsync().GetAwaiter().GetResult());
+        var restock = PurchaseOrderSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single(x => x.ID != orderID);
+        Assert.Equal(new[] { (amoxil.ID, 10m) }, restock.CartItems.Select(x => (x.Item.ID, x.Quantity)));
     }
 
     [Fact]

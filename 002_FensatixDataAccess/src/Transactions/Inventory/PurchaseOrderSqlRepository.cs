@@ -110,13 +110,15 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
 
     /// <summary>
     /// Builds a restock order for the current session's location. It includes every active
-    /// inventory item whose product is not WarehouseOnly at that location.
+    /// inventory item whose product is not WarehouseOnly and is below its optimum quantity at
+    /// that location.
     /// </summary>
     public static async Task<FensatixResponse> CreateNewAsync()
     {
         List<CartItem> cartItems = [];
         var needed = from x in InventoryCache.ActiveInventory
             where x.Product.GetAvailabilityAtLocation(ActivitySession.CurrentSession.Location.ID) != ProductAvailability.WarehouseOnly
+                && x.Product.GetCurrentBalanceAtLocation(ActivitySession.CurrentSession.Location.ID) < x.Product.OptimumQuantity
             select x;
         foreach (var item in needed)
             cartItems.Add(new CartItem(item,
