@@ -99,7 +99,7 @@ public class PurchaseSqlRepository : ITransactionRepository<Purchase>
     {
         Purchase? purchase = null;
 
-        SqlConnection connection = new(FensatixSettings.ConnectionString);
+        await using SqlConnection connection = new(FensatixSettings.ConnectionString);
         await using SqlCommand command = connection.CreateCommand();
         await connection.OpenAsync();
 
