@@ -72,6 +72,19 @@ public class DataAccessTests
     }
 
     [Fact]
+    public void RestoringASessionListsAPendingPurchaseOnce()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var purchase = Ui.NewPurchase((Ui.Stock("Gauze roll", 0, 4, 6), 5));
+        Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
+
+        session.RestoreInventoryTransactionsAsync().GetAwaiter().GetResult();
+
+        Assert.Equal(new[] { purchase.ID }, session.PendingTransactions.Select(x => ((BusinessTransaction)x).ID));
+    }
+
+    [Fact]
     public void AGroupOrShelfHoldingStockCannotBeDeleted()
     {
         TestDatabase.Start();

@@ -116,12 +116,9 @@ namespace Fensatix.DataAccess.Transactions.Inventory
 
 
                 activitySession.TransactionHistory.Insert(0, purchase);
-                // Purchases are flagged pending here, and again in the line-item loop below, so a
-                // pending purchase appears twice in PendingTransactions. Sales and returns are
-                // flagged only after their lines are loaded, because IsPending may depend on
+                // Purchases, like sales and returns, are flagged pending only after their lines
+                // are loaded in the line-item loop below, because IsPending may depend on
                 // CartItems.
-                if (purchase.IsPending)
-                    activitySession.PendingTransactions.Insert(0, purchase);
             }
 
             await reader.NextResultAsync();
