@@ -245,6 +245,14 @@ public class CartScreenTests
         Ui.Click(screen.SubmitButton, () => Ui.Messages.Count > messages);
         Assert.Equal("Total Cannot be 0", Ui.Messages.Last());
         Assert.Single(screen.Transaction.CartItems);
+
+        // A restock order takes what each item lacks of its optimum quantity, 20 unless set, and
+        // Flagyl's 4 are above its 3.
+        flagyl.Product.OptimumQuantity = 3;
+        Ui.Assert(new ProductSqlRepository().UpdateAsync(flagyl.Product).GetAwaiter().GetResult());
+        Ui.Assert(PurchaseOrderSqlRepository.CreateNewAsync().GetAwaiter().GetResult());
+        var restock = PurchaseOrderSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single(x => x.ID != orderID);
+        Assert.Equal(new[] { (amoxil.ID, 10m) }, restock.CartItems.Select(x => (x.Item.ID, x.Quantity)));
     }
 
     [Fact]
@@ -381,12 +389,15 @@ public class CartScreenTests
         Pick(screen, flagyl, 1);
         Ui.Click(screen.SaveButton, () => screen.EditMode);
         var transferID = screen.Transaction.ID;
+        // The save leaves the 6 Amoxil the pick left, so 5 more can still go; the submit alters the
+        // saved transfer.
+        Pick(screen, amoxil, 5);
         Ui.Click(screen.SubmitButton, () => !screen.EditMode);
 
         var transfer = InventoryTransferSqlRepository.RetrieveAsync(transferID).GetAwaiter().GetResult()!;
         Assert.Equal((main.ID, ward.ID), (transfer.FromLocation.ID, transfer.ToLocation.ID));
-        Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
-        Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
+        Assert.Equal(new[] { (amoxil.ID, 9m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
+        Assert.Equal((1, 12), (StockAt(amoxil), StockAt(amoxil, ward)));
         Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
         // The reloads leave the service's tile on the service, though Amoxil has its ID.
         Assert.Equal(amoxil.ID, visit.ID);

@@ -77,7 +77,7 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
         command.Transaction = transaction;
         // The same @id, @deletedbyname and @deletedbyid parameters serve all four statements.
         command.Parameters.AddWithValue("@id", purchaseOrder.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         command.CommandText = @"INSERT INTO backupschema.purchaseorder (id, total, transactiondate, duedate, created, userass, 
                 sessionID, locationID, supplierid, orderstatus, deletedbyname, deletedbyid) select id, total, transactiondate, duedate, created, 
@@ -110,13 +110,15 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
 
     /// <summary>
     /// Builds a restock order for the current session's location. It includes every active
-    /// inventory item whose product is not WarehouseOnly at that location.
+    /// inventory item whose product is not WarehouseOnly and is below its optimum quantity at
+    /// that location.
     /// </summary>
     public static async Task<FensatixResponse> CreateNewAsync()
     {
         List<CartItem> cartItems = [];
         var needed = from x in InventoryCache.ActiveInventory
             where x.Product.GetAvailabilityAtLocation(ActivitySession.CurrentSession.Location.ID) != ProductAvailability.WarehouseOnly
+                && x.Product.GetCurrentBalanceAtLocation(ActivitySession.CurrentSession.Location.ID) < x.Product.OptimumQuantity
             select x;
         foreach (var item in needed)
             cartItems.Add(new CartItem(item,
