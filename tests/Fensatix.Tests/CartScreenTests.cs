@@ -252,7 +252,7 @@ public class CartScreenTests
         Ui.Assert(new ProductSqlRepository().UpdateAsync(flagyl.Product).GetAwaiter().GetResult());
         Ui.Assert(PurchaseOrderSqlRepository.CreateNewAsync().GetAwaiter().GetResult());
         var restock = PurchaseOrderSqlRepository.GetManyAsync(DateTime.MinValue, DateTime.MaxValue).GetAwaiter().GetResult().Single(x => x.ID != orderID);
-        Assert.Equal(new[] { (amoxil.ID, 10m) }, restock.CartItems.Select(x => (x.Item.ID, x.Quantity)));
+        Assert.Equal(new[] { (amoxil.ID, 10m), (sample.ID, 15m) }, restock.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
     }
 
     [Fact]
