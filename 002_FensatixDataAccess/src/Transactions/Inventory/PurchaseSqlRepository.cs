@@ -249,7 +249,7 @@ public class PurchaseSqlRepository : ITransactionRepository<Purchase>
         if (currentPurchase.CartItems.Count == 0) 
             return new FensatixResponse(false, "There is no Item to Submit");
 
-        // The cap here is AmountCharged, while saving checks against TotalAmount.
+        // The cap here is AmountCharged, the same TotalAmount that saving checks against.
         if (currentPurchase.AmountPaid > currentPurchase.AmountCharged)
             return new FensatixResponse(false, "Amount paid is more than Purchase Total!");
 
