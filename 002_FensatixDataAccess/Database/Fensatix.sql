@@ -26,7 +26,7 @@ create table dbo.person (
 
 create table dbo.users (
     person_id int not null primary key,
-    email nvarchar(150) not null unique,
+    email nvarchar(150) null unique,
     passcode nvarchar(128) not null
 );
 
@@ -499,7 +499,7 @@ create table dbo.product (
     order_level int null,
     optimum_quantity int null,
     emergency_order_level int null,
-    groupname nvarchar(100) not null default '',
+    groupname nvarchar(100) null default '',
     isinactive bit not null default 0,
     defaultmarkup decimal(18,2) not null default 0,
     barcode nvarchar(100) null,
