@@ -79,7 +79,7 @@ public class ClinicianSqlRepository
                             @person_id, @is_consultant, @specialty, @qualification, @department, @title, @fees, @follow_up_fees)";
         command.Parameters.AddWithValue("@is_consultant", clinician.IsConsultant);
         command.Parameters.AddWithValue("@specialty", clinician.Specialty);
-        command.Parameters.AddWithValue("@title", clinician.Title);
+        command.Parameters.AddWithValue("@title", clinician.Title ?? string.Empty);
         command.Parameters.AddWithValue("@qualification", clinician.Qualification);
         command.Parameters.AddWithValue("@department", clinician.Department);
         command.Parameters.AddWithValue("@fees", clinician.Fees);
@@ -112,9 +112,9 @@ public class ClinicianSqlRepository
         List<Clinician> list = [];
         while (await reader.ReadAsync())
         {
-            // Null othernames stays null, while null address, phone, country and city become empty
-            // strings; null userass becomes 0, matching how saving turns 0 into null.
-            Clinician record = new(reader.GetString("firstname"), reader.GetString("email"), reader["othernames"] is DBNull ? null : reader.GetString("othernames"), reader["userass"] is DBNull ? 0 : reader.GetInt32("userass"))
+            // Null email and othernames stay null, while null address, phone, country and city
+            // become empty strings; null userass becomes 0, matching how saving turns 0 into null.
+            Clinician record = new(reader.GetString("firstname"), reader["email"] is DBNull ? null : reader.GetString("email"), reader["othernames"] is DBNull ? null : reader.GetString("othernames"), reader["userass"] is DBNull ? 0 : reader.GetInt32("userass"))
             {
                 Address = reader["address"] is DBNull ? string.Empty : reader.GetString("address"),
                 Phone = reader["phone"] is DBNull ? string.Empty : reader.GetString("phone"),
