@@ -25,10 +25,9 @@ namespace Fensatix.DataAccess.Base
         {
             get
             {
-                // The active list is a snapshot taken on first read. Nothing here clears
-                // cachedActiveUsers, so later adds, replacements or IsInactive changes in all do
-                // not reach it.
-                cachedActiveUsers ??= new BindingList<ApplicationUser>(all.Where(x => !x.IsInactive).ToList());
+                // The active list is taken from all on every read, so adds, replacements and
+                // IsInactive changes show in the next read.
+                cachedActiveUsers = new BindingList<ApplicationUser>(all.Where(x => !x.IsInactive).ToList());
                 return cachedActiveUsers;
             }
         }
@@ -553,7 +552,7 @@ namespace Fensatix.DataAccess.Base
             while (await reader.ReadAsync())
             {
                 users.Add(new ApplicationUser(reader.GetString("firstname"), 
-                                                    reader.GetString("email"), 
+                                                    reader["email"] is DBNull ? null : reader.GetString("email"), 
                                                     reader["othernames"] is DBNull ? null : reader.GetString("othernames"), 
                                                     reader["userass"] is DBNull ? 0 : reader.GetInt32("userass"))
                 {
@@ -639,11 +638,10 @@ namespace Fensatix.DataAccess.Base
                             (@id, @firstname, @othernames, @email, @address, @phone, @country, @city, @isinactive, @userass, @created)";
             foreach (ApplicationUser user in items)
             {
-                // The first user with a blank Name ends the whole save. Rows inserted so far are
-                // uncommitted and are discarded when the connection is disposed.
+                // A user with a blank Name is skipped, so the other rows are still written.
                 if (string.IsNullOrWhiteSpace(user.Name))
                 {
-                    return;
+                    continue;
                 }
 
                 idParameter.Value = user.ID;
@@ -702,7 +700,7 @@ namespace Fensatix.DataAccess.Base
             List<ApplicationUser> users = [];
             while (await reader.ReadAsync())
             {
-                users.Add(new ApplicationUser(reader.GetString("firstname"), reader.GetString("email"), reader["othernames"] is DBNull ? null : reader.GetString("othernames"), reader["userass"] is DBNull ? 0 : reader.GetInt32("userass"))
+                users.Add(new ApplicationUser(reader.GetString("firstname"), reader["email"] is DBNull ? null : reader.GetString("email"), reader["othernames"] is DBNull ? null : reader.GetString("othernames"), reader["userass"] is DBNull ? 0 : reader.GetInt32("userass"))
                 {
                     Address = reader["address"] is DBNull ? string.Empty : reader.GetString("address"),
                     Phone = reader["phone"] is DBNull ? string.Empty : reader.GetString("phone"),
