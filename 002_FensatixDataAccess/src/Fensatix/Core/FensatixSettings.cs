@@ -440,6 +440,7 @@ namespace Fensatix.Core
             Default.SalesPrintOption = await getvalue(cmd, "sales", "");
             Default.CashRegisterPrintOption = await getvalue(cmd, "cashregister", "");
             Default.PickUpPrintOption = await getvalue(cmd, "pickup", "");
+            Default.DefaultCustomer = int.Parse(await getvalue(cmd, "defaultcustomer", "1"));
 
             // getdecimalvalue unboxes with (decimal), so the query has to return a SQL decimal. A
             // plain varchar would fail the cast at runtime. A value that can't convert to decimal
@@ -466,6 +467,7 @@ namespace Fensatix.Core
             Default.AllowUsersToViewOwnTotals = await getbooleanvalue(cmd, "allowuserstoviewowntotals", true);
             Default.AllowUsersToViewHistory = await getbooleanvalue(cmd, "allowuserstoviewhistory", true);
             Default.EnablePaymentByCashier = await getbooleanvalue(cmd, "allowcashiertomakepaymment", true);
+            Default.EnableInterAccountTransferByCashier = await getbooleanvalue(cmd, "allowcashiertomaketransfer", true);
 
             Default.HideCustomerHistory = await getbooleanvalue(cmd, "hidecustomerhistory", true);
             Default.ShowHistoryPanel = await getbooleanvalue(cmd, "showhistorypanel", true);
