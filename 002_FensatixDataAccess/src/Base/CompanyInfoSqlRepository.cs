@@ -14,26 +14,26 @@ public class CompanyInfoSqlRepository
         // One command is reused; only parameter values change between executions, so each update
         // targets one settingname row.
         SqlCommand cmd = new("update applicationsettings set settingvalue = @par1 where settingname = @par2", connection);
-        SqlParameter par1 = new("@par1", companyInfo.CompanyName);
+        SqlParameter par1 = new("@par1", companyInfo.CompanyName ?? (object)DBNull.Value);
         SqlParameter par2 = new("@par2", "companyname");
         cmd.Parameters.Add(par1);
         cmd.Parameters.Add(par2);
         // No row count is checked, so a missing settingname row updates nothing and still reports
         // success.
         await cmd.ExecuteNonQueryAsync();
-        par1.Value = companyInfo.CompanyAffiliation;
+        par1.Value = companyInfo.CompanyAffiliation ?? (object)DBNull.Value;
         par2.Value = "companyaffiliation";
         await cmd.ExecuteNonQueryAsync();
-        par1.Value = companyInfo.CompanyAddress;
+        par1.Value = companyInfo.CompanyAddress ?? (object)DBNull.Value;
         par2.Value = "companyaddress";
         await cmd.ExecuteNonQueryAsync();
-        par1.Value = companyInfo.CompanyPhone;
+        par1.Value = companyInfo.CompanyPhone ?? (object)DBNull.Value;
         par2.Value = "companyphone";
         await cmd.ExecuteNonQueryAsync();
-        par1.Value = companyInfo.ReceiptFooter;
+        par1.Value = companyInfo.ReceiptFooter ?? (object)DBNull.Value;
         par2.Value = "receiptfooter";
         await cmd.ExecuteNonQueryAsync();
-        par1.Value = companyInfo.CompanyLogo;
+        par1.Value = companyInfo.CompanyLogo ?? (object)DBNull.Value;
         par2.Value = "companylogo";
         await cmd.ExecuteNonQueryAsync();
         // Reuses the command with no placeholders; the leftover parameters stay attached but the
