@@ -44,7 +44,7 @@ public static class ProductExtension
 
         // If EmergencyOrderLevel is above OrderLevel, a positive balance under OrderLevel skips
         // the first check and becomes CriticalOrder.
-        if (balance < product.OrderLevel && balance >= product.EmergencyOrderLevel)
+        if (balance < product.OrderLevel && balance >= product.EmergencyOrderLevel && balance > 0)
             return ProductAvailability.NeedsOrder;
         else if (balance < product.EmergencyOrderLevel && balance > 0)
             return ProductAvailability.CriticalOrder;
