@@ -63,6 +63,7 @@ public class ServiceSqlRepository : SqlRepository<Service>
             // The bound list is changed only after the commit, so a failed delete leaves it as it
             // was.
             all.Remove(allById[id]);
+            allById.Remove(id);
             return new FensatixResponse(true, "Success");
         }
         catch (SqlException)
@@ -93,9 +94,9 @@ public class ServiceSqlRepository : SqlRepository<Service>
 
         command.Connection = newcon;
         command.Parameters.AddWithValue("@serv_name", service.Name);
-        command.Parameters.AddWithValue("@description", service.Description);
+        command.Parameters.AddWithValue("@description", service.Description ?? (object)DBNull.Value);
         command.Parameters.AddWithValue("@expdate", service.ExpiryDate);
-        command.Parameters.AddWithValue("@barcode", service.Barcode);
+        command.Parameters.AddWithValue("@barcode", service.Barcode ?? (object)DBNull.Value);
         command.Parameters.AddWithValue("@groupname", service.Group);
         command.Parameters.AddWithValue("@price", service.UnitPrice);
         command.Parameters.AddWithValue("@cost", service.UnitCost);
@@ -145,9 +146,9 @@ public class ServiceSqlRepository : SqlRepository<Service>
         command.Connection = newcon;
         command.Parameters.AddWithValue("@id", service.ID);
         command.Parameters.AddWithValue("@serv_name", service.Name);
-        command.Parameters.AddWithValue("@description", service.Description);
+        command.Parameters.AddWithValue("@description", service.Description ?? (object)DBNull.Value);
         command.Parameters.AddWithValue("@expdate", service.ExpiryDate);
-        command.Parameters.AddWithValue("@barcode", service.Barcode);
+        command.Parameters.AddWithValue("@barcode", service.Barcode ?? (object)DBNull.Value);
         command.Parameters.AddWithValue("@groupname", service.Group);
         command.Parameters.AddWithValue("@price", service.UnitPrice);
         command.Parameters.AddWithValue("@cost", service.UnitCost);
@@ -312,6 +313,7 @@ public class ServiceSqlRepository : SqlRepository<Service>
                         userass,
                         usagecount,
                         lastused,
+                        groupid,
                         UNIQUE (
                             serv_name,
                             business_location
@@ -350,17 +352,18 @@ public class ServiceSqlRepository : SqlRepository<Service>
 
         foreach (var item in items)
         {
+            // A blank name is skipped, so the other rows are still written.
             if (string.IsNullOrWhiteSpace(item.Name))
             {
-                return;
+                continue;
             }
 
             idParameter.Value = item.ID;
             createdParameter.Value = item.Created;
             nameParameter.Value = item.Name;
-            descriptionParameter.Value = item.Description;
+            descriptionParameter.Value = item.Description ?? (object)DBNull.Value;
             expiryDateParameter.Value = item.ExpiryDate;
-            barcodeParameter.Value = item.Barcode;
+            barcodeParameter.Value = item.Barcode ?? (object)DBNull.Value;
             groupParameter.Value = item.Group;
             unitPriceParameter.Value = item.UnitPrice;
             unitCostParameter.Value = item.UnitCost;
@@ -440,9 +443,11 @@ public class ServiceSqlRepository : SqlRepository<Service>
             return;
         }
         await hasStuff.CloseAsync();
+        // groupid is a local column only; the server's service table has none, so it reads back
+        // NULL and groupID stays 0.
         command.CommandText = @"select id, serv_name, cost, price, unitOfSale, expdate, 
                 barcode, [description], groupname, business_location, isinactive, created, 
-                userass, usagecount, lastused from [service]";
+                userass, usagecount, lastused, groupid from [service]";
         using var reader = await command.ExecuteReaderAsync();
 
         var items = new List<Service>();
