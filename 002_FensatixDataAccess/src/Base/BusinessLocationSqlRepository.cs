@@ -87,6 +87,7 @@ namespace Fensatix.DataAccess.Base
                 // This runs after Commit, so the bound list never loses an item whose row is still
                 // in the database.
                 all.Remove(allById[id]);
+                allById.Remove(id);
                 return new FensatixResponse(true, "Success");
             }
             catch (SqlException)
@@ -107,8 +108,9 @@ namespace Fensatix.DataAccess.Base
             using var connection = new SqlConnection(FensatixSettings.ConnectionString);
             using var command = connection.CreateCommand();
             await connection.OpenAsync();
+            command.Parameters.AddWithValue("@id", id);
             command.CommandText =
-                 "select [loc_name], [administrator], [is_store], [email], [contains_inventory],\r\n                  [phone], [loc_address], [city], [country], [is_inactive], [userass], [created], [business_location], \r\n                id from business_location;" +
+                 "select [loc_name], [administrator], [is_store], [email], [contains_inventory],\r\n                  [phone], [loc_address], [city], [country], [is_inactive], [userass], [created], [business_location], \r\n                id from business_location where id = @id;" +
                  "select id from business_location where isdefault = 1";
 
             var reader = await command.ExecuteReaderAsync();
@@ -451,10 +453,11 @@ namespace Fensatix.DataAccess.Base
             var userassParameter = command.Parameters.Add("@userass", SqliteType.Integer);
             var locationsParameter = command.Parameters.Add("@location", SqliteType.Integer);
             var createdParameter = command.Parameters.Add("@created", SqliteType.Text);
+            var isDefaultParameter = command.Parameters.Add("@isdefault", SqliteType.Integer);
 
             // The server's id is inserted explicitly into the INTEGER PRIMARY KEY, so local IDs
             // match AllById keys.
-            command.CommandText = "insert into business_location (id, [loc_name], [administrator], [is_store], [email], [contains_inventory], \r\n                  [phone], [loc_address], [city], [country], [business_location], [is_inactive], [userass], created) \r\n                    values (@id, @locationname, @administrator, @isstore,\r\n                    @email, @containsinventory, @phone, @address, @city, @country, @location, @isinactive, @userass, @created)";
+            command.CommandText = "insert into business_location (id, [loc_name], [administrator], [is_store], [email], [contains_inventory], \r\n                  [phone], [loc_address], [city], [country], [business_location], [is_inactive], [userass], created, isdefault) \r\n                    values (@id, @locationname, @administrator, @isstore,\r\n                    @email, @containsinventory, @phone, @address, @city, @country, @location, @isinactive, @userass, @created, @isdefault)";
 
             foreach (var item in items)
             {
@@ -479,6 +482,8 @@ namespace Fensatix.DataAccess.Base
                 // Created is sent as a Text parameter so SQLite stores a date string, which
                 // GetDateTime parses back in RefreshLocalAsync.
                 createdParameter.Value = item.Created;
+                // The default location is flagged, so RefreshLocalAsync finds it again.
+                isDefaultParameter.Value = item.ID == defaultLocationID;
 
                 await command.ExecuteNonQueryAsync();
             }
