@@ -90,6 +90,7 @@ namespace Fensatix.DataAccess.Transactions
                     // Looks the supplier up in AllById, so a row missing from that map throws
                     // KeyNotFoundException after the database delete has already committed.
                     all.Remove(allById[id]);
+                    allById.Remove(id);
                     return new FensatixResponse(Success: true, Message: "Success, Deleted");
                 }
                 else
@@ -352,22 +353,22 @@ namespace Fensatix.DataAccess.Transactions
             var createdParameter = command.Parameters.Add("@par8", Microsoft.Data.Sqlite.SqliteType.Text);
             var userassParameter = command.Parameters.Add("@par9", Microsoft.Data.Sqlite.SqliteType.Integer);
             var otherNamesParameter = command.Parameters.Add("@parx", Microsoft.Data.Sqlite.SqliteType.Text);
+            var balanceParameter = command.Parameters.Add("@par10", Microsoft.Data.Sqlite.SqliteType.Real);
+            var defaultParameter = command.Parameters.Add("@par11", Microsoft.Data.Sqlite.SqliteType.Integer);
 
-            // isdefault, openingbalance and currentbalance are not written, so cached rows get
-            // DEFAULT 0 for isdefault and NULL for both balance columns.
+            // openingbalance is not written, so cached rows get NULL for it. isdefault marks the
+            // default supplier read from the server.
             command.CommandText = "insert into supplier (id, suppname, suppaddress, suppcity, suppcountry, phonenum, email, ";
-            command.CommandText += "isinactive, created, userass, othernames) values ";
+            command.CommandText += "isinactive, created, userass, othernames, currentbalance, isdefault) values ";
 
-            command.CommandText += "(@id, @par1, @par2, @par3, @par4, @par5, @par6, @par7, @par8, @par9, @parx)";
+            command.CommandText += "(@id, @par1, @par2, @par3, @par4, @par5, @par6, @par7, @par8, @par9, @parx, @par10, @par11)";
 
             foreach (var item in items)
             {
-                // A blank name returns without committing. The transaction is then disposed and
-                // rolled back, and because the earlier delete already ran, the cache table is left
-                // empty.
+                // A blank name is skipped, so the other rows are still written.
                 if (string.IsNullOrWhiteSpace(item.Name))
                 {
-                    return;
+                    continue;
 
                 }
                 idParameter.Value = item.ID;
@@ -383,6 +384,8 @@ namespace Fensatix.DataAccess.Transactions
                 inactiveParameter.Value = item.IsInactive;
                 userassParameter.Value = item.AssociatedUser;
                 otherNamesParameter.Value = item.OtherNames != null ? item.OtherNames : DBNull.Value;
+                balanceParameter.Value = item.CurrentBalance;
+                defaultParameter.Value = item.ID == defaultSupplierID;
 
                 await command.ExecuteNonQueryAsync();
             }
@@ -496,13 +499,10 @@ namespace Fensatix.DataAccess.Transactions
 
             await check_table.CloseAsync();
 
-            // currentbalance is never written to the cache, so it reads back as DBNull and becomes
-            // 0.
             command.CommandText = "select suppname, suppaddress, suppcity, suppcountry, currentbalance, ";
             command.CommandText += "phonenum, email, isinactive, userass, created, othernames, id  ";
             command.CommandText += "from supplier;";
-            // Cached rows take isdefault DEFAULT 0, so this normally returns no row and the
-            // default ID keeps its previous value.
+            // The cache flags the supplier that was the default when it was written.
             command.CommandText += "select id from supplier where isdefault = 1";
 
             command.Connection = connection;
