@@ -79,6 +79,7 @@ namespace Fensatix.DataAccess.Inventory
                 // This runs only after the commit. The id must already be in AllById, because the
                 // indexer throws for an unknown key.
                 all.Remove(allById[id]);
+                allById.Remove(id);
                 return new Core.FensatixResponse(true, "Success");
             }
             catch (SqlException)
@@ -158,7 +159,7 @@ namespace Fensatix.DataAccess.Inventory
             command.Parameters.AddWithValue("@ordr_lvl", product.OrderLevel);
             command.Parameters.AddWithValue("@optm_qty", product.OptimumQuantity);
             command.Parameters.AddWithValue("@emgncy_order_level", product.EmergencyOrderLevel);
-            command.Parameters.AddWithValue("@invntry_group", product.Group);
+            command.Parameters.AddWithValue("@invntry_group", product.Group != null ? product.Group : DBNull.Value);
             command.Parameters.AddWithValue("@is_inctv", product.IsInactive);
             
             command.Parameters.AddWithValue("@openingbal", product.OpeningBalance);
@@ -271,11 +272,11 @@ namespace Fensatix.DataAccess.Inventory
             while (await reader.ReadAsync())
             {
                 // Columns are read by position, so the order of the SELECT list must not change.
-                // For example, 1 is product_name, 12 is userass and 9 is groupname. Missing levels
-                // default to 10, 20 and 2, a missing markup to 0, and a null isinactive counts as
-                // active.
+                // For example, 1 is product_name, 12 is userass and 9 is groupname. A null group
+                // stays null, missing levels default to 10, 20 and 2, a missing markup to 0, and a
+                // null isinactive counts as active.
                 products.Add(new Core.Product(reader.GetString(1),
-                    reader.GetInt32(12), reader.GetString(9), 0)
+                    reader.GetInt32(12), reader[9] is DBNull ? null : reader.GetString(9), 0)
                 {
                     OrderLevel = reader[6] is DBNull ? 10 : reader.GetInt32(6),
                     OptimumQuantity = reader[7] is DBNull ? 20 : reader.GetInt32(7),
@@ -384,12 +385,10 @@ namespace Fensatix.DataAccess.Inventory
 
             foreach (var item in items)
             {
-                // A product with a blank name ends the import. The transaction is then never
-                // committed, so the rows inserted before it are discarded when the connection
-                // closes.
+                // A product with a blank name is skipped, so the other rows are still written.
                 if (string.IsNullOrWhiteSpace(item.Name))
                 {
-                    return;
+                    continue;
                 }
 
                 idParameter.Value = item.ID;
@@ -430,7 +429,7 @@ namespace Fensatix.DataAccess.Inventory
                 // Columns are read by name here, so their order in the SELECT does not matter. The
                 // null defaults are the same as in RefreshFromRemoteAsync.
                 items.Add(new Core.Product(reader.GetString("product_name"), 
-                    reader.GetInt32("userass"),  reader.GetString("groupname"), 0)
+                    reader.GetInt32("userass"),  reader["groupname"] is DBNull ? null : reader.GetString("groupname"), 0)
                 {
                     OrderLevel = reader["order_level"] is DBNull ? 10 : reader.GetInt32("order_level"),
                     OptimumQuantity = reader["optimum_quantity"] is DBNull ? 20 : reader.GetInt32("optimum_quantity"),
@@ -504,7 +503,7 @@ namespace Fensatix.DataAccess.Inventory
                 while (await reader.ReadAsync())
                 {
                     products.Add(new Core.Product(reader.GetString("product_name"),
-                        reader.GetInt32("userass"), reader.GetString("groupname"), 0)
+                        reader.GetInt32("userass"), reader["groupname"] is DBNull ? null : reader.GetString("groupname"), 0)
                     {
                         OrderLevel = reader["order_level"] is DBNull ? 10 : reader.GetInt32("order_level"),
                         OptimumQuantity = reader["optimum_quantity"] is DBNull ? 20 : reader.GetInt32("optimum_quantity"),
