@@ -69,6 +69,10 @@ namespace Fensatix.DataAccess.Inventory
                 // Throws KeyNotFoundException when the ID is not in AllById, even though the rows
                 // are already deleted.
                 _ = All.Remove(AllById[id]);
+                _ = AllById.Remove(id);
+                // SaveAsync also puts the drug product in ProductSqlRepository's caches.
+                _ = ProductSqlRepository.All.Remove(ProductSqlRepository.AllById[id]);
+                _ = ProductSqlRepository.AllById.Remove(id);
                 return new(true, "Success");
             }
             catch (SqlException ex)
@@ -88,9 +92,9 @@ namespace Fensatix.DataAccess.Inventory
             {
                 return new(false, "Invalid Name!");
             }
-            // The duplicate check runs against the in-memory list only, before any suffix is
-            // added, so it compares the plain name.
-            if (All.Where(x => x.Name == drug.Name).FirstOrDefault() != null)
+            // The duplicate check runs against the in-memory list only. It compares the name as it
+            // will be stored, with the branded suffix added below.
+            if (All.Where(x => x.Name == (drug.IsBranded ? drug.Name + "®" : drug.Name)).FirstOrDefault() != null)
             {
                 return new(false, "An item with the same name exists!");
             }
