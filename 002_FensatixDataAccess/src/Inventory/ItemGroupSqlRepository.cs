@@ -85,6 +85,8 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
                 if (await command.ExecuteNonQueryAsync() == 1)
                 {
                     transaction.Commit();
+                    all.Remove(allById[id]);
+                    allById.Remove(id);
                     return new FensatixResponse(true, "Success");
                 }
                 
@@ -425,8 +427,8 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
 
                     while (await reader.ReadAsync())
                     {
-                        // Rows written by SaveAllLocalAsync keep isdefault at its default of 0, so
-                        // for them this set is empty and defaultGroupID keeps its current value.
+                        // SaveAllLocalAsync flags the default group; with none flagged,
+                        // defaultGroupID keeps its current value.
                         defaultGroupID = reader.GetInt32(0);
                     }
                     
@@ -492,15 +494,17 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
             SqliteParameter parentIdParameter = command.Parameters.Add(@"@parentid", SqliteType.Integer);
             SqliteParameter isInactiveParameter = command.Parameters.Add(@"@is_inactive", SqliteType.Integer);
             SqliteParameter userassParameter = command.Parameters.Add(@"@userass", SqliteType.Integer);
+            SqliteParameter isDefaultParameter = command.Parameters.Add(@"@isdefault", SqliteType.Integer);
             
-            command.CommandText = @"insert into invgroup (id, groupname, parentid, userass, is_inactive, created) values 
-                                        (@id, @name, @parentid, @userass, @is_inactive, @created)";
+            command.CommandText = @"insert into invgroup (id, groupname, parentid, userass, is_inactive, created, isdefault) values 
+                                        (@id, @name, @parentid, @userass, @is_inactive, @created, @isdefault)";
 
             foreach(ItemGroup item in items)
             {
+                // A blank name is skipped, so the other rows are still written.
                 if (string.IsNullOrWhiteSpace(item.Name))
                 {
-                    return;
+                    continue;
                 }
                 
                 idParameter.Value = item.ID;
@@ -509,6 +513,8 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
                 parentIdParameter.Value = (item.ParentGroup == null ? DBNull.Value : item.ParentGroup.ID);
                 isInactiveParameter.Value = item.IsInactive;
                 userassParameter.Value = item.AssociatedUser!;
+                // The default group is flagged, so a load from this file finds it again.
+                isDefaultParameter.Value = item.ID == defaultGroupID;
                         
                 await command.ExecuteNonQueryAsync();
             }
@@ -528,7 +534,7 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
 
     public IEnumerable<Product> GetProductsInGroup(string group)
     {
-        return ProductSqlRepository.All.Where(x => x.Group.Equals(group)).ToList();
+        return ProductSqlRepository.All.Where(x => x.Group == group).ToList();
     }
 
     public void SetParentGroup(ItemGroup group)
