@@ -51,6 +51,7 @@ namespace Fensatix.DataAccess.Inventory
                     // The item must already be in AllById, because the indexer throws on a missing
                     // key. That would happen after the database delete has committed.
                     all.Remove(allById[id]);
+                    allById.Remove(id);
                     return new FensatixResponse(true, "Success");
                 }
             }
@@ -267,7 +268,7 @@ namespace Fensatix.DataAccess.Inventory
             // shelf names across the two sources.
             command.CommandText = @"SELECT batch_no, manufacturingDate, exp_date, 
             unit_cost, markup, unit_price, b.currentbalance, unitOfSale, shelfname, 
-            b.locationid, created, userass, id, product, usagecount, lastused, wholesale_price FROM activeinventory a
+            b.locationid, created, userass, id, product, usagecount, lastused, wholesale_price, isinactive FROM activeinventory a
             inner join inventory_balance_by_location b on a.id = b.inventoryid;select distinct unitofsale from activeinventory where unitofsale is not null;select distinct shelfname from activeinventory where shelfname is not null 
         UNION
         select shelfname from shelf;";
@@ -293,6 +294,7 @@ namespace Fensatix.DataAccess.Inventory
                     Created = reader.GetDateTime("created"),
                     LastUsed = reader.GetDateTime("lastused"),
                     WholesalePrice = reader.GetDecimal("wholesale_price"),
+                    IsInactive = reader.GetBoolean("isinactive"),
                     ID = reader.GetInt32("id"),
                     UsageIndex = reader.GetInt32("usagecount")
                 });
@@ -367,12 +369,12 @@ namespace Fensatix.DataAccess.Inventory
             await command.ExecuteNonQueryAsync();
             command.CommandText = "delete from activeInventory";
             await command.ExecuteNonQueryAsync();
-            // inventoryid is the primary key here, so the local copy holds one balance row per
-            // item id.
+            // As on the server, the local copy holds one balance row per item and location.
             command.CommandText = @"CREATE TABLE IF NOT EXISTS inventory_balance_by_location (
-                            inventoryid               INTEGER PRIMARY KEY,
+                            inventoryid               INTEGER,
                             currentbalance            REAL,
-                            locationid                INTEGER
+                            locationid                INTEGER,
+                            PRIMARY KEY (inventoryid, locationid)
                         );";
             await command.ExecuteNonQueryAsync();
             command.CommandText = "delete from inventory_balance_by_location";
@@ -395,11 +397,13 @@ namespace Fensatix.DataAccess.Inventory
             var quantityOnHandParameter = command.Parameters.Add("@qty_on_hand", SqliteType.Real);
             var inactiveParameter = command.Parameters.Add("@is_inctv", SqliteType.Integer);
             var shelfParameter = command.Parameters.Add("@shelf_loc", SqliteType.Text);
+            // items holds an item once for each location with a balance, so only its first entry
+            // makes the item row.
             command.CommandText = @"insert into ActiveInventory (id, product, batch_no, manufacturingDate, exp_date, 
             unit_cost, markup, unit_price, wholesale_price, quantity_on_hand, unitOfSale, shelfname, 
             business_location, userass, isinactive, created) values (@id, @prod, @batch, @mfg_date, 
             @exp_date, @unit_cst, @mkup, @unit_prc, @whole_prc, @qty_on_hand, @unit_sale, @shelf_loc, 
-            @biz_location, @userass, @is_inctv, @created)";
+            @biz_location, @userass, @is_inctv, @created) on conflict (id) do nothing";
             foreach (var item in items)
             {
                 idParameter.Value = item.ID;
@@ -462,11 +466,11 @@ namespace Fensatix.DataAccess.Inventory
             }
             await hasrows.CloseAsync();
             command.Parameters.AddWithValue("@locationid", ActivitySession.CurrentSession.Location.ID);
-            // Location is taken from business_location here, not from the balance table. Shelves
-            // are not reloaded on this path.
+            // Location is taken from the balance table, as in RefreshRemoteAsync. Shelves are not
+            // reloaded on this path.
             command.CommandText = @"SELECT batch_no, manufacturingDate, exp_date, 
             unit_cost, markup, unit_price, b.currentbalance, unitOfSale, shelfname, 
-            business_location, created, userass, id, product, usagecount, lastused, wholesale_price FROM activeinventory a
+            b.locationid business_location, created, userass, id, product, usagecount, lastused, wholesale_price, isinactive FROM activeinventory a
             inner join inventory_balance_by_location b on a.id = b.inventoryid;select distinct unitofsale from activeinventory where unitofsale is not null";
             var reader = await command.ExecuteReaderAsync();
             var list = new List<Core.Inventory>();
@@ -483,6 +487,7 @@ namespace Fensatix.DataAccess.Inventory
                     MarkUp = reader.GetDecimal("markup"),
                     UnitPrice = reader.GetDecimal("unit_price"),
                     WholesalePrice = reader.GetDecimal("wholesale_price"),
+                    IsInactive = reader.GetBoolean("isinactive"),
                     QuantityOnHand = reader.GetDecimal("currentbalance"),
                     UnitOfSale = reader.GetString("unitOfSale"),
                     Created = reader.GetDateTime("created"),
@@ -521,7 +526,7 @@ namespace Fensatix.DataAccess.Inventory
             await connection.OpenAsync();
             command.CommandText = @"SELECT batch_no, manufacturingDate, exp_date, 
             unit_cost, markup, unit_price, b.currentbalance quantity_on_hand, unitOfSale, shelfname, 
-            b.locationid business_location, created, userass, id, product, usagecount, lastused FROM activeinventory a
+            b.locationid business_location, created, userass, id, product, usagecount, lastused, wholesale_price, isinactive FROM activeinventory a
             inner join inventory_balance_by_location b on a.id = b.inventoryid;";
             using var reader = await command.ExecuteReaderAsync();
             var items = new List<Core.Inventory>();
@@ -536,6 +541,8 @@ namespace Fensatix.DataAccess.Inventory
                     MarkUp = reader.GetDecimal("markup"),
                     UnitPrice = reader.GetDecimal("unit_price"),
                     QuantityOnHand = reader.GetDecimal("quantity_on_hand"),
+                    WholesalePrice = reader.GetDecimal("wholesale_price"),
+                    IsInactive = reader.GetBoolean("isinactive"),
                     UnitOfSale = reader.GetString("unitOfSale"),
                     Created = reader.GetDateTime("created"),
                     LastUsed = reader.GetDateTime("lastused"),
@@ -667,12 +674,21 @@ namespace Fensatix.DataAccess.Inventory
 
                 union all
 
-                select a.created, 'Transfer', concat(c.firstname, ' ', c.othernames), d.loc_name, itmid, qty
+                select a.created, 'Transfer', concat(c.firstname, ' ', c.othernames), d.loc_name, itmid, -qty
                 from inventorytransfer a
                 inner join inventorytransferline b on a.id = b.txid
                 inner join person c on a.userass = c.id
                 inner join business_location d on a.tolocation = d.id
-                where itmid = @itmid and locationid = @locid
+                where itmid = @itmid and fromlocation = @locid
+
+                union all
+
+                select a.created, 'Transfer', concat(c.firstname, ' ', c.othernames), d.loc_name, itmid, qty
+                from inventorytransfer a
+                inner join inventorytransferline b on a.id = b.txid
+                inner join person c on a.userass = c.id
+                inner join business_location d on a.fromlocation = d.id
+                where itmid = @itmid and tolocation = @locid
 
                 union all
 
