@@ -322,6 +322,13 @@ public class CartScreenTests
         Assert.Equal(new[] { (amoxil.ID, 4m), (flagyl.ID, 1m) }, transfer.CartItems.Select(x => (x.Item.ID, x.Quantity)).OrderBy(x => x.ID));
         Assert.Equal((6, 7), (StockAt(amoxil), StockAt(amoxil, ward)));
         Assert.Equal((3, 1), (StockAt(flagyl), StockAt(flagyl, ward)));
+
+        // The screens reload from the local copy, which keeps the balance at each location, and
+        // the item's history here counts the transfer out.
+        InventorySqlRepository.RefreshAsync().GetAwaiter().GetResult();
+        Assert.Equal(7, InventorySqlRepository.All.Single(x => x.ID == amoxil.ID && x.Location.ID == ward.ID).QuantityOnHand);
+        var history = InventorySqlRepository.GetHistory(amoxil.ID, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), 1, 20).GetAwaiter().GetResult();
+        Assert.Equal(-4m, Convert.ToDecimal(history.Select("[Transaction] = 'Transfer'").Single()["Quantity"]));
     }
 
     [Fact]

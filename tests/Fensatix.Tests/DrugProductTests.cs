@@ -61,6 +61,15 @@ public class DrugProductTests
         var stock = InventorySqlRepository.All.Where(x => x.Product.ID == product.ID && x.Location.ID == ActivitySession.CurrentSession.Location.ID);
         Assert.Equal(new[] { 20m, 30m }, stock.Select(x => x.QuantityOnHand).OrderBy(x => x));
         Assert.All(stock, x => Assert.Equal(10m * (1 + product.DefaultMarkUpPercent / 100), x.UnitPrice));
+
+        // A branded name is stored with its mark, and a second one of that name is refused.
+        foreach (var message in new[] { "Success!", "An item with the same name exists!" })
+        {
+            var branded = Show();
+            Field<TextBox>(branded, "TBXName").Text = "Augmentin Duo";
+            Field<CheckBox>(branded, "IsBrandedCheckBox").Checked = true;
+            Press(Field<Button>(branded, "BTNSave"), message);
+        }
     }
 
     [Fact]

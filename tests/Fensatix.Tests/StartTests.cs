@@ -21,4 +21,21 @@ public class StartTests
         Assert.False(initializer.SignInAsync(TestDatabase.AdminEmail, "Admin#2025").GetAwaiter().GetResult());
         Assert.Null(ActivitySession.CurrentSession);
     }
+
+    [Fact]
+    public void SavedSettingsComeBackWhenTheyAreLoadedAgain()
+    {
+        var initializer = TestDatabase.Start();
+        var settings = FensatixSettings.Default;
+        settings.EnableInterAccountTransferByCashier = false;
+        settings.DefaultCustomer = 5;
+        Ui.Assert(settings.SaveAsync().GetAwaiter().GetResult());
+        settings.EnableInterAccountTransferByCashier = true;
+        settings.DefaultCustomer = 1;
+
+        initializer.LoadDataAsync().GetAwaiter().GetResult();
+
+        Assert.False(settings.EnableInterAccountTransferByCashier);
+        Assert.Equal(5, settings.DefaultCustomer);
+    }
 }
