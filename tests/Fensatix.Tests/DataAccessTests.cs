@@ -138,7 +138,7 @@ public class DataAccessTests
     public void AServiceIsReloadedFromTheLocalCopy()
     {
         TestDatabase.Start();
-        var service = new Service("Consultation", ActivitySession.CurrentSession.HostUser.ID, ActivitySession.CurrentSession.Location, 50, "Visit", "Clinic");
+        var service = new Service("Dressing change", ActivitySession.CurrentSession.HostUser.ID, ActivitySession.CurrentSession.Location, 50, "Visit", "Clinic");
         Ui.Assert(new ServiceSqlRepository().SaveAsync(service).GetAwaiter().GetResult());
         ServiceSqlRepository.RefreshAsync().GetAwaiter().GetResult();
 
@@ -146,7 +146,9 @@ public class DataAccessTests
         ServiceSqlRepository.AllById.Clear();
         ServiceSqlRepository.RefreshLocalAsync().GetAwaiter().GetResult();
 
-        Assert.Equal("Consultation", ServiceSqlRepository.AllById[service.ID].Name);
+        Assert.Equal("Dressing change", ServiceSqlRepository.AllById[service.ID].Name);
+        // The services cache outlives this test's database, so the service goes again.
+        Ui.Assert(new ServiceSqlRepository().DeleteAsync(service.ID).GetAwaiter().GetResult());
     }
 
     [Fact]
