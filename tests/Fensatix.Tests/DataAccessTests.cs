@@ -58,7 +58,7 @@ public class DataAccessTests
     }
 
     [Fact]
-    public void ALocationOrSupplierIsFoundByItsIDUntilDeleted()
+    public void ALocationSupplierOrDrugProductIsFoundByItsIDUntilDeleted()
     {
         TestDatabase.Start();
         var session = ActivitySession.CurrentSession;
@@ -73,6 +73,11 @@ public class DataAccessTests
         Ui.Assert(new SupplierSqlRepository().SaveAsync(supplier).GetAwaiter().GetResult());
         Ui.Assert(new SupplierSqlRepository().DeleteAsync(supplier.ID).GetAwaiter().GetResult());
         Assert.False(SupplierSqlRepository.AllById.ContainsKey(supplier.ID));
+
+        var drug = new DrugProduct("Panadol 500mg", session.HostUser.ID, "General");
+        Ui.Assert(new DrugProductSqlRepository().SaveAsync(drug).GetAwaiter().GetResult());
+        Ui.Assert(new DrugProductSqlRepository().DeleteAsync(drug.ID).GetAwaiter().GetResult());
+        Assert.False(DrugProductSqlRepository.AllById.ContainsKey(drug.ID) || ProductSqlRepository.AllById.ContainsKey(drug.ID));
     }
 
     [Fact]
