@@ -402,6 +402,13 @@ public class CartScreenTests
         // The reloads leave the service's tile on the service, though Amoxil has its ID.
         Assert.Equal(amoxil.ID, visit.ID);
         Assert.Same(visit.GetType(), visitTile.Item.GetType());
+
+        // The screens reload from the local copy, which keeps the balance at each location, and
+        // the item's history here counts the transfer out.
+        InventorySqlRepository.RefreshAsync().GetAwaiter().GetResult();
+        Assert.Equal(12, InventorySqlRepository.All.Single(x => x.ID == amoxil.ID && x.Location.ID == ward.ID).QuantityOnHand);
+        var history = InventorySqlRepository.GetHistory(amoxil.ID, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), 1, 20).GetAwaiter().GetResult();
+        Assert.Equal(-9m, Convert.ToDecimal(history.Select("[Transaction] = 'Transfer'").Single()["Quantity"]));
     }
 
     [Fact]
