@@ -683,15 +683,6 @@ namespace Fensatix.DataAccess.Inventory
 
                 union all
 
-                select a.created, 'Transfer', concat(c.firstname, ' ', c.othernames), d.loc_name, itmid, qty
-                from inventorytransfer a
-                inner join inventorytransferline b on a.id = b.txid
-                inner join person c on a.userass = c.id
-                inner join business_location d on a.fromlocation = d.id
-                where itmid = @itmid and tolocation = @locid
-
-                union all
-
                 select a.created, 'Adjustment', concat(c.firstname, ' ', c.othernames), d.expname, itmid, qty
                 from writeoff a
                 inner join writeoffline b on a.id = b.txid
