@@ -1044,8 +1044,7 @@ set identity_insert dbo.drug off;
 
 -- Settings, each with the value FensatixSettings.LoadSettings falls back to when the row is
 -- missing; flags are '1'/'0' (read with cast(settingvalue as bit)), maxallowableshortage is read
--- with cast(settingvalue as decimal). allowcashiertomaketransfer and defaultcustomer are only
--- written by the program; they hold its in-memory defaults.
+-- with cast(settingvalue as decimal), defaultcustomer as a number.
 insert into dbo.applicationsettings (settingname, settingvalue) values
     ('companyaffiliation', ''),
     ('companyname', 'Sample Trading, Limited'),
