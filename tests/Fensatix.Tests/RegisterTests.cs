@@ -190,23 +190,55 @@ public class RegisterTests
     }
 
     /// <summary>
-    /// Expense and supplier payments share the payment table and its backup, which the expense
-    /// delete fills with select * and the supplier payment delete column by column.
+    /// Expense, supplier and customer payments share the payment table and its backup, which the
+    /// expense delete fills with select * and the others column by column. Each delete gives back
+    /// what its save moved, and a payment already deleted moves nothing again.
     /// </summary>
     [Fact]
-    public void DeleteMovesExpenseAndSupplierPaymentsIntoTheBackup()
+    public void DeleteMovesPaymentsAndTransfersIntoTheBackupAndUndoesTheirBalances()
     {
         TestDatabase.Start();
         var session = ActivitySession.CurrentSession;
-        var purchase = Ui.NewPurchase((Ui.Stock("Amoxil 500mg", 0, 12, 20), 2));
+        var cash = CashAccountSqlRepository.Default;
+        var bank = CashAccountSqlRepository.All.Single(x => x.Name == "Bank Account");
+        var amoxil = Ui.Stock("Amoxil 500mg", 0, 12, 20);
+        var purchase = Ui.NewPurchase((amoxil, 2));
         Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
-        Ui.Assert(PaymentRouter.PayAsync(purchase, 20, SupplierSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
-        Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(purchase, 20, SupplierSqlRepository.Default, cash).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, cash).GetAwaiter().GetResult());
+        var returns = new ReturnsIn(ClientSqlRepository.Default, session.HostUser.ID, session.Location);
+        returns.CartItems.Add(new CartItem(amoxil, 1));
+        Ui.Assert(session.AddTransactionAsync(returns).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(returns, 20, ClientSqlRepository.Default, cash).GetAwaiter().GetResult());
+        Ui.Assert(session.AddTransactionAsync(new CashTransfer(session.HostUser.ID, cash, bank, session.Location, 15)).GetAwaiter().GetResult());
+        var supplierPayment = session.TransactionHistory.OfType<SupplierPayment>().Single();
 
         Delete(Show(typeof(ExpensePayment)), session.TransactionHistory.OfType<ExpensePayment>().Single().ID);
-        Delete(Show(typeof(SupplierPayment)), session.TransactionHistory.OfType<SupplierPayment>().Single().ID);
+        Delete(Show(typeof(SupplierPayment)), supplierPayment.ID);
+        Delete(Show(typeof(CustomerPayment)), session.TransactionHistory.OfType<CustomerPayment>().Single().ID);
+        Delete(Show(typeof(CashTransfer)), session.TransactionHistory.OfType<CashTransfer>().Single().ID);
 
+        Assert.False(new SupplierPaymentSqlRepository().DeleteAsync(supplierPayment).GetAwaiter().GetResult().Status);
         Assert.Equal(0, Convert.ToInt32(TestDatabase.Sql("select count(*) from payment")));
-        Assert.Equal(50m, Convert.ToDecimal(TestDatabase.Sql("select sum(amount) from backupschema.payment")));
+        Assert.Equal(70m, Convert.ToDecimal(TestDatabase.Sql("select sum(amount) from backupschema.payment")));
+        Assert.Equal((0m, 0m, 0m), (cash.CurrentBalance, bank.CurrentBalance, ExpenseSqlRepository.Default.CurrentBalance));
+        Assert.Equal(0m, Convert.ToDecimal(TestDatabase.Sql("select sum(abs(currentbalance)) from cashacct")));
+        Assert.Equal(0m, Convert.ToDecimal(TestDatabase.Sql("select currentbalance from expenseitems")));
+        Assert.Equal(RefundStatus.AwaitingApproval, ReturnsInSqlRepository.RetrieveAsync(returns.ID).GetAwaiter().GetResult().Status);
+    }
+
+    /// <summary>
+    /// A payment made by another user at another till keeps that user in the list.
+    /// </summary>
+    [Fact]
+    public void ExpensesRegisterShowsWhoMadeEachPayment()
+    {
+        TestDatabase.Start();
+        Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+        TestDatabase.Sql("update payment set userass = 3");
+
+        var page = Show(typeof(ExpensePayment));
+
+        Assert.Equal(3, Assert.Single(page.ItemsDgv.Rows.Cast<DataGridViewRow>()).Cells["UserColumn"].Value);
     }
 }

@@ -53,9 +53,24 @@ namespace Fensatix.DataAccess.Transactions.Monetary {
 			command.Parameters.AddWithValue("@par1", transfer.ID);
 			command.CommandText =
 				"insert into backupschema.interaccounttransfer select * from interaccounttransfer where id = @par1";
-			await command.ExecuteNonQueryAsync();
+			// No row copied means the transfer is no longer stored, so there is nothing to reverse.
+			if (await command.ExecuteNonQueryAsync() != 1) {
+				transaction.Rollback();
+				return new FensatixResponse(false, "Failure; Transfer not Found");
+			}
 			command.CommandText = "delete from interaccounttransfer where id = @par1";
 			await command.ExecuteNonQueryAsync();
+			// Deleting reverses the save: the amount leaves the receiving account and goes back
+			// to the one it came from.
+			command.Parameters.AddWithValue("@fromaccount", transfer.Account.ID);
+			command.Parameters.AddWithValue("@toaccount", transfer.ToAccount.ID);
+			command.Parameters.AddWithValue("@amount", transfer.TotalAmount);
+			command.CommandText = "Update cashacct set currentbalance = currentbalance - @amount where id = @toaccount";
+			await command.ExecuteNonQueryAsync();
+			CashAccountSqlRepository.AllById[transfer.ToAccount.ID].CurrentBalance -= transfer.TotalAmount;
+			command.CommandText = "Update cashacct set currentbalance = currentbalance + @amount where id = @fromaccount";
+			await command.ExecuteNonQueryAsync();
+			CashAccountSqlRepository.AllById[transfer.Account.ID].CurrentBalance += transfer.TotalAmount;
 			transaction.Commit();
 			return FensatixResponse.Success;
 		}

@@ -41,7 +41,7 @@ namespace Fensatix.DataAccess.Transactions.Monetary
             {
                 await newcon.OpenAsync();
                 command.CommandText =
-                    @"select acctid, explanation, suppid, purchid, amount, created, userass, returnid, locationID from payment
+                    @"select acctid, explanation, custid, purchid, amount, created, userass, returnid, locationID from payment
                     where id = @par1";
                 command.Parameters.AddWithValue(@"@par1", id);
                 // Client, cash account and location ids from the row are looked up in the
@@ -108,7 +108,7 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 
             // With no linked return @par2 is NULL, so "id = NULL" matches no row and this update
             // changes nothing.
-            command.CommandText = @"update returnsin set amountpaid = amountpaid - @par3, invoicestatus = 0 where id = @par2";
+            command.CommandText = @"update returnsin set amountpaid = amountpaid - @par3, refundstatus = 0 where id = @par2";
 
             await command.ExecuteNonQueryAsync();
 
@@ -121,22 +121,33 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 
             await command.ExecuteNonQueryAsync();
 
-            // The cache is changed before the commit, so if the transaction later rolls back the
-            // cached balance no longer matches the database.
-            ClientSqlRepository.AllById[payment.Customer.ID].CurrentBalance -= payment.TotalAmount;
+            // The save took the amount from the cash account, so it goes back in.
+            command.Parameters.AddWithValue("@acctid", payment.Account.ID);
+            command.CommandText = @"Update cashacct set currentbalance = currentbalance + @balance where id = @acctid";
+            await command.ExecuteNonQueryAsync();
 
-            command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+            command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
             command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
 
             // The backup row is copied before the delete so that it still exists to be read; the
             // reverse order would copy nothing.
-            command.CommandText = @"INSERT INTO backupschema.receipt (id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
-                acctid, explanation, salesid, deletedbyname, deletedbyid) select id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
-                acctid, explanation, salesid, @deletedbyname, @deletedbyid from receipt where id = @id";
+            command.CommandText = @"INSERT INTO backupschema.payment (id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
+                acctid, explanation, returnid, deletedbyname, deletedbyid) select id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
+                acctid, explanation, returnid, @deletedbyname, @deletedbyid from payment where id = @id";
 
-            await command.ExecuteNonQueryAsync();
+            // No row copied means the payment is no longer stored, so nothing is reversed.
+            if (await command.ExecuteNonQueryAsync() != 1)
+            {
+                await transaction.RollbackAsync();
+                return new FensatixResponse(false, "Failure; Payment not Found");
+            }
 
-            command.CommandText = @"delete from receipt where id = @id";
+            // The caches are changed before the commit, so if the transaction later rolls back the
+            // cached balances no longer match the database.
+            ClientSqlRepository.AllById[payment.Customer.ID].CurrentBalance -= payment.TotalAmount;
+            CashAccountSqlRepository.AllById[payment.Account.ID].CurrentBalance += payment.TotalAmount;
+
+            command.CommandText = @"delete from payment where id = @id";
             try
             {
                 await command.ExecuteNonQueryAsync();

@@ -81,11 +81,33 @@ public class ExpensePaymentSqlRepository : ITransactionRepository<ExpensePayment
 		// matching payment's column order.
 		command.CommandText = "insert into backupschema.payment select * from payment where id = @par1";
 
-		await command.ExecuteNonQueryAsync();
+		// No row copied means the payment is no longer stored, so there is nothing to reverse.
+		if (await command.ExecuteNonQueryAsync() != 1)
+		{
+			transaction.Rollback();
+			return new FensatixResponse(false, "Failure; Payment not Found");
+		}
 
 		command.CommandText = "delete from payment where id = @par1";
 
 		await command.ExecuteNonQueryAsync();
+
+		// Deleting reverses the save: the expense balance comes down and the cash account goes back
+		// up by the amount.
+		command.Parameters.AddWithValue("@expenseid", payment.Expense.ID);
+		command.Parameters.AddWithValue("@acctid", payment.Account.ID);
+		command.Parameters.AddWithValue("@amount", payment.TotalAmount);
+		command.CommandText = "Update expenseitems set currentbalance = currentbalance - @amount where id = @expenseid";
+
+		await command.ExecuteNonQueryAsync();
+
+		ExpenseSqlRepository.AllById[payment.Expense.ID].CurrentBalance -= payment.TotalAmount;
+
+		command.CommandText = "Update cashacct set currentbalance = currentbalance + @amount where id = @acctid";
+
+		await command.ExecuteNonQueryAsync();
+
+		CashAccountSqlRepository.AllById[payment.Account.ID].CurrentBalance += payment.TotalAmount;
 
 		transaction.Commit();
 
@@ -185,7 +207,7 @@ public class ExpensePaymentSqlRepository : ITransactionRepository<ExpensePayment
 
 		while (await rd.ReadAsync())
 		{
-			payments.Add(new ExpensePayment(ActivitySession.CurrentSession.HostUser.ID, CashAccountSqlRepository.AllById[rd.GetInt32("acctid")],
+			payments.Add(new ExpensePayment(rd.GetInt32("userass"), CashAccountSqlRepository.AllById[rd.GetInt32("acctid")],
 				ExpenseSqlRepository.AllById[rd.GetInt32("expenseid")], BusinessLocationSqlRepository.AllById[rd.GetInt32("locationid")],
 				rd.GetDecimal("amount"), "Original")
 			{

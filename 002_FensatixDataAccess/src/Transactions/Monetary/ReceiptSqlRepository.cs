@@ -78,12 +78,17 @@ public class ReceiptSqlRepository : ITransactionRepository<Receipt>
         command.Parameters.AddWithValue("@custid", receipt.Customer.ID);
         command.Parameters.AddWithValue("@acctid", receipt.Account.ID);
         command.Parameters.AddWithValue("@amount", receipt.TotalAmount);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         command.CommandText = @"INSERT INTO backupschema.receipt (id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
                 acctid, explanation, salesid, deletedbyname, deletedbyid) select id, transactiondate, created, userass, amount, sessionID, locationid, custid, 
                 acctid, explanation, salesid, @deletedbyname, @deletedbyid from receipt where id = @id";
-        await command.ExecuteNonQueryAsync();
+        // No row copied means the receipt is no longer stored, so there is nothing to reverse.
+        if (await command.ExecuteNonQueryAsync() != 1)
+        {
+            await transaction.RollbackAsync();
+            return new FensatixResponse(false, "Failure; Receipt not Found");
+        }
 
         if (receipt.AssociatedSale is not null)
         {

@@ -35,9 +35,8 @@ public class SupplierPaymentSqlRepository : ITransactionRepository<SupplierPayme
             ISupplier supplier = SupplierSqlRepository.AllById[reader.GetInt32(2)];
             CashAccount account = CashAccountSqlRepository.AllById[reader.GetInt32(0)];
             IBusinessLocation location = BusinessLocationSqlRepository.AllById[reader.GetInt32(8)];
-            // The purchase is always looked up with the purchid column, which is read here as a
-            // non-null int.
-            Purchase? purchase = await PurchaseSqlRepository.RetrieveAsync(reader.GetInt32(3));
+            // A payment saved without a purchase has a null purchid and is loaded with no purchase.
+            Purchase? purchase = reader[3] is DBNull ? null : await PurchaseSqlRepository.RetrieveAsync(reader.GetInt32(3));
             // Payments rebuilt here are tagged "Reprint"; GetManyAsync tags them "Original".
             supplierPayment = new(userid,supplier, account, location, purchase,reader.GetDecimal(4), "Reprint");
             supplierPayment.Explanation = reader[1] is DBNull ? null! : reader.GetString(1);
@@ -60,14 +59,19 @@ public class SupplierPaymentSqlRepository : ITransactionRepository<SupplierPayme
         command.Transaction = transaction;
 
         command.Parameters.AddWithValue("@id", payment.ID);
-        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name);
+        command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
         command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser.ID);
         // The backup row is written before the delete inside the same transaction, so the deleted
         // payment and its deleter survive only if the whole delete commits.
         command.CommandText = @"INSERT INTO backupschema.payment (id, acctid, explanation, suppid, purchid, amount, created, 
                 userass, sessionid, locationid, transactiondate, deletedbyname, deletedbyid) select id, acctid, explanation, suppid, purchid, amount, created, 
                 userass, sessionid, locationid, transactiondate, @deletedbyname, @deletedbyid from payment where id = @id";
-        await command.ExecuteNonQueryAsync();
+        // No row copied means the payment is no longer stored, so there is nothing to reverse.
+        if (await command.ExecuteNonQueryAsync() != 1)
+        {
+            transaction.Rollback();
+            return new(false, "Failure; Payment not Found");
+        }
 
         // Deleting reverses the save: supplier and cash account balances go back up by the payment
         // amount. The purchase invoice's amount paid and status are not touched here.
