@@ -115,14 +115,13 @@ namespace Fensatix.DataAccess
       Decimal balance = new Decimal();
       for (int index = 0; index < activitySession.TransactionHistory.Count; ++index)
       {
-        // A transfer counts once: positive when it leaves a hand account, negative when it arrives
-        // in one. A hand-to-hand transfer only hits the first branch, so it adds its amount even
-        // though the balance does not really move.
+        // A transfer counts positive when it leaves a hand account and negative when it arrives
+        // in one, so a hand-to-hand transfer counts both ways and nets to nothing.
         if (activitySession.TransactionHistory[index] is CashTransfer transaction)
         {
           if (transaction.Account.AccountType == CashAccountType.Hand)
             balance += transaction.TotalAmount;
-          else if (transaction.ToAccount.AccountType == CashAccountType.Hand)
+          if (transaction.ToAccount.AccountType == CashAccountType.Hand)
             balance -= transaction.TotalAmount;
         }
       }
@@ -138,11 +137,11 @@ namespace Fensatix.DataAccess
       {
         if (activitySession.TransactionHistory[index] is CashTransfer transaction)
         {
-          // Mirror of TotalCashTransfer for bank accounts; a bank-to-bank transfer likewise adds
-          // its full amount.
+          // Mirror of TotalCashTransfer for bank accounts; a bank-to-bank transfer likewise nets
+          // to nothing.
           if (transaction.Account.AccountType == CashAccountType.Bank)
             balance += transaction.TotalAmount;
-          else if (transaction.ToAccount.AccountType == CashAccountType.Bank)
+          if (transaction.ToAccount.AccountType == CashAccountType.Bank)
             balance -= transaction.TotalAmount;
         }
       }

@@ -3,6 +3,9 @@ using Fensatix.DataAccess;
 using Fensatix.DataAccess.Inventory;
 using Fensatix.DataAccess.Transactions;
 using Fensatix.DataAccess.Transactions.Inventory;
+using Fensatix.DataAccess.Transactions.Monetary;
+using Microsoft.Data.Sqlite;
+using System.Data;
 using Xunit;
 
 namespace Fensatix.Tests;
@@ -50,5 +53,102 @@ public class DataAccessTests
         Assert.False(new ItemGroupSqlRepository().DeleteAsync(ItemGroupSqlRepository.Default.ID).GetAwaiter().GetResult().Status);
         Assert.False(new ShelfLocationSqlRepository().DeleteAsync(1).GetAwaiter().GetResult().Status);
         Ui.Assert(new ItemGroupSqlRepository().DeleteAsync(empty.ID).GetAwaiter().GetResult());
+    }
+
+    [Fact]
+    public void PaymentsAreRetrievedWithTheirCustomerOrWithoutAPurchase()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var returns = new ReturnsIn(ClientSqlRepository.Default, session.HostUser.ID, session.Location);
+        returns.CartItems.Add(new CartItem(Ui.Stock("Amoxil 500mg", 0, 12, 20), 1));
+        Ui.Assert(session.AddTransactionAsync(returns).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(returns, 20, ClientSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync((Purchase)null, 10, SupplierSqlRepository.Default, CashAccountSqlRepository.Default).GetAwaiter().GetResult());
+
+        var refund = CustomerPaymentSqlRepository.RetrieveAsync(session.TransactionHistory.OfType<CustomerPayment>().Single().ID).GetAwaiter().GetResult();
+        var payment = SupplierPaymentSqlRepository.RetrieveAsync(session.TransactionHistory.OfType<SupplierPayment>().Single().ID).GetAwaiter().GetResult();
+
+        Assert.Equal(ClientSqlRepository.Default.ID, refund.Customer.ID);
+        Assert.Null(payment.Purchase);
+    }
+
+    /// <summary>
+    /// A transfer between two hand accounts, or two bank accounts, moves no money out of either kind.
+    /// </summary>
+    [Fact]
+    public void TransfersWithinHandOrBankAccountsLeaveTheirBalances()
+    {
+        TestDatabase.Start();
+        var session = ActivitySession.CurrentSession;
+        var cash = CashAccountSqlRepository.Default;
+        var bank = CashAccountSqlRepository.All.Single(x => x.Name == "Bank Account");
+        var petty = new CashAccount("Petty Cash", session.HostUser.ID);
+        var savings = new CashAccount("Savings", session.HostUser.ID) { AccountType = CashAccountType.Bank };
+        Ui.Assert(new CashAccountSqlRepository().SaveAsync(petty).GetAwaiter().GetResult());
+        Ui.Assert(new CashAccountSqlRepository().SaveAsync(savings).GetAwaiter().GetResult());
+
+        foreach (var (from, to, amount) in new[] { (cash, petty, 10m), (bank, savings, 5m), (cash, bank, 7m) })
+            Ui.Assert(session.AddTransactionAsync(new CashTransfer(session.HostUser.ID, from, to, session.Location, amount)).GetAwaiter().GetResult());
+
+        Assert.Equal(-7m, session.CashAtHandBalance());
+        Assert.Equal(7m, session.CashAtBankBalance());
+    }
+
+    /// <summary>
+    /// Deleting takes the row out of the caches, including one another till added and this one
+    /// never loaded.
+    /// </summary>
+    [Fact]
+    public void DeletingAnAccountOrExpenseTakesItOutOfTheCaches()
+    {
+        TestDatabase.Start();
+        var petty = new CashAccount("Petty Cash", ActivitySession.CurrentSession.HostUser.ID);
+        Ui.Assert(new CashAccountSqlRepository().SaveAsync(petty).GetAwaiter().GetResult());
+        TestDatabase.Sql("insert into expenseitems (expname, userass) values ('Fuel', 2)");
+
+        Ui.Assert(new CashAccountSqlRepository().DeleteAsync(petty.ID).GetAwaiter().GetResult());
+        Ui.Assert(new ExpenseSqlRepository().DeleteAsync(Convert.ToInt32(TestDatabase.Sql("select max(id) from expenseitems"))).GetAwaiter().GetResult());
+
+        Assert.False(CashAccountSqlRepository.AllById.ContainsKey(petty.ID));
+        Assert.DoesNotContain(petty, CashAccountSqlRepository.All);
+    }
+
+    /// <summary>
+    /// The local copy the next start reads first holds every item, those without an account number
+    /// too, and which one is the default.
+    /// </summary>
+    [Fact]
+    public void ExpenseItemsAreCopiedLocallyWithTheirDefault()
+    {
+        TestDatabase.Start();
+        Ui.Assert(new ExpenseSqlRepository().SaveAsync(new Expense("Fuel", ActivitySession.CurrentSession.HostUser.ID)).GetAwaiter().GetResult());
+
+        ExpenseSqlRepository.RefreshFromRemoteAsync().GetAwaiter().GetResult();
+
+        using var cache = new SqliteConnection("Data Source=" + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Galrirex Worxpace", "fensatix_local.db"));
+        cache.Open();
+        using var command = cache.CreateCommand();
+        command.CommandText = "select count(*), max(case when isdefault = 1 then id end) from expenseitems";
+        using var reader = command.ExecuteReader();
+        reader.Read();
+        Assert.Equal((2L, (object)(long)ExpenseSqlRepository.Default.ID), (reader.GetInt64(0), reader.GetValue(1)));
+    }
+
+    [Fact]
+    public void AccountHistoryPagesOnlyTheRowsWithinTheDates()
+    {
+        TestDatabase.Start();
+        var cash = CashAccountSqlRepository.Default;
+        foreach (var amount in new[] { 10m, 20m, 30m })
+            Ui.Assert(PaymentRouter.PayAsync(amount, ExpenseSqlRepository.Default, cash).GetAwaiter().GetResult());
+        var payments = ActivitySession.CurrentSession.TransactionHistory.OfType<ExpensePayment>().OrderBy(x => x.TotalAmount).ToList();
+        foreach (var (payment, days) in new[] { (payments[0], 5), (payments[1], 2) })
+            TestDatabase.Sql("update payment set created = @created where id = @id", ("@created", DateTime.Today.AddDays(-days)), ("@id", payment.ID));
+
+        var history = CashAccountSqlRepository.GetHistory(cash.ID, DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-1), 1, 2).GetAwaiter().GetResult();
+
+        var row = Assert.Single(history.Rows.Cast<DataRow>());
+        Assert.Equal((-20m, -30m), (Convert.ToDecimal(row["Amount"]), Convert.ToDecimal(row["Running Balance"])));
     }
 }

@@ -113,7 +113,11 @@ namespace Fensatix.DataAccess.Transactions
                             // Commit comes before the in-memory removal, so the shared lists
                             // change only after the database delete is final.
                             transaction.Commit();
-                            all.Remove(allById[id]);
+                            // An item the cache does not hold (added elsewhere) leaves it as it is.
+                            if (allById.TryGetValue(id, out Expense deleted))
+                            {
+                                all.Remove(deleted);
+                            }
                             allById.Remove(id);
                             return new FensatixResponse(true, "Success, Deleted");
                         }
@@ -325,6 +329,7 @@ namespace Fensatix.DataAccess.Transactions
                     var openingBalanceParameter = command.Parameters.Add("@par4", Microsoft.Data.Sqlite.SqliteType.Real);
                     var descriptionParameter = command.Parameters.Add("@expenseDesc", Microsoft.Data.Sqlite.SqliteType.Text);
                     var userassParameter = command.Parameters.Add("@userass", Microsoft.Data.Sqlite.SqliteType.Text);
+                    var isDefaultParameter = command.Parameters.Add("@isdefault", Microsoft.Data.Sqlite.SqliteType.Integer);
                     foreach (var item in items)
                     {
                         if(string.IsNullOrWhiteSpace(item.Name))
@@ -335,12 +340,15 @@ namespace Fensatix.DataAccess.Transactions
                         createdParameter.Value = item.Created;
                         nameParameter.Value = item.Name; 
                         inactiveParameter.Value = item.IsInactive;
-                        accountNumberParameter.Value = item.AccountNumber != null ? item.AccountNumber : DBNull.Value; 
+                        // A blank account number goes in as NULL, which the UNIQUE column allows
+                        // more than once.
+                        accountNumberParameter.Value = !string.IsNullOrWhiteSpace(item.AccountNumber) ? item.AccountNumber : DBNull.Value; 
                         openingBalanceParameter.Value = item.OpeningBalance;
                         userassParameter.Value = item.AssociatedUser;
+                        isDefaultParameter.Value = item.ID == defaultExpenseID;
                         descriptionParameter.Value = item.Description != null ? (object)item.Description : DBNull.Value; 
-                        command.CommandText = @"insert into expenseitems (id, expname, isinactive, acctnumber, openingbalance, expenseDesc, created, userass) 
-                    values (@id, @par1, @par2, @par3, @par4, @expenseDesc, @created, @userass)";
+                        command.CommandText = @"insert into expenseitems (id, expname, isinactive, acctnumber, openingbalance, expenseDesc, created, userass, isdefault) 
+                    values (@id, @par1, @par2, @par3, @par4, @expenseDesc, @created, @userass, @isdefault)";
                         await command.ExecuteNonQueryAsync();
                     }
                     await transaction.CommitAsync();

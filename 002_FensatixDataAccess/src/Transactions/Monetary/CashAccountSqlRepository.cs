@@ -77,7 +77,12 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 				if (backupresult == 1 && y == 1)
 				{
 					transaction.Commit();
-					all.Remove(allById[id]);
+					// An account the cache does not hold (added elsewhere) leaves it as it is.
+					if (allById.TryGetValue(id, out CashAccount? deleted))
+					{
+						all.Remove(deleted);
+					}
+					allById.Remove(id);
 					return new(true, "Success, Deleted");
 				}
 				transaction.Rollback();
@@ -216,7 +221,7 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 
 		/// <summary>
 		/// Returns one page of the account's history, newest first. The running balance is summed
-		/// over every transaction from the opening balance on. Paging and the date filter are
+		/// over every transaction from the opening balance on. The date filter and then paging are
 		/// applied only afterwards, so each row keeps its true balance.
 		/// </summary>
 		public static async Task<DataTable> GetHistory(int acctid, DateTime fromDate, DateTime toDate, int pageNumber, int pageSize, IProgress<int>? progress = null)
@@ -236,9 +241,8 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 			// gives a negative offset, which SQL Server rejects.
 			command.Parameters.AddWithValue("@offset", (pageNumber - 1) * pageSize);
 			command.Parameters.AddWithValue("@pagesize", pageSize);
-			// Paging happens inside ordered_transactions, before the date filter in the outer
-			// select. A page can therefore hold fewer than pageSize rows, or none, when its rows
-			// fall outside the dates.
+			// Paging happens in the outer select, after the date filter, so each page holds the
+			// next pageSize rows within the dates.
 			command.CommandText = @"with AllTransactions as (
                 select 
                     a.created as [Date],
@@ -324,14 +328,13 @@ namespace Fensatix.DataAccess.Transactions.Monetary
                 row_number() over(order by [Date]) as sno,
                 *,
                 sum(Amount) over(order by [Date] rows between unbounded preceding and current row) as [Running Balance]
-            from AllTransactions
-            order by sno desc
-            offset @offset rows fetch next @pagesize rows only)
+            from AllTransactions)
 
                 select 
                 *
             from ordered_transactions where Date between @fromdate and @todate
-            order by sno desc;";
+            order by sno desc
+            offset @offset rows fetch next @pagesize rows only;";
 			using var reader = await command.ExecuteReaderAsync();
 			progressCount += 50;
 			progress?.Report(progressCount);

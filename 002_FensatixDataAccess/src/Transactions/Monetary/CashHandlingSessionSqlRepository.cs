@@ -415,9 +415,8 @@ namespace Fensatix.DataAccess.Transactions.Monetary
                 var client = ClientSqlRepository.AllById[otherTxsReader.GetInt32("custid")];
                 var account = CashAccountSqlRepository.AllById[otherTxsReader.GetInt32("acctid")];
                 var location = BusinessLocationSqlRepository.AllById[otherTxsReader.GetInt32("locationid")];
-                // returnid is read without a null check, so every customer refund row is expected
-                // to reference a return.
-                var clientReturn = await ReturnsInSqlRepository.RetrieveAsync(otherTxsReader.GetInt32("returnid"));
+                // A customer refund without a returnid is restored with a null return.
+                var clientReturn = otherTxsReader["returnid"] is DBNull ? null : await ReturnsInSqlRepository.RetrieveAsync(otherTxsReader.GetInt32("returnid"));
                 var customerRefund = new CustomerPayment(useridass, client, account, location, clientReturn, otherTxsReader.GetDecimal("amount"), "Original")
                 {
                     Explanation = otherTxsReader["explanation"] is DBNull ? null : otherTxsReader.GetString("explanation"),
@@ -485,7 +484,8 @@ namespace Fensatix.DataAccess.Transactions.Monetary
                     TransactionDate = otherTxsReader2.GetDateTime("transactiondate"),
                     Created = otherTxsReader2.GetDateTime("created"),
                     sessionID = otherTxsReader2.GetInt32("sessionid"),
-                    ID = otherTxsReader2.GetInt32("id")
+                    ID = otherTxsReader2.GetInt32("id"),
+                    Saved = true
                 };
                 activitySession.TransactionHistory.Insert(0, cashTransfer);
             }
