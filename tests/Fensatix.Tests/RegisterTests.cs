@@ -204,7 +204,7 @@ public class RegisterTests
         var amoxil = Ui.Stock("Amoxil 500mg", 0, 12, 20);
         var purchase = Ui.NewPurchase((amoxil, 2));
         Ui.Assert(session.AddTransactionAsync(purchase).GetAwaiter().GetResult());
-        Ui.Assert(PaymentRouter.PayAsync(purchase, 20, SupplierSqlRepository.Default, cash).GetAwaiter().GetResult());
+        Ui.Assert(PaymentRouter.PayAsync(purchase, 24, SupplierSqlRepository.Default, cash).GetAwaiter().GetResult());
         Ui.Assert(PaymentRouter.PayAsync(30, ExpenseSqlRepository.Default, cash).GetAwaiter().GetResult());
         var returns = new ReturnsIn(ClientSqlRepository.Default, session.HostUser.ID, session.Location);
         returns.CartItems.Add(new CartItem(amoxil, 1));
@@ -220,10 +220,12 @@ public class RegisterTests
 
         Assert.False(new SupplierPaymentSqlRepository().DeleteAsync(supplierPayment).GetAwaiter().GetResult().Status);
         Assert.Equal(0, Convert.ToInt32(TestDatabase.Sql("select count(*) from payment")));
-        Assert.Equal(70m, Convert.ToDecimal(TestDatabase.Sql("select sum(amount) from backupschema.payment")));
+        Assert.Equal(74m, Convert.ToDecimal(TestDatabase.Sql("select sum(amount) from backupschema.payment")));
         Assert.Equal((0m, 0m, 0m), (cash.CurrentBalance, bank.CurrentBalance, ExpenseSqlRepository.Default.CurrentBalance));
         Assert.Equal(0m, Convert.ToDecimal(TestDatabase.Sql("select sum(abs(currentbalance)) from cashacct")));
         Assert.Equal(0m, Convert.ToDecimal(TestDatabase.Sql("select currentbalance from expenseitems")));
+        var unpaid = PurchaseSqlRepository.RetrieveAsync(purchase.ID).GetAwaiter().GetResult();
+        Assert.Equal((0m, InvoiceStatus.Unpaid), (unpaid.AmountPaid, unpaid.Status));
         Assert.Equal(RefundStatus.AwaitingApproval, ReturnsInSqlRepository.RetrieveAsync(returns.ID).GetAwaiter().GetResult().Status);
     }
 

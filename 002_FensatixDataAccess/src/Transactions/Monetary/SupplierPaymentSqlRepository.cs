@@ -74,9 +74,13 @@ public class SupplierPaymentSqlRepository : ITransactionRepository<SupplierPayme
         }
 
         // Deleting reverses the save: supplier and cash account balances go back up by the payment
-        // amount. The purchase invoice's amount paid and status are not touched here.
+        // amount, and the amount comes off the purchase it paid, which is then no longer Paid.
         command.Parameters.AddWithValue("@suppid", payment.Supplier.ID);
         command.Parameters.AddWithValue("@amount", payment.TotalAmount);
+        command.Parameters.AddWithValue("@purchid", payment.Purchase == null ? DBNull.Value : payment.Purchase.ID);
+        command.CommandText = @"Update purchase set amountpaid = amountpaid - @amount, 
+                invoicestatus = case when invoicestatus = 2 then 0 else invoicestatus end where id = @purchid";
+        await command.ExecuteNonQueryAsync();
         command.CommandText = @"Update supplier set currentbalance = currentbalance + @amount where id = @suppid";
         await command.ExecuteNonQueryAsync();
         // The in-memory caches are changed before Commit; if a later statement throws, the
