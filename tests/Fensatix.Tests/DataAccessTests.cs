@@ -129,10 +129,10 @@ public class DataAccessTests
         using var cache = new SqliteConnection("Data Source=" + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Galrirex Worxpace", "fensatix_local.db"));
         cache.Open();
         using var command = cache.CreateCommand();
-        command.CommandText = "select count(*), max(case when isdefault = 1 then id end) from expenseitems";
-        using var reader = command.ExecuteReader();
-        reader.Read();
-        Assert.Equal((2L, (object)(long)ExpenseSqlRepository.Default.ID), (reader.GetInt64(0), reader.GetValue(1)));
+        command.CommandText = "select count(*) from expenseitems";
+        Assert.Equal(2L, command.ExecuteScalar());
+        command.CommandText = "select id from expenseitems where isdefault = 1";
+        Assert.Equal((long)ExpenseSqlRepository.Default.ID, command.ExecuteScalar());
     }
 
     [Fact]

@@ -191,8 +191,8 @@ public class RegisterTests
 
     /// <summary>
     /// Expense, supplier and customer payments share the payment table and its backup, which the
-    /// expense delete fills with select * and the others column by column. Each delete gives back
-    /// what its save moved, and a payment already deleted moves nothing again.
+    /// expense delete fills with select * and the others column by column. Each delete, a transfer's
+    /// too, gives back what its save moved, and a payment already deleted moves nothing again.
     /// </summary>
     [Fact]
     public void DeleteMovesPaymentsAndTransfersIntoTheBackupAndUndoesTheirBalances()
