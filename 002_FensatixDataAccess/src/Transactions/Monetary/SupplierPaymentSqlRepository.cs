@@ -78,8 +78,10 @@ public class SupplierPaymentSqlRepository : ITransactionRepository<SupplierPayme
         command.Parameters.AddWithValue("@suppid", payment.Supplier.ID);
         command.Parameters.AddWithValue("@amount", payment.TotalAmount);
         command.Parameters.AddWithValue("@purchid", payment.Purchase == null ? DBNull.Value : payment.Purchase.ID);
+        command.Parameters.AddWithValue("@paid", InvoiceStatus.Paid);
+        command.Parameters.AddWithValue("@unpaid", InvoiceStatus.Unpaid);
         command.CommandText = @"Update purchase set amountpaid = amountpaid - @amount, 
-                invoicestatus = case when invoicestatus = 2 then 0 else invoicestatus end where id = @purchid";
+                invoicestatus = case when invoicestatus = @paid then @unpaid else invoicestatus end where id = @purchid";
         await command.ExecuteNonQueryAsync();
         command.CommandText = @"Update supplier set currentbalance = currentbalance + @amount where id = @suppid";
         await command.ExecuteNonQueryAsync();
