@@ -50,10 +50,10 @@ namespace Fensatix.Core
         public override bool IsPending => Status == InvoiceStatus.Unpaid;
         public override INamedBusinessObject Party => supplier;
 
-        public Purchase(ISupplier spplier, int createdBy, IBusinessLocation location) : base()
+        public Purchase(ISupplier supplier, int createdBy, IBusinessLocation location) : base()
         {
             typeInfo = new TransactionTypeInfo("Purchase Invoice", "Purchase", "PUR");
-            supplier = spplier;
+            this.supplier = supplier;
             associatedUser = createdBy;
             this.location = location;
             // Stamps the invoice with the active session and the creation time.

@@ -33,10 +33,10 @@ namespace Fensatix.Core
         {
         }
 
-        public PurchaseOrder(ISupplier spplier, int createdBy, IBusinessLocation location) : base()
+        public PurchaseOrder(ISupplier supplier, int createdBy, IBusinessLocation location) : base()
         {
             typeInfo = new TransactionTypeInfo("Purchase Order", "Order", "LPO");
-            _supplier = spplier;
+            _supplier = supplier;
             associatedUser = createdBy;
             this.location = location;
             sessionID = ActivitySession.CurrentSession.ID;

@@ -38,14 +38,14 @@ namespace Fensatix.Core
             sessionID = ActivitySession.CurrentSession.ID;
             TransactionDate = DateTime.Now;
             CartItems.CollectionChanged += Cartitems_CollectionChanged;
-            PropertyChanged += SIV_PropertyChanged;
+            PropertyChanged += Requisition_PropertyChanged;
         }
 
         /// <summary>
         /// Recomputes only when Discount or OtherCharges change, so setting TotalAmount here does
         /// not re-enter.
         /// </summary>
-        private void SIV_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Requisition_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Discount" || e.PropertyName == "OtherCharges")
             {
@@ -60,8 +60,8 @@ namespace Fensatix.Core
         public Requisition DeepCopy()
         {
             var other = (Requisition)this.MemberwiseClone();
-            other.PropertyChanged -= SIV_PropertyChanged;
-            other.PropertyChanged += other.SIV_PropertyChanged;
+            other.PropertyChanged -= Requisition_PropertyChanged;
+            other.PropertyChanged += other.Requisition_PropertyChanged;
             other.CartItems = new(CartItems.Select(x => new CartItem(x.Item, x.Quantity, x.DiscountType, x.DiscountAmount) { UnitPrice = x.UnitPrice }).ToList());
             return other;
         }

@@ -33,10 +33,10 @@ namespace Fensatix.Core
         public override bool IsPending => Status == RefundStatus.AwaitingApproval;
         public override string TransactionStatus => Status.ToString();
 
-        public ReturnsOut(ISupplier spplier, int createdBy, IBusinessLocation location) : base()
+        public ReturnsOut(ISupplier supplier, int createdBy, IBusinessLocation location) : base()
         {
             typeInfo = new TransactionTypeInfo("Returns Out", "Returns Out", "RTO");
-            supplier = spplier;
+            this.supplier = supplier;
             associatedUser = createdBy;
             this.location = location;
             sessionID = ActivitySession.CurrentSession.ID;

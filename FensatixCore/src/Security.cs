@@ -34,7 +34,7 @@ public class Security
     public static string GetRandomPassCode()
     {
         char[] pattern = [];
-        char[] pattern2 = ['!', '@', '#', '$', '%', '^', '&', '*', '(', ')', '_', '-', '=', '+'];
+        char[] symbols = ['!', '@', '#', '$', '%', '^', '&', '*', '(', ')', '_', '-', '=', '+'];
         char[] vowels = ['A', 'E', 'I', 'O', 'U'];
         char[] consonants = ['b', 'c', 'd', 'f', 'g', 'h', 'j', 'k', 'l', 'm', 'n', 'p', 'q', 'r', 's', 't', 'v', 'w', 'x', 'y', 'z'];
         char[] Consonants = ['B', 'C', 'D', 'F', 'G', 'H', 'J', 'K', 'L', 'M', 'N', 'P', 'Q', 'R', 'S', 'T', 'V', 'W', 'X', 'Y', 'Z'];
@@ -42,11 +42,11 @@ public class Security
         int selected;
         selected = RandomNumberGenerator.GetInt32(consonants.Length); pattern = [.. pattern, consonants[selected]];
         selected = RandomNumberGenerator.GetInt32(Consonants.Length); pattern = [.. pattern, Consonants[selected]];
-        selected = RandomNumberGenerator.GetInt32(pattern2.Length); pattern = [.. pattern, pattern2[selected]];
+        selected = RandomNumberGenerator.GetInt32(symbols.Length); pattern = [.. pattern, symbols[selected]];
         selected = RandomNumberGenerator.GetInt32(numbers.Length); pattern = [.. pattern, numbers[selected]];
-        selected = RandomNumberGenerator.GetInt32(pattern2.Length); pattern = [.. pattern, pattern2[selected]];
+        selected = RandomNumberGenerator.GetInt32(symbols.Length); pattern = [.. pattern, symbols[selected]];
         selected = RandomNumberGenerator.GetInt32(vowels.Length); pattern = [.. pattern, vowels[selected]];
-        selected = RandomNumberGenerator.GetInt32(pattern2.Length); pattern = [.. pattern, pattern2[selected]];
+        selected = RandomNumberGenerator.GetInt32(symbols.Length); pattern = [.. pattern, symbols[selected]];
         selected = RandomNumberGenerator.GetInt32(numbers.Length); pattern = [.. pattern, numbers[selected]];
         return string.Join("", pattern);
     }

@@ -12,7 +12,7 @@ namespace Fensatix.Core.MyBin
         public int DeletedByID { get; set; }
         public DateTime DeletedOn { get; set; }
 
-        public DeletedPurchaseOrder(Supplier spplier, int createdBy, BusinessLocation location, string deletedByName, int deletedByID, DateTime deletedOn) : base(spplier, createdBy, location)
+        public DeletedPurchaseOrder(Supplier supplier, int createdBy, BusinessLocation location, string deletedByName, int deletedByID, DateTime deletedOn) : base(supplier, createdBy, location)
         {
             DeletedByName = deletedByName;
             DeletedByID = deletedByID;

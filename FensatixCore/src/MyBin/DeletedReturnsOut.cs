@@ -8,7 +8,7 @@ namespace Fensatix.Core.MyBin
     /// </summary>
     public class DeletedReturnsOut : ReturnsOut, IDeletedBusinessTransaction
     {
-        public DeletedReturnsOut(Supplier spplier, int createdBy, BusinessLocation location, string deletedByName, int deletedByID, DateTime deletedOn) : base(spplier, createdBy, location)
+        public DeletedReturnsOut(Supplier supplier, int createdBy, BusinessLocation location, string deletedByName, int deletedByID, DateTime deletedOn) : base(supplier, createdBy, location)
         {
             DeletedByName = deletedByName;
             DeletedByID = deletedByID;

@@ -90,9 +90,7 @@ namespace Fensatix.Core.StockTaking
         {
             get
             {
-                decimal total = 0;
-                total = this.items.Sum(x => x.TotalCost);
-                this.totalValueAtCost = total;
+                this.totalValueAtCost = this.items.Sum(x => x.TotalCost);
                 return totalValueAtCost;
             }
             set
@@ -108,9 +106,7 @@ namespace Fensatix.Core.StockTaking
         {
             get
             {
-                decimal total = 0;
-                total = this.items.Sum(x => x.TotalPrice);
-                this.totalValueAtSale = total;
+                this.totalValueAtSale = this.items.Sum(x => x.TotalPrice);
                 return totalValueAtSale;
             }
             set
