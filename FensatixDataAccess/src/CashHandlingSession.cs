@@ -38,48 +38,48 @@ namespace Fensatix.DataAccess
     {
       // Unlike TotalPayments, these LINQ totals do not guard against a null TransactionHistory and
       // throw if it is null.
-      return activitySession.TransactionHistory.OfType<Receipt>().Where<Receipt>((Func<Receipt, bool>) (x => x.Account.AccountType == CashAccountType.Hand)).Sum<Receipt>((Func<Receipt, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<Receipt>().Where(x => x.Account.AccountType == CashAccountType.Hand).Sum(x => x.TotalAmount);
     }
 
     public static decimal TotalBankReceipts(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<Receipt>().Where<Receipt>((Func<Receipt, bool>) (x => x.Account.AccountType == CashAccountType.Bank)).Sum<Receipt>((Func<Receipt, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<Receipt>().Where(x => x.Account.AccountType == CashAccountType.Bank).Sum(x => x.TotalAmount);
     }
 
     public static decimal CashExpenses(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<ExpensePayment>().Where<ExpensePayment>((Func<ExpensePayment, bool>) (x => x.Account.AccountType == CashAccountType.Hand)).Sum<ExpensePayment>((Func<ExpensePayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<ExpensePayment>().Where(x => x.Account.AccountType == CashAccountType.Hand).Sum(x => x.TotalAmount);
     }
 
     public static decimal BankExpenses(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<ExpensePayment>().Where<ExpensePayment>((Func<ExpensePayment, bool>) (x => x.Account.AccountType == CashAccountType.Bank)).Sum<ExpensePayment>((Func<ExpensePayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<ExpensePayment>().Where(x => x.Account.AccountType == CashAccountType.Bank).Sum(x => x.TotalAmount);
     }
 
     public static decimal CashRefunds(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<CustomerPayment>().Where<CustomerPayment>((Func<CustomerPayment, bool>) (x => x.Account.AccountType == CashAccountType.Hand)).Sum<CustomerPayment>((Func<CustomerPayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<CustomerPayment>().Where(x => x.Account.AccountType == CashAccountType.Hand).Sum(x => x.TotalAmount);
     }
 
     public static decimal BankRefunds(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<CustomerPayment>().Where<CustomerPayment>((Func<CustomerPayment, bool>) (x => x.Account.AccountType == CashAccountType.Bank)).Sum<CustomerPayment>((Func<CustomerPayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<CustomerPayment>().Where(x => x.Account.AccountType == CashAccountType.Bank).Sum(x => x.TotalAmount);
     }
 
     public static decimal CashPurchase(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<SupplierPayment>().Where<SupplierPayment>((Func<SupplierPayment, bool>) (x => x.Account.AccountType == CashAccountType.Hand)).Sum<SupplierPayment>((Func<SupplierPayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<SupplierPayment>().Where(x => x.Account.AccountType == CashAccountType.Hand).Sum(x => x.TotalAmount);
     }
 
     public static decimal BankPurchase(this ActivitySession activitySession)
     {
-      return activitySession.TransactionHistory.OfType<SupplierPayment>().Where<SupplierPayment>((Func<SupplierPayment, bool>) (x => x.Account.AccountType == CashAccountType.Bank)).Sum<SupplierPayment>((Func<SupplierPayment, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<SupplierPayment>().Where(x => x.Account.AccountType == CashAccountType.Bank).Sum(x => x.TotalAmount);
     }
 
     public static decimal TotalReceipts(this ActivitySession activitySession)
     {
       // Receipts in any account; transfers are not receipts, so they never add to this total.
-      return activitySession.TransactionHistory.OfType<Receipt>().Sum<Receipt>((Func<Receipt, Decimal>) (x => x.TotalAmount));
+      return activitySession.TransactionHistory.OfType<Receipt>().Sum(x => x.TotalAmount);
     }
 
     public static decimal TotalPayments(this ActivitySession activitySession)
@@ -151,7 +151,7 @@ namespace Fensatix.DataAccess
     public static decimal TotalCredits(this ActivitySession activitySession)
     {
       // Sums the unpaid Balance of sales still in Credit status, not their totals.
-      return activitySession.TransactionHistory.OfType<Sale>().Where<Sale>((Func<Sale, bool>) (x => x.Status == InvoiceStatus.Credit)).Sum<Sale>((Func<Sale, Decimal>) (x => x.Balance));
+      return activitySession.TransactionHistory.OfType<Sale>().Where(x => x.Status == InvoiceStatus.Credit).Sum(x => x.Balance);
     }
 
     public static async Task<FensatixResponse> AddTransactionAsync(
@@ -162,61 +162,56 @@ namespace Fensatix.DataAccess
       // the history and announced, with no save and no queue changes.
       if (transaction.ID > 0)
       {
-        activitySession.TransactionHistory.Insert(0, (BusinessTransaction) transaction);
-        activitySession.NotifyTransactionAdded((BusinessTransaction) transaction);
+        activitySession.TransactionHistory.Insert(0, transaction);
+        activitySession.NotifyTransactionAdded(transaction);
         return new FensatixResponse(true, "Success");
       }
       // Stays null if the transaction is none of the five handled types, and the caller then gets
       // null back.
-      FensatixResponse feedback = (FensatixResponse) null;
+      FensatixResponse feedback = null;
       if (transaction is Receipt receiptToSave)
       {
-        ReceiptSqlRepository repo = new ReceiptSqlRepository();
-        feedback = await repo.SaveAsync(receiptToSave);
+        feedback = await new ReceiptSqlRepository().SaveAsync(receiptToSave);
       }
       else if (transaction is CashTransfer transferToSave)
       {
-        CashTransferSqlRepository repo = new CashTransferSqlRepository();
-        feedback = await repo.SaveAsync(transferToSave);
+        feedback = await new CashTransferSqlRepository().SaveAsync(transferToSave);
       }
       else if (transaction is CustomerPayment customerPaymentToSave)
       {
-        CustomerPaymentSqlRepository repo = new CustomerPaymentSqlRepository();
-        feedback = await repo.SaveAsync(customerPaymentToSave);
+        feedback = await new CustomerPaymentSqlRepository().SaveAsync(customerPaymentToSave);
       }
       else if (transaction is SupplierPayment supplierPaymentToSave)
       {
-        SupplierPaymentSqlRepository repo = new SupplierPaymentSqlRepository();
-        feedback = await repo.SaveAsync(supplierPaymentToSave);
+        feedback = await new SupplierPaymentSqlRepository().SaveAsync(supplierPaymentToSave);
       }
       else if (transaction is ExpensePayment expensePaymentToSave)
       {
-        ExpensePaymentSqlRepository repo = new ExpensePaymentSqlRepository();
-        feedback = await repo.SaveAsync(expensePaymentToSave);
+        feedback = await new ExpensePaymentSqlRepository().SaveAsync(expensePaymentToSave);
       }
       if (feedback != null && feedback.Status)
       {
         // Newest first: new entries go to the front of the history.
-        activitySession.TransactionHistory.Insert(0, (BusinessTransaction) transaction);
+        activitySession.TransactionHistory.Insert(0, transaction);
         // The linked invoice leaves the pending list and queue only once it is no longer pending,
         // so a part payment keeps it there. Only the first matching branch runs.
         if (transaction is Receipt receipt && receipt.AssociatedSale != null && !receipt.AssociatedSale.IsPending)
         {
-          activitySession.PendingTransactions.Remove((IPayableTransaction) receipt.AssociatedSale);
-          activitySession.Queue.Remove((IPayableTransaction) receipt.AssociatedSale);
+          activitySession.PendingTransactions.Remove(receipt.AssociatedSale);
+          activitySession.Queue.Remove(receipt.AssociatedSale);
         }
         else if (transaction is CustomerPayment customerPayment && customerPayment.AssociatedReturnsIn != null && !customerPayment.AssociatedReturnsIn.IsPending)
         {
-          activitySession.PendingTransactions.Remove((IPayableTransaction) customerPayment.AssociatedReturnsIn);
-          activitySession.Queue.Remove((IPayableTransaction) customerPayment.AssociatedReturnsIn);
+          activitySession.PendingTransactions.Remove(customerPayment.AssociatedReturnsIn);
+          activitySession.Queue.Remove(customerPayment.AssociatedReturnsIn);
         }
         else if (transaction is SupplierPayment supplierPayment && supplierPayment.Purchase != null && !supplierPayment.Purchase.IsPending)
         {
-          activitySession.PendingTransactions.Remove((IPayableTransaction) supplierPayment.Purchase);
-          activitySession.Queue.Remove((IPayableTransaction) supplierPayment.Purchase);
+          activitySession.PendingTransactions.Remove(supplierPayment.Purchase);
+          activitySession.Queue.Remove(supplierPayment.Purchase);
         }
         // Listeners are told only after the history and queues are updated.
-        activitySession.NotifyTransactionAdded((BusinessTransaction) transaction);
+        activitySession.NotifyTransactionAdded(transaction);
       }
       return feedback;
     }
@@ -232,11 +227,11 @@ namespace Fensatix.DataAccess
         {
           // First throws if the session holds no Sale with this ID, so the sale must already be in
           // the history. The entry is swapped in place to keep its position.
-          int index = activitySession.TransactionHistory.IndexOf(activitySession.TransactionHistory.Where<BusinessTransaction>((Func<BusinessTransaction, bool>) (x => x.GetType() == typeof (Sale) && x.ID == sale.ID)).First<BusinessTransaction>());
+          int index = activitySession.TransactionHistory.IndexOf(activitySession.TransactionHistory.Where(x => x.GetType() == typeof (Sale) && x.ID == sale.ID).First());
           activitySession.TransactionHistory.RemoveAt(index);
-          activitySession.TransactionHistory.Insert(index, (BusinessTransaction) sale);
-          activitySession.Queue.Remove((IPayableTransaction) sale);
-          activitySession.NotifyTransactionAdded((BusinessTransaction) sale);
+          activitySession.TransactionHistory.Insert(index, sale);
+          activitySession.Queue.Remove(sale);
+          activitySession.NotifyTransactionAdded(sale);
           return new FensatixResponse(true, "Success");
         }
         return feedback;
@@ -250,9 +245,9 @@ namespace Fensatix.DataAccess
       if (purchaseFeedback.Status)
       {
         // A purchase is inserted, not replaced, so an existing entry for it would appear twice.
-        activitySession.TransactionHistory.Insert(0, (BusinessTransaction) purchase);
-        activitySession.Queue.Remove((IPayableTransaction) purchase);
-        activitySession.NotifyTransactionAdded((BusinessTransaction) purchase);
+        activitySession.TransactionHistory.Insert(0, purchase);
+        activitySession.Queue.Remove(purchase);
+        activitySession.NotifyTransactionAdded(purchase);
         return new FensatixResponse(true, "Success");
       }
       return purchaseFeedback;
@@ -275,12 +270,12 @@ namespace Fensatix.DataAccess
           await repo.DeleteAsync(receipt);
           return feedback2;
         }
-        activitySession.TransactionHistory.Insert(0, (BusinessTransaction) receipt);
+        activitySession.TransactionHistory.Insert(0, receipt);
         // The sale is added only if the same object is not already in the history.
-        if (!activitySession.TransactionHistory.Contains((BusinessTransaction) sale))
-          activitySession.TransactionHistory.Insert(0, (BusinessTransaction) sale);
-        activitySession.Queue.Remove((IPayableTransaction) sale);
-        activitySession.NotifyTransactionAdded((BusinessTransaction) sale);
+        if (!activitySession.TransactionHistory.Contains(sale))
+          activitySession.TransactionHistory.Insert(0, sale);
+        activitySession.Queue.Remove(sale);
+        activitySession.NotifyTransactionAdded(sale);
         return feedback2;
       }
       return feedback;
@@ -294,37 +289,32 @@ namespace Fensatix.DataAccess
       // touches the database without it.
       if (Thread.CurrentPrincipal == null || !Thread.CurrentPrincipal.IsInRole("Super"))
         return new FensatixResponse(false, "You are not Allowed to do This!");
-      FensatixResponse feedback = (FensatixResponse) null;
+      FensatixResponse feedback = null;
       if (transaction is Receipt receiptToDelete)
       {
-        ReceiptSqlRepository repo = new ReceiptSqlRepository();
-        feedback = await repo.DeleteAsync(receiptToDelete);
+        feedback = await new ReceiptSqlRepository().DeleteAsync(receiptToDelete);
       }
       else if (transaction is CashTransfer transferToDelete)
       {
-        CashTransferSqlRepository repo = new CashTransferSqlRepository();
-        feedback = await repo.DeleteAsync(transferToDelete);
+        feedback = await new CashTransferSqlRepository().DeleteAsync(transferToDelete);
       }
       else if (transaction is CustomerPayment customerPaymentToDelete)
       {
-        CustomerPaymentSqlRepository repo = new CustomerPaymentSqlRepository();
-        feedback = await repo.DeleteAsync(customerPaymentToDelete);
+        feedback = await new CustomerPaymentSqlRepository().DeleteAsync(customerPaymentToDelete);
       }
       else if (transaction is SupplierPayment supplierPaymentToDelete)
       {
-        SupplierPaymentSqlRepository repo = new SupplierPaymentSqlRepository();
-        feedback = await repo.DeleteAsync(supplierPaymentToDelete);
+        feedback = await new SupplierPaymentSqlRepository().DeleteAsync(supplierPaymentToDelete);
       }
       else if (transaction is ExpensePayment expensePaymentToDelete)
       {
-        ExpensePaymentSqlRepository repo = new ExpensePaymentSqlRepository();
-        feedback = await repo.DeleteAsync(expensePaymentToDelete);
+        feedback = await new ExpensePaymentSqlRepository().DeleteAsync(expensePaymentToDelete);
       }
       if (feedback != null && feedback.Status)
       {
         // Only a successful database delete removes the entry from the history.
-        activitySession.TransactionHistory.Remove((BusinessTransaction) transaction);
-        activitySession.NotifyTransactionRemoved((BusinessTransaction) transaction);
+        activitySession.TransactionHistory.Remove(transaction);
+        activitySession.NotifyTransactionRemoved(transaction);
       }
       return feedback;
     }

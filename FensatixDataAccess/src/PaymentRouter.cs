@@ -17,7 +17,7 @@ namespace Fensatix.DataAccess
       CashAccount account,
       string explanation = "")
     {
-      Receipt transaction = new Receipt(ActivitySession.CurrentSession.HostUser.ID, sale.Customer, account, ActivitySession.CurrentSession.Location, (ISale) sale, amount)
+      Receipt transaction = new Receipt(ActivitySession.CurrentSession.HostUser.ID, sale.Customer, account, ActivitySession.CurrentSession.Location, sale, amount)
       {
         Explanation = explanation
       };
@@ -25,8 +25,7 @@ namespace Fensatix.DataAccess
       // message, so callers only need to check Status.
       try
       {
-        FensatixResponse fensatixResponse = await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
-        return fensatixResponse;
+        return await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
       }
       catch (Exception ex)
       {
@@ -49,8 +48,7 @@ namespace Fensatix.DataAccess
       };
       try
       {
-        FensatixResponse fensatixResponse = await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
-        return fensatixResponse;
+        return await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
       }
       catch (Exception ex)
       {
@@ -71,8 +69,7 @@ namespace Fensatix.DataAccess
       };
       try
       {
-        FensatixResponse fensatixResponse = await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
-        return fensatixResponse;
+        return await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
       }
       catch (Exception ex)
       {
@@ -94,8 +91,7 @@ namespace Fensatix.DataAccess
       };
       try
       {
-        FensatixResponse fensatixResponse = await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
-        return fensatixResponse;
+        return await CashHandlingSession.AddTransactionAsync(ActivitySession.CurrentSession, transaction);
       }
       catch (Exception ex)
       {

@@ -18,7 +18,7 @@ namespace Fensatix.DataAccess
 				{
 					// This is an exact type match, so an instance of a type derived from Sale is
 					// not counted here.
-					if ((object)((object)activitySession.TransactionHistory[i]).GetType() == typeof(Sale))
+					if (activitySession.TransactionHistory[i].GetType() == typeof(Sale))
 					{
 						val += activitySession.TransactionHistory[i].TotalAmount;
 					}
@@ -35,7 +35,7 @@ namespace Fensatix.DataAccess
 				decimal val = default(decimal);
 				for (int i = 0; i < activitySession.TransactionHistory.Count; i++)
 				{
-					if ((object)((object)activitySession.TransactionHistory[i]).GetType() == typeof(ReturnsIn))
+					if (activitySession.TransactionHistory[i].GetType() == typeof(ReturnsIn))
 					{
 						val += activitySession.TransactionHistory[i].TotalAmount;
 					}
@@ -52,7 +52,7 @@ namespace Fensatix.DataAccess
 				decimal val = default(decimal);
 				for (int i = 0; i < activitySession.TransactionHistory.Count; i++)
 				{
-					if ((object)((object)activitySession.TransactionHistory[i]).GetType() == typeof(Purchase))
+					if (activitySession.TransactionHistory[i].GetType() == typeof(Purchase))
 					{
 						val += activitySession.TransactionHistory[i].TotalAmount;
 					}
@@ -67,7 +67,7 @@ namespace Fensatix.DataAccess
 			// A transaction counts whenever its ID is in ClientWalletSales, whatever its type. An
 			// ID listed twice still adds its amount only once per history entry, and a wallet sale
 			// no longer in history adds nothing.
-			return activitySession.TransactionHistory.Where((BusinessTransaction x) => activitySession.ClientWalletSales.Contains(((BusinessObject)x).ID)).Sum((BusinessTransaction x) => x.TotalAmount);
+			return activitySession.TransactionHistory.Where((BusinessTransaction x) => activitySession.ClientWalletSales.Contains(x.ID)).Sum((BusinessTransaction x) => x.TotalAmount);
 		}
 
 		public static async Task<FensatixResponse> ChargeClientWallet(this ActivitySession activitySession, Sale transaction)
@@ -75,7 +75,7 @@ namespace Fensatix.DataAccess
 			FensatixResponse response = await SaleSqlRepository.ChargeClientWallet(transaction);
 			if (response.Status)
 			{
-				activitySession.ClientWalletSales.Add(((BusinessObject)transaction).ID);
+				activitySession.ClientWalletSales.Add(transaction.ID);
 			}
 			return response;
 		}
@@ -84,16 +84,16 @@ namespace Fensatix.DataAccess
 		{
 			// An already saved transaction skips storage and is only entered into the session
 			// lists.
-			if (((BusinessObject)transaction).Saved)
+			if (transaction.Saved)
 			{
 				// Inserting at the front keeps history newest first.
-				activitySession.TransactionHistory.Insert(0, (BusinessTransaction)transaction);
+				activitySession.TransactionHistory.Insert(0, transaction);
 				// Only payable transactions that are still pending go into the pending list.
-				if (transaction is IPayableTransaction payable && ((BusinessTransaction)transaction).IsPending)
+				if (transaction is IPayableTransaction payable && transaction.IsPending)
 				{
 					activitySession.PendingTransactions.Insert(0, payable);
 				}
-				activitySession.NotifyTransactionAdded((BusinessTransaction)transaction);
+				activitySession.NotifyTransactionAdded(transaction);
 				return new FensatixResponse(true, "Success");
 			}
 			FensatixResponse response = null;
@@ -101,67 +101,57 @@ namespace Fensatix.DataAccess
 			// must come before its base type's check.
 			if (transaction is Sale sale)
 			{
-				SaleSqlRepository repository11 = new SaleSqlRepository();
-				response = await repository11.SaveAsync(sale);
+				response = await new SaleSqlRepository().SaveAsync(sale);
 			}
 			else if (transaction is Purchase purchase)
 			{
-				PurchaseSqlRepository repository10 = new PurchaseSqlRepository();
-				response = await repository10.SaveAsync(purchase);
+				response = await new PurchaseSqlRepository().SaveAsync(purchase);
 			}
 			else if (transaction is ReturnsIn returnsIn)
 			{
-				ReturnsInSqlRepository repository9 = new ReturnsInSqlRepository();
-				response = await repository9.SaveAsync(returnsIn);
+				response = await new ReturnsInSqlRepository().SaveAsync(returnsIn);
 			}
 			else if (transaction is ReturnsOut returnsOut)
 			{
-				ReturnsOutSqlRepository repository8 = new ReturnsOutSqlRepository();
-				response = await repository8.SaveAsync(returnsOut);
+				response = await new ReturnsOutSqlRepository().SaveAsync(returnsOut);
 			}
 			else if (transaction is Adjustment adjustment)
 			{
-				AdjustmentSqlRepository repository7 = new AdjustmentSqlRepository();
-				response = await repository7.SaveAsync(adjustment);
+				response = await new AdjustmentSqlRepository().SaveAsync(adjustment);
 			}
 			else if (transaction is InventoryTransfer inventoryTransfer)
 			{
-				InventoryTransferSqlRepository repository6 = new InventoryTransferSqlRepository();
-				response = await repository6.SaveAsync(inventoryTransfer);
+				response = await new InventoryTransferSqlRepository().SaveAsync(inventoryTransfer);
 			}
 			else if (transaction is PurchaseOrder purchaseOrder)
 			{
-				PurchaseOrderSqlRepository repository5 = new PurchaseOrderSqlRepository();
-				response = await repository5.SaveAsync(purchaseOrder);
+				response = await new PurchaseOrderSqlRepository().SaveAsync(purchaseOrder);
 			}
-			else if (transaction is SIV sIV)
+			else if (transaction is SIV siv)
 			{
-				SivSqlRepository repository4 = new SivSqlRepository();
-				response = await repository4.SaveAsync(sIV);
+				response = await new SivSqlRepository().SaveAsync(siv);
 			}
-			else if (transaction is SRV sRV)
+			else if (transaction is SRV srv)
 			{
-				SrvSqlRepository repository3 = new SrvSqlRepository();
-				response = await repository3.SaveAsync(sRV);
+				response = await new SrvSqlRepository().SaveAsync(srv);
 			}
 			else if (transaction is Requisition requisition)
 			{
-				RequisitionSqlRepository repository2 = new RequisitionSqlRepository();
-				response = await repository2.SaveAsync(requisition);
+				response = await new RequisitionSqlRepository().SaveAsync(requisition);
 			}
 			// The response stays null when the transaction matches none of the types above, so the
 			// session lists are left as they were.
 			if (response != null && response.Status)
 			{
-				activitySession.TransactionHistory.Insert(0, (BusinessTransaction)transaction);
-				if (transaction is IPayableTransaction payableTransaction && ((BusinessTransaction)transaction).IsPending)
+				activitySession.TransactionHistory.Insert(0, transaction);
+				if (transaction is IPayableTransaction payableTransaction && transaction.IsPending)
 				{
 					activitySession.PendingTransactions.Insert(0, payableTransaction);
 				}
 			}
 			// Listeners are told even when the save failed or no handler matched. In that case
 			// history is unchanged and the response may be null.
-			activitySession.NotifyTransactionAdded((BusinessTransaction)transaction);
+			activitySession.NotifyTransactionAdded(transaction);
 			return response;
 		}
 
@@ -169,7 +159,7 @@ namespace Fensatix.DataAccess
 		{
 			// Only pending transactions may be deleted. Processed ones are refused before any
 			// storage call.
-			if (!((BusinessTransaction)transaction).IsPending)
+			if (!transaction.IsPending)
 			{
 				return new FensatixResponse(false, "Transaction Has Been Processed");
 			}
@@ -184,7 +174,7 @@ namespace Fensatix.DataAccess
 				SaleSqlRepository saleSqlRepository = new SaleSqlRepository();
 				// Only sales choose their handler by Saved: saved sales go through DeleteAsync and
 				// unsaved ones through DeleteLocalAsync. Every other type always uses DeleteAsync.
-				if (((BusinessObject)sale).Saved)
+				if (sale.Saved)
 				{
 					response = await saleSqlRepository.DeleteAsync(sale);
 				}
@@ -195,59 +185,50 @@ namespace Fensatix.DataAccess
 			}
 			else if (transaction is Purchase purchase)
 			{
-				PurchaseSqlRepository repository11 = new PurchaseSqlRepository();
-				response = await repository11.DeleteAsync(purchase);
+				response = await new PurchaseSqlRepository().DeleteAsync(purchase);
 			}
 			else if (transaction is ReturnsIn returnsIn)
 			{
-				ReturnsInSqlRepository repository10 = new ReturnsInSqlRepository();
-				response = await repository10.DeleteAsync(returnsIn);
+				response = await new ReturnsInSqlRepository().DeleteAsync(returnsIn);
 			}
 			else if (transaction is ReturnsOut returnsOut)
 			{
-				ReturnsOutSqlRepository repository9 = new ReturnsOutSqlRepository();
-				response = await repository9.DeleteAsync(returnsOut);
+				response = await new ReturnsOutSqlRepository().DeleteAsync(returnsOut);
 			}
 			else if (transaction is Adjustment adjustment)
 			{
-				AdjustmentSqlRepository repository8 = new AdjustmentSqlRepository();
-				response = await repository8.DeleteAsync(adjustment);
+				response = await new AdjustmentSqlRepository().DeleteAsync(adjustment);
 			}
 			else if (transaction is InventoryTransfer inventoryTransfer)
 			{
-				InventoryTransferSqlRepository repository7 = new InventoryTransferSqlRepository();
-				response = await repository7.DeleteAsync(inventoryTransfer);
+				response = await new InventoryTransferSqlRepository().DeleteAsync(inventoryTransfer);
 			}
 			else if (transaction is PurchaseOrder purchaseOrder)
 			{
-				PurchaseOrderSqlRepository repository6 = new PurchaseOrderSqlRepository();
-				response = await repository6.DeleteAsync(purchaseOrder);
+				response = await new PurchaseOrderSqlRepository().DeleteAsync(purchaseOrder);
 			}
-			else if (transaction is SIV sIV)
+			else if (transaction is SIV siv)
 			{
-				SivSqlRepository repository5 = new SivSqlRepository();
-				response = await repository5.DeleteAsync(sIV);
+				response = await new SivSqlRepository().DeleteAsync(siv);
 			}
-			else if (transaction is SRV sRV)
+			else if (transaction is SRV srv)
 			{
-				SrvSqlRepository repository4 = new SrvSqlRepository();
-				response = await repository4.DeleteAsync(sRV);
+				response = await new SrvSqlRepository().DeleteAsync(srv);
 			}
 			else if (transaction is Requisition requisition)
 			{
-				RequisitionSqlRepository repository3 = new RequisitionSqlRepository();
-				response = await repository3.DeleteAsync(requisition);
+				response = await new RequisitionSqlRepository().DeleteAsync(requisition);
 			}
 			if (response != null && response.Status)
 			{
-				activitySession.TransactionHistory.Remove((BusinessTransaction)transaction);
+				activitySession.TransactionHistory.Remove(transaction);
 				if (transaction is IPayableTransaction item && activitySession.PendingTransactions.Contains(item))
 				{
 					activitySession.PendingTransactions.Remove(item);
 				}
 			}
 			// Removal is announced whether or not the delete succeeded.
-			activitySession.NotifyTransactionRemoved((BusinessTransaction)transaction);
+			activitySession.NotifyTransactionRemoved(transaction);
 			return response;
 		}
 
@@ -260,13 +241,13 @@ namespace Fensatix.DataAccess
 			}
 			// The position is read before the update. If it is -1, the original is not in history,
 			// and the stored update still runs while the session lists stay untouched.
-			int index = activitySession.TransactionHistory.IndexOf((BusinessTransaction)originalTransaction);
+			int index = activitySession.TransactionHistory.IndexOf(originalTransaction);
 			FensatixResponse response = null;
 			// Both transactions must be the same type. A mismatched pair leaves the response null
 			// and changes nothing.
-			if (newTransaction is Sale sale && originalTransaction is Sale sale2)
+			if (newTransaction is Sale sale && originalTransaction is Sale originalSale)
 			{
-				response = await new SaleSqlRepository().UpdateAsync(sale2, sale);
+				response = await new SaleSqlRepository().UpdateAsync(originalSale, sale);
 			}
 			else if (newTransaction is Purchase purchase && originalTransaction is Purchase originalPurchase)
 			{
@@ -292,13 +273,13 @@ namespace Fensatix.DataAccess
 			{
 				response = await new PurchaseOrderSqlRepository().UpdateAsync(originalPurchaseOrder, purchaseOrder);
 			}
-			else if (newTransaction is SIV sIV && originalTransaction is SIV originalSIV)
+			else if (newTransaction is SIV siv && originalTransaction is SIV originalSIV)
 			{
-				response = await new SivSqlRepository().UpdateAsync(originalSIV, sIV);
+				response = await new SivSqlRepository().UpdateAsync(originalSIV, siv);
 			}
-			else if (newTransaction is SRV sRV && originalTransaction is SRV originalSRV)
+			else if (newTransaction is SRV srv && originalTransaction is SRV originalSRV)
 			{
-				response = await new SrvSqlRepository().UpdateAsync(originalSRV, sRV);
+				response = await new SrvSqlRepository().UpdateAsync(originalSRV, srv);
 			}
 			else if (newTransaction is Requisition requisition && originalTransaction is Requisition originalRequisition)
 			{
@@ -306,23 +287,23 @@ namespace Fensatix.DataAccess
 			}
 			if (response != null && response.Status && index != -1)
 			{
-				activitySession.TransactionHistory.Remove((BusinessTransaction)originalTransaction);
+				activitySession.TransactionHistory.Remove(originalTransaction);
 				// The new transaction takes the original's slot. For example, if the original was
 				// at index 2, the new one sits at index 2 after the swap.
-				activitySession.TransactionHistory.Insert(index, (BusinessTransaction)newTransaction);
+				activitySession.TransactionHistory.Insert(index, newTransaction);
 				// The pending slot is swapped only if the original was pending, both are payable,
 				// and the original is listed. A new transaction that became pending is not added
 				// here.
-				if (((BusinessTransaction)originalTransaction).IsPending && originalTransaction is IPayableTransaction item && newTransaction is IPayableTransaction item2 && activitySession.PendingTransactions.Contains(item))
+				if (originalTransaction.IsPending && originalTransaction is IPayableTransaction originalPayable && newTransaction is IPayableTransaction newPayable && activitySession.PendingTransactions.Contains(originalPayable))
 				{
 					// The index is read before Remove so the replacement goes back into the same
 					// slot.
-					int index2 = activitySession.PendingTransactions.IndexOf(item);
-					activitySession.PendingTransactions.Remove(item);
-					activitySession.PendingTransactions.Insert(index2, item2);
+					int pendingIndex = activitySession.PendingTransactions.IndexOf(originalPayable);
+					activitySession.PendingTransactions.Remove(originalPayable);
+					activitySession.PendingTransactions.Insert(pendingIndex, newPayable);
 				}
 			}
-			activitySession.NotifyTransactionAltered((BusinessTransaction)originalTransaction, (BusinessTransaction)newTransaction);
+			activitySession.NotifyTransactionAltered(originalTransaction, newTransaction);
 			return response;
 		}
 	}
