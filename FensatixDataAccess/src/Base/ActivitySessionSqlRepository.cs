@@ -88,7 +88,7 @@ public class ActivitySessionSqlRepository
             session.HostDevice = Environment.MachineName;
 
             //Apply to Local Repository
-            await ActivitySessionSqlLiteRepository.SaveAutoLoginInfo(session);
+            await ActivitySessionSqliteRepository.SaveAutoLoginInfo(session);
 
             ActivitySession.SetCurrentSession(session);
 
@@ -157,7 +157,7 @@ public class ActivitySessionSqlRepository
         await newcon.OpenAsync();
         await command.ExecuteNonQueryAsync();
 
-        await ActivitySessionSqlLiteRepository.TryClearLocalSessionAsync();
+        await ActivitySessionSqliteRepository.TryClearLocalSessionAsync();
     }
     /// <summary>
     /// Re-Opens an already closed session.

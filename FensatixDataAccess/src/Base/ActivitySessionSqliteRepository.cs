@@ -12,7 +12,7 @@ namespace Fensatix.DataAccess.Base;
 /// Keeps the signed-in session in a SQLite file, fensatix_local.db, under the user's ApplicationData
 /// folder, in a table named session.
 /// </summary>
-public class ActivitySessionSqlLiteRepository 
+public class ActivitySessionSqliteRepository 
 {
     /// <summary>
     /// Fails when the file or the session table is missing. Otherwise it deletes every saved
