@@ -519,9 +519,9 @@ namespace Fensatix.DataAccess.Inventory
         /// This reads each item's balance at its location, as RefreshRemoteAsync does, and writes
         /// the rows straight to the local copy.
         /// </summary>
-        public static async Task UpdateLocalFromRemoteAsync(string connectionStrng)
+        public static async Task UpdateLocalFromRemoteAsync(string connectionString)
         {
-            using var connection = new SqlConnection(connectionStrng);
+            using var connection = new SqlConnection(connectionString);
             using var command = connection.CreateCommand();
             await connection.OpenAsync();
             command.CommandText = @"SELECT batch_no, manufacturingDate, exp_date, 
@@ -553,7 +553,7 @@ namespace Fensatix.DataAccess.Inventory
             // Not awaited, so the local write may still be running when this method returns.
             SaveAllLocalAsync(items);
         }
-        public static async Task<DataTable> GetPeriodicConsumptioData(DateTime fromDate, DateTime toDate)
+        public static async Task<DataTable> GetPeriodicConsumptionData(DateTime fromDate, DateTime toDate)
         {
             using var connection = new SqlConnection(FensatixSettings.ConnectionString);
             using var command = connection.CreateCommand();
@@ -757,8 +757,8 @@ namespace Fensatix.DataAccess.Inventory
                     continue;
                 }
                 var currentVar = result[index];
-                var inventory2 = inventory.Where((y) => (!string.IsNullOrWhiteSpace(y.Product.Barcode) && y.Product.Barcode.Contains(currentVar)) || y.Name.ToLower().Contains(currentVar.ToLower()) || (!string.IsNullOrWhiteSpace(y.BatchNo) && y.BatchNo.ToLower().Contains(currentVar.ToLower()))).ToList();
-                inventory = inventory.Intersect(inventory2).ToList();
+                var matches = inventory.Where((y) => (!string.IsNullOrWhiteSpace(y.Product.Barcode) && y.Product.Barcode.Contains(currentVar)) || y.Name.ToLower().Contains(currentVar.ToLower()) || (!string.IsNullOrWhiteSpace(y.BatchNo) && y.BatchNo.ToLower().Contains(currentVar.ToLower()))).ToList();
+                inventory = inventory.Intersect(matches).ToList();
             }
             return Task.FromResult(inventory);
         }

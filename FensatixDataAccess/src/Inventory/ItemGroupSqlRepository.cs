@@ -406,7 +406,7 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
 
                 using (var reader = await command.ExecuteReaderAsync())
                 {
-                    List<ItemGroup> is_inactive_none = new List<ItemGroup>();
+                    List<ItemGroup> incomingItems = new List<ItemGroup>();
                     
                     while (await reader.ReadAsync())
                     {
@@ -420,7 +420,7 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
                             ID = int.Parse(reader.GetString("id"))
                         };
                         
-                        is_inactive_none.Add(entry);
+                        incomingItems.Add(entry);
                     }
 
                     await reader.NextResultAsync();
@@ -434,12 +434,12 @@ public class ItemGroupSqlRepository : SqlRepository<ItemGroup>
                     
                     await reader.CloseAsync();
 
-                    if (is_inactive_none.Count > 0)
+                    if (incomingItems.Count > 0)
                     {
                         All.Clear();
                         AllById.Clear();
                 
-                        foreach (ItemGroup item in is_inactive_none)
+                        foreach (ItemGroup item in incomingItems)
                         {
                             All.Add(item);
                             AllById[item.ID] = item;

@@ -54,7 +54,7 @@ namespace Fensatix.DataAccess.Inventory
         /// </summary>
         static double UsageScore(Product p) =>
             p.GetInventoryItemsByLocation(ActivitySession.CurrentSession.Location.ID)
-             .Sum(x => (int)x.UsageIndex);
+             .Sum(x => x.UsageIndex);
 
         public static Product? Featured
         {

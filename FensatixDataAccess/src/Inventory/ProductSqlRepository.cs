@@ -570,10 +570,10 @@ namespace Fensatix.DataAccess.Inventory
                 if (!string.IsNullOrWhiteSpace(words[i]))
                 {
                     var currentVar = words[i];
-                    var temporal = (list.Where(y => (string.IsNullOrWhiteSpace(y.Barcode) == false && y.Barcode.Contains(currentVar))
+                    var matches = (list.Where(y => (string.IsNullOrWhiteSpace(y.Barcode) == false && y.Barcode.Contains(currentVar))
                      || y.Name.ToLower().Contains(currentVar.ToLower()))).ToList();
 
-                    list = list.Intersect(temporal).ToList();
+                    list = list.Intersect(matches).ToList();
                 }
             }
 

@@ -41,9 +41,9 @@ namespace Fensatix.DataAccess.Inventory
             int activeInventory = (await command.ExecuteScalarAsync() as int?).GetValueOrDefault();
             command.CommandText = @"select count(*) from inactiveinventory 
                 where shelfname = (select shelfname from shelf where id = @par1)";
-            int x = (await command.ExecuteScalarAsync() as int?).GetValueOrDefault();
+            int inactiveInventory = (await command.ExecuteScalarAsync() as int?).GetValueOrDefault();
 
-            if (activeInventory + x == 0)
+            if (activeInventory + inactiveInventory == 0)
             {
                 // Child shelves are detached first and become top-level. This runs inside the
                 // transaction, so a later rollback restores their parent links.

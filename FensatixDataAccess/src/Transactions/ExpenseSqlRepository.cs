@@ -95,10 +95,10 @@ namespace Fensatix.DataAccess.Transactions
                     // Deletion is refused while any writeoff or payment row still refers to this
                     // expense.
                     command.CommandText = "select count(*) from writeoff where expenseid = @par1";
-                    int invoices = (await command.ExecuteScalarAsync()) as int? ?? 0;
+                    int writeOffs = (await command.ExecuteScalarAsync()) as int? ?? 0;
                     command.CommandText = "select count(*) from payment where expenseid = @par1";
                     int payments = (await command.ExecuteScalarAsync()) as int? ?? 0;
-                    if (invoices == 0 && payments == 0)
+                    if (writeOffs == 0 && payments == 0)
                     {
                         // The backup copy is written inside the same transaction as the delete, so
                         // the row is either both copied and removed or neither.
@@ -247,10 +247,10 @@ namespace Fensatix.DataAccess.Transactions
                     await newcon.OpenAsync();
                     await using (SqlDataReader reader = await command.ExecuteReaderAsync())
                     {
-                        List<Expense> invoices = new List<Expense>();
+                        List<Expense> items = new List<Expense>();
                         while (await reader.ReadAsync())
                         {
-                            invoices.Add(new Expense(reader.GetString("expname"), reader.GetInt32("userass"))
+                            items.Add(new Expense(reader.GetString("expname"), reader.GetInt32("userass"))
                             {
                                 AccountNumber = reader["acctnumber"] is DBNull ? string.Empty : reader.GetString("acctnumber"),
                                 IsInactive = reader.GetBoolean("isinactive"),
@@ -272,17 +272,17 @@ namespace Fensatix.DataAccess.Transactions
                         await reader.CloseAsync();
                         // An empty result leaves the current lists in place instead of clearing
                         // them.
-                        if (invoices.Count > 0)
+                        if (items.Count > 0)
                         {
                             All.Clear();
                             AllById.Clear();
-                            foreach (var invoice in invoices)
+                            foreach (var item in items)
                             {
-                                All.Add(invoice);
-                                AllById[invoice.ID] = invoice;
+                                All.Add(item);
+                                AllById[item.ID] = item;
                             }
                         }
-                        SaveAllLocalAsync(invoices);
+                        SaveAllLocalAsync(items);
                     }
                 }
             }
@@ -431,10 +431,10 @@ namespace Fensatix.DataAccess.Transactions
                     command.Connection = connection;
                     await connection.OpenAsync();
                     var reader = await command.ExecuteReaderAsync();
-                    List<Expense> invoices = new List<Expense>();
+                    List<Expense> items = new List<Expense>();
                     while (await reader.ReadAsync())
                     {
-                        invoices.Add(new Expense(reader.GetString("expname"), reader.GetInt32("userass"))
+                        items.Add(new Expense(reader.GetString("expname"), reader.GetInt32("userass"))
                         {
                             AccountNumber = reader["acctnumber"] is DBNull ? string.Empty : reader.GetString("acctnumber"),
                             IsInactive = reader.GetBoolean("isinactive"),
@@ -453,14 +453,14 @@ namespace Fensatix.DataAccess.Transactions
                     await reader.CloseAsync();
                     // As in RefreshFromRemoteAsync, the lists are replaced only when at least one
                     // row was read.
-                    if (invoices.Count > 0)
+                    if (items.Count > 0)
                     {
                         All.Clear();
                         AllById.Clear();
-                        foreach (var invoice in invoices)
+                        foreach (var item in items)
                         {
-                            All.Add(invoice);
-                            AllById[invoice.ID] = invoice;
+                            All.Add(item);
+                            AllById[item.ID] = item;
                         }
                     }
                     // After loading from the local cache, the cache is rebuilt from the remote

@@ -300,8 +300,8 @@ namespace Fensatix.DataAccess.Transactions
         /// </summary>
         public static async Task SaveAllLocalAsync(IEnumerable<Supplier> items)
         {
-            var path = $"Data Source={Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Galrirex Worxpace", "fensatix_local.db")}";
-            await using var newcon = new Microsoft.Data.Sqlite.SqliteConnection(path);
+            var connectionString = $"Data Source={Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Galrirex Worxpace", "fensatix_local.db")}";
+            await using var newcon = new Microsoft.Data.Sqlite.SqliteConnection(connectionString);
 
             await using var command = newcon.CreateCommand();
 
@@ -309,7 +309,7 @@ namespace Fensatix.DataAccess.Transactions
 
             // The columns are mostly untyped and use SQLite type affinity. The UNIQUE constraint
             // on suppname makes the insert fail if two items share a name.
-            var schema_cmd = @"CREATE TABLE IF NOT EXISTS supplier (
+            command.CommandText = @"CREATE TABLE IF NOT EXISTS supplier (
                         id             INTEGER PRIMARY KEY,
                         created,
                         userass                NOT NULL,
@@ -326,8 +326,6 @@ namespace Fensatix.DataAccess.Transactions
                         currentbalance,
                         isdefault              DEFAULT 0
                     );";
-
-            command.CommandText = schema_cmd;
 
             await command.ExecuteNonQueryAsync();
 
@@ -453,7 +451,7 @@ namespace Fensatix.DataAccess.Transactions
         /// </summary>
         public static async Task RefreshAsync()
         {
-            var path = $"Data Source={Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Galrirex Worxpace", "fensatix_local.db")}";
+            var connectionString = $"Data Source={Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Galrirex Worxpace", "fensatix_local.db")}";
 
             // File.Exists needs the bare file path, while the SQLite connection needs the "Data
             // Source=" form built above, so the path is constructed twice.
@@ -463,7 +461,7 @@ namespace Fensatix.DataAccess.Transactions
                 return;
             }
 
-            await using var connection = new Microsoft.Data.Sqlite.SqliteConnection(path);
+            await using var connection = new Microsoft.Data.Sqlite.SqliteConnection(connectionString);
 
             await using var command = connection.CreateCommand();
 

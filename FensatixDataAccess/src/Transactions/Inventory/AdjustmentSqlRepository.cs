@@ -27,9 +27,9 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
         command.Transaction = transaction;
 
         command.Parameters.AddWithValue("@id", adjustment.ID);
-        command.Parameters.AddWithValue("@locationid", ((IBusinessObject)adjustment.Location!).ID);
+        command.Parameters.AddWithValue("@locationid", adjustment.Location!.ID);
         command.Parameters.AddWithValue("@deletedbyname", Thread.CurrentPrincipal?.Identity?.Name ?? string.Empty);
-        command.Parameters.AddWithValue("@deletedbyid", ((IBusinessObject)ActivitySession.CurrentSession.HostUser!).ID);
+        command.Parameters.AddWithValue("@deletedbyid", ActivitySession.CurrentSession.HostUser!.ID);
 
         // The header and its lines are copied into the backup tables before anything is deleted,
         // so the copies hold the rows as they were. Moving these below the deletes would back up
@@ -181,7 +181,7 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
 
             command.Parameters.AddWithValue("@userass", adjustment.AssociatedUser);
             command.Parameters.AddWithValue("@sessionID", adjustment.sessionID);
-            command.Parameters.AddWithValue("@locationid", ((IBusinessObject)adjustment.Location!).ID);
+            command.Parameters.AddWithValue("@locationid", adjustment.Location!.ID);
             command.Parameters.AddWithValue("@transactiondate", adjustment.TransactionDate);
             command.Parameters.AddWithValue("@total", adjustment.TotalAmount);
             command.Parameters.AddWithValue("@explanation", (object?)adjustment.Explanation ?? DBNull.Value);
@@ -273,7 +273,7 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
             command.Parameters.AddWithValue("@total", currentAdjustment.TotalAmount);
             command.Parameters.AddWithValue("@writeoffstatus", currentAdjustment.Status);
             command.Parameters.AddWithValue("@id", currentAdjustment.ID);
-            command.Parameters.AddWithValue("@locationid", ((IBusinessObject)currentAdjustment.Location!).ID);
+            command.Parameters.AddWithValue("@locationid", currentAdjustment.Location!.ID);
 
             // Location, user and session are not changed by an update, and usage counts are left
             // as they are.
@@ -345,7 +345,7 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
         }
     }
 
-    public static async Task RestoreAsync(int saleID)
+    public static async Task RestoreAsync(int id)
     {
         using (var newcon = new SqlConnection(FensatixSettings.ConnectionString))
         {
@@ -357,7 +357,7 @@ public class AdjustmentSqlRepository : ITransactionRepository<Adjustment>
             command.Connection = newcon;
             command.Transaction = transaction;
 
-            command.Parameters.AddWithValue("@par1", saleID);
+            command.Parameters.AddWithValue("@par1", id);
 
             command.CommandText = "";
             await command.ExecuteNonQueryAsync();

@@ -176,8 +176,8 @@ public class DeletedInventoryTransferSqlRepository
 
             while (await rd.ReadAsync())
             {
-                records.Add(new DeletedInventoryTransfer((IBusinessLocation)BusinessLocationSqlRepository.AllById[rd.GetInt32("fromlocation")],
-                    (IBusinessLocation)BusinessLocationSqlRepository.AllById[rd.GetInt32("tolocation")], rd.GetInt32("userass"),
+                records.Add(new DeletedInventoryTransfer(BusinessLocationSqlRepository.AllById[rd.GetInt32("fromlocation")],
+                    BusinessLocationSqlRepository.AllById[rd.GetInt32("tolocation")], rd.GetInt32("userass"),
                     BusinessLocationSqlRepository.AllById[rd.GetInt32("locationid")], rd.GetString("deletedbyname"), rd.GetInt32("deletedbyid"),
                     rd.GetDateTime("backupdate"))
                 {
@@ -198,7 +198,7 @@ public class DeletedInventoryTransferSqlRepository
             SqlDataReader rd2 = await command.ExecuteReaderAsync();
             while (await rd2.ReadAsync())
             {
-                var cartItem = new CartItem((ISaleable)InventorySqlRepository.AllById[rd2.GetInt32("itmid")],
+                var cartItem = new CartItem(InventorySqlRepository.AllById[rd2.GetInt32("itmid")],
                     rd2.GetDecimal("qty"), (DiscountType)rd2.GetInt32("discounttype"), rd2.GetDecimal("discountvalue"))
                 {
                     UnitPrice = rd2.GetDecimal("unitprice"),

@@ -106,7 +106,7 @@ public class DeletedReturnsInSqlRepository {
       await using (SqlConnection newcon = new SqlConnection(FensatixSettings.ConnectionString)) {
             await newcon.OpenAsync();
             SqlCommand command = newcon.CreateCommand();
-            List<MyBin.DeletedReturnsIn> bydel = new List<MyBin.DeletedReturnsIn>();
+            List<MyBin.DeletedReturnsIn> records = new List<MyBin.DeletedReturnsIn>();
             command.CommandText = @"SELECT id, created, userass, sessionID, locationid, transactiondate, note, discount, othercharges,
 amountpaid, salesid, custid, refundstatus, backupdate, deletedbyname, deletedbyid FROM backupschema.returnsin";
             SqlDataReader rd = await command.ExecuteReaderAsync();
@@ -115,7 +115,7 @@ amountpaid, salesid, custid, refundstatus, backupdate, deletedbyname, deletedbyi
             while (await rd.ReadAsync()) {
                // Customer and location come from in-memory lookups keyed by id; an id missing from
                // those maps throws KeyNotFoundException.
-               bydel.Add(new MyBin.DeletedReturnsIn(ClientSqlRepository.AllById[rd.GetInt32("custid")], rd.GetInt32("userass"),
+               records.Add(new MyBin.DeletedReturnsIn(ClientSqlRepository.AllById[rd.GetInt32("custid")], rd.GetInt32("userass"),
                   BusinessLocationSqlRepository.AllById[rd.GetInt32("locationid")], rd.GetString("deletedbyname"),
                   rd.GetInt32("deletedbyid"), rd.GetDateTime("backupdate")) {
                   TransactionDate = rd.GetDateTime("transactiondate"), Created = rd.GetDateTime("created"),
@@ -132,12 +132,12 @@ from backupschema.returnsinline";
             while (await rd2.ReadAsync()) {
                // First() throws if a line's txid has no loaded header, for example after a header
                // was removed without its lines.
-               bydel.Where(x => x.ID == rd2.GetInt32("txid")).First().CartItems.Add(new CartItem(InventorySqlRepository.AllById[rd2.GetInt32("itmid")],
+               records.Where(x => x.ID == rd2.GetInt32("txid")).First().CartItems.Add(new CartItem(InventorySqlRepository.AllById[rd2.GetInt32("itmid")],
                   rd2.GetDecimal("qty"), (DiscountType)rd2.GetInt32("discounttype"), rd2.GetDecimal("discountvalue"))
                   { UnitPrice = rd2.GetDecimal("unitprice"), UnitCost = rd2.GetDecimal("unitcost") });
             }
             await rd2.CloseAsync();
-            return bydel;
+            return records;
       }
    }
 }

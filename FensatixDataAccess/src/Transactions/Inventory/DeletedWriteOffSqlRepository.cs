@@ -54,7 +54,7 @@ public class DeletedWriteOffSqlRepository
         return new FensatixResponse(true, "Success");
     }
 
-    public static async Task<FensatixResponse> DeleteAsync(DeletedWriteOff sale)
+    public static async Task<FensatixResponse> DeleteAsync(DeletedWriteOff writeOff)
     {
         // Only principals in the "Super" role may purge; a missing principal is refused too.
         if (System.Threading.Thread.CurrentPrincipal == null || !System.Threading.Thread.CurrentPrincipal.IsInRole("Super"))
@@ -64,13 +64,13 @@ public class DeletedWriteOffSqlRepository
         await newcon.OpenAsync();
         SqlTransaction transaction = newcon.BeginTransaction();
         command.Transaction = transaction;
-        command.Parameters.AddWithValue("@transactiontype", sale.TypeName);
-        command.Parameters.AddWithValue("@id", sale.ID);
-        command.Parameters.AddWithValue("@party", sale.Party.Name);
-        command.Parameters.AddWithValue("@totalamount", sale.TotalAmount);
-        command.Parameters.AddWithValue("@initiallydeletedby", sale.DeletedByName);
+        command.Parameters.AddWithValue("@transactiontype", writeOff.TypeName);
+        command.Parameters.AddWithValue("@id", writeOff.ID);
+        command.Parameters.AddWithValue("@party", writeOff.Party.Name);
+        command.Parameters.AddWithValue("@totalamount", writeOff.TotalAmount);
+        command.Parameters.AddWithValue("@initiallydeletedby", writeOff.DeletedByName);
         command.Parameters.AddWithValue("@permanentlydeletedby", ActivitySession.CurrentSession.HostUser.Name);
-        command.Parameters.AddWithValue("@initiallydeletedon", sale.DeletedOn);
+        command.Parameters.AddWithValue("@initiallydeletedon", writeOff.DeletedOn);
         // The register row is written inside the same transaction, so a rollback removes it along
         // with the kept backup rows.
         command.CommandText = @"INSERT INTO deathregister ( transactiontype, id, party, totalamount, initiallydeletedby, 

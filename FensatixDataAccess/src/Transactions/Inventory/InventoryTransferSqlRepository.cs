@@ -386,14 +386,14 @@ public class InventoryTransferSqlRepository : ITransactionRepository<InventoryTr
         await rd.CloseAsync();
         // Added after the header query, so the same command can be reused for the per-transfer
         // line queries.
-        var idParamater = command.Parameters.Add("@id", SqlDbType.Int);
+        var idParameter = command.Parameters.Add("@id", SqlDbType.Int);
         command.CommandText = """
             select itmid, qty, unitcost, unitprice, discounttype, discountvalue 
                     from inventorytransferline where txid = @id
             """;
         foreach (var transfer in transfers)
         {
-            idParamater.Value = transfer.ID;
+            idParameter.Value = transfer.ID;
             var rd2 = await command.ExecuteReaderAsync();
             while (await rd2.ReadAsync())
             {

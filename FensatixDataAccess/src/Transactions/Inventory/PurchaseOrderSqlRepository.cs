@@ -131,10 +131,9 @@ public class PurchaseOrderSqlRepository : ITransactionRepository<PurchaseOrder>
             ActivitySession.CurrentSession.Location);
         foreach (var item in cartItems)
             po.CartItems.Add(item);
-        var add = new PurchaseOrderSqlRepository();
         // SaveAsync throws on an empty cart or a zero total, so those cases reach the caller as
         // exceptions. Any returned response is discarded and Success is always reported.
-        await add.SaveAsync(po);
+        await new PurchaseOrderSqlRepository().SaveAsync(po);
         return new FensatixResponse(true, "Success");
     }
 
@@ -279,12 +278,12 @@ locationID, supplierid, orderstatus) output inserted.id, inserted.created VALUES
 
         // Lines are loaded with one query per order, reusing a single command. The earlier date
         // parameters remain attached but are unused by this query.
-        var idParamater = command.Parameters.Add("@id", SqlDbType.Int);
+        var idParameter = command.Parameters.Add("@id", SqlDbType.Int);
         command.CommandText = @"select itmid, qty, unitcost, unitprice 
                     from purchaseorderline where txid = @id";
         foreach (var order in purchaseOrders)
         {
-            idParamater.Value = order.ID;
+            idParameter.Value = order.ID;
             var rd2 = await command.ExecuteReaderAsync();
             while (await rd2.ReadAsync())
                 order.CartItems.Add(new CartItem(InventorySqlRepository.AllById[rd2.GetInt32("itmid")],

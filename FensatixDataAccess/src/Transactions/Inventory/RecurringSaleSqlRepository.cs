@@ -110,7 +110,7 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
     /// </summary>
     public static async Task<List<RecurringSale>> GetActiveAsync(string connectionString)
     {
-        List<RecurringSale> sales = new List<RecurringSale>();
+        List<RecurringSale> recurringSales = new List<RecurringSale>();
         await using var connection = new SqlConnection(connectionString);
         await connection.OpenAsync();
         await using var command = connection.CreateCommand();
@@ -126,7 +126,7 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
                     // of failing the whole list.
                     if (sale != null)
                     {
-                        sales.Add(new RecurringSale(sale, reader.GetInt32("userass"))
+                        recurringSales.Add(new RecurringSale(sale, reader.GetInt32("userass"))
                         {
                             ID = reader.GetInt32("id"),
                             Frequency = reader.GetInt32("frequency"),
@@ -137,10 +137,10 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
                     }
         }
         await reader.CloseAsync();
-        return sales;
+        return recurringSales;
     }
 
-    public async Task<FensatixResponse> InActivateAsync(RecurringSale sale)
+    public async Task<FensatixResponse> InActivateAsync(RecurringSale recurringSale)
     {
         await using var newcon = new SqlConnection(FensatixSettings.ConnectionString);
         await using var command = newcon.CreateCommand();
@@ -148,7 +148,7 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
         SqlTransaction transaction;
         transaction = newcon.BeginTransaction();
         command.Transaction = transaction;
-        command.Parameters.AddWithValue("@id", sale.ID);
+        command.Parameters.AddWithValue("@id", recurringSale.ID);
         command.CommandText = @"update recurringsales set isactive = 0 where id = @id";
         await command.ExecuteNonQueryAsync();
         try
@@ -157,7 +157,7 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
             transaction.Commit();
             // The in-memory flag changes only after the commit succeeds, so on rollback the object
             // still matches the database.
-            sale.IsActive = false;
+            recurringSale.IsActive = false;
             return new FensatixResponse(true, "Success");
         }
         catch (SqlException e)
@@ -175,10 +175,9 @@ public class RecurringSaleSqlRepository : Base.ITransactionRepository<RecurringS
         // overwriting the base sale.
         var clone = sale.DeepCopy();
         clone.ID = 0;
-        SaleSqlRepository sic = new();
         // If DeepCopy returns something other than a Sale, the cast yields null and that null is
         // what gets saved.
-        return await sic.SaveAsync((clone as Sale)!);
+        return await new SaleSqlRepository().SaveAsync((clone as Sale)!);
     }
 
 }

@@ -56,8 +56,7 @@ public class RequisitionSqlRepository : Fensatix.DataAccess.Base.ITransactionRep
         {
             // The @id parameter is reused for the line query, and its value is set to the ID read
             // back from the header.
-            var itemIDPar = command.Parameters["@id"];
-            itemIDPar.Value = req.ID;
+            command.Parameters["@id"].Value = req.ID;
             command.CommandText = @"select itmid, qty, unitcost, unitprice, discounttype, discountvalue 
                     from requisitionline where txid = @id";
             using var reader1 = await command.ExecuteReaderAsync();

@@ -241,8 +241,8 @@ namespace Fensatix.DataAccess.Transactions.Inventory
                     {
 
                         // Order lines have no discount columns, so the discount type and value are
-                        // passed as 0.
-                        order.CartItems.Add(new CartItem(InventorySqlRepository.AllById[reader1.GetInt32("itmid")], reader1.GetDecimal("qty"), 0, 0) { UnitPrice = reader1.GetDecimal("unitprice"), UnitCost = reader1.GetDecimal("unitcost") });
+                        // passed as Amount and 0.
+                        order.CartItems.Add(new CartItem(InventorySqlRepository.AllById[reader1.GetInt32("itmid")], reader1.GetDecimal("qty"), DiscountType.Amount, 0) { UnitPrice = reader1.GetDecimal("unitprice"), UnitCost = reader1.GetDecimal("unitcost") });
                     }
                     await reader1.CloseAsync();
                 }

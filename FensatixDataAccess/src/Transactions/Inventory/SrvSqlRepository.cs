@@ -59,8 +59,7 @@ public class SrvSqlRepository : ITransactionRepository<SRV>
 
                     // The existing @id parameter is reused for the line query, and srv.ID equals
                     // the id just searched for.
-                    SqlParameter IDPar = command.Parameters["@id"];
-                    IDPar.Value = srv.ID;
+                    command.Parameters["@id"].Value = srv.ID;
                     command.CommandText = @"select itmid, qty, unitcost, unitprice, discounttype, discountvalue 
                     from srvline where txid = @id";
                     await using SqlDataReader reader1 = await command.ExecuteReaderAsync();

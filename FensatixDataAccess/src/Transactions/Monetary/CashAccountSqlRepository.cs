@@ -73,8 +73,8 @@ namespace Fensatix.DataAccess.Transactions.Monetary
 				command.CommandText = "insert into backupschema.cashacct select * from dbo.cashacct where id = @par1";
 				var backupresult = await command.ExecuteNonQueryAsync();
 				command.CommandText = "delete from cashacct where id = @par1";
-				var y = await command.ExecuteNonQueryAsync();
-				if (backupresult == 1 && y == 1)
+				var deleteresult = await command.ExecuteNonQueryAsync();
+				if (backupresult == 1 && deleteresult == 1)
 				{
 					transaction.Commit();
 					// An account the cache does not hold (added elsewhere) leaves it as it is.

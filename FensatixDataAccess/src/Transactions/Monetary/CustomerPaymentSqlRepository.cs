@@ -63,10 +63,10 @@ namespace Fensatix.DataAccess.Transactions.Monetary
                    var businesslocation = BusinessLocationSqlRepository.AllById[reader.GetInt32(8)];
                    // Each linked return is fetched with its own connection while this reader is
                    // still open.
-                   var returnshin = reader[7] is DBNull ? null : await ReturnsInSqlRepository.RetrieveAsync(reader.GetInt32(7));
+                   var returnsIn = reader[7] is DBNull ? null : await ReturnsInSqlRepository.RetrieveAsync(reader.GetInt32(7));
 
                     customerPayment = new CustomerPayment(userAssID, client, cashAccount, businesslocation,
-                       returnshin, reader.GetDecimal(4), "Reprint");
+                       returnsIn, reader.GetDecimal(4), "Reprint");
 
                     customerPayment.Explanation = reader[1] is System.DBNull ? null :
                         reader.GetString(1);
@@ -281,9 +281,9 @@ namespace Fensatix.DataAccess.Transactions.Monetary
                 var client = ClientSqlRepository.AllById[reader.GetInt32("custid")];
                 var cashAccount = CashAccountSqlRepository.AllById[reader.GetInt32("acctid")];
                 var businesslocation = BusinessLocationSqlRepository.AllById[reader.GetInt32("locationid")];
-                var returnshin = reader["returnid"] is DBNull ? null : await ReturnsInSqlRepository.RetrieveAsync(reader.GetInt32("returnid"));
+                var returnsIn = reader["returnid"] is DBNull ? null : await ReturnsInSqlRepository.RetrieveAsync(reader.GetInt32("returnid"));
 
-                var transaction = new CustomerPayment(userAssID, client, cashAccount, businesslocation, returnshin
+                var transaction = new CustomerPayment(userAssID, client, cashAccount, businesslocation, returnsIn
                     , reader.GetDecimal("amount"), "Original");
 
 

@@ -3,7 +3,6 @@ using System.Data;
 using Fensatix.Core;
 using Fensatix.DataAccess.Base;
 using Fensatix.DataAccess.Transactions.Inventory;
-using Fensatix.Core;
 using System.Threading;
 
 namespace Fensatix.DataAccess.Transactions.Monetary;
