@@ -26,7 +26,7 @@ public class InventoryTransferControl : CartControl
         this.TableLayoutPanel1.Controls.Add(this.LocationsControl, 0, 0);
 
 
-        SubmitButton.Click += Save_Transaction;
+        SubmitButton.Click += Submit_Transaction;
         ClearButton.Click += ClearButton_Click;
         SaveButton.Click += SaveButton_Click;
     }
@@ -96,7 +96,7 @@ public class InventoryTransferControl : CartControl
     /// <summary>
     /// Submit saves, then clears the screen. The path is chosen by edit mode rather than by ID.
     /// </summary>
-    private async void Save_Transaction(object? sender, EventArgs e)
+    private async void Submit_Transaction(object? sender, EventArgs e)
     {
         if (this.Transaction is InventoryTransfer transfer)
         {

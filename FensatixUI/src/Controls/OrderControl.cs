@@ -15,7 +15,7 @@ namespace FensatixUI.Controls
         {
             SupplierView = supplierView;
             TableLayoutPanel1.Controls.Add(SupplierView, 0, 0);
-            SubmitButton.Click += Save_Transaction;
+            SubmitButton.Click += Submit_Transaction;
             ClearButton.Click += ClearButton_Click;
             SaveButton.Click += SaveButton_Click;
         }
@@ -83,7 +83,7 @@ namespace FensatixUI.Controls
         /// <summary>
         /// Submits the order, then starts a new empty one.
         /// </summary>
-        private async void Save_Transaction(object? sender, EventArgs e)
+        private async void Submit_Transaction(object? sender, EventArgs e)
         {
             if (Transaction is PurchaseOrder order)
             {

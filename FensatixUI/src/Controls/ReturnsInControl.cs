@@ -15,15 +15,14 @@ public class ReturnsInControl : CartControl
     {
         CustomerView = customerView;
         TableLayoutPanel1.Controls.Add(CustomerView, 0, 0);
-        SubmitButton.Click += Save_Transaction;
+        SubmitButton.Click += Submit_Transaction;
         ClearButton.Click += ClearButton_Click;
         SaveButton.Click += SaveButton_Click;
     }
 
     private async void SaveButton_Click(object? sender, EventArgs e)
     {
-        var transaction = _transaction;
-        if (transaction is ReturnsIn returnIn)
+        if (_transaction is ReturnsIn returnIn)
         {
             returnIn.Customer = CustomerView.Customer;
             
@@ -78,7 +77,7 @@ public class ReturnsInControl : CartControl
         Reset();
     }
 
-    private async void Save_Transaction(object? sender, EventArgs e)
+    private async void Submit_Transaction(object? sender, EventArgs e)
     {
         if (_transaction is ReturnsIn returnsIn)
         {

@@ -17,15 +17,14 @@ public class ReturnsOutControl : CartControl
     {
         SupplierView = supplierView;
         TableLayoutPanel1.Controls.Add(SupplierView, 0, 0);
-        SubmitButton.Click += Save_Transaction;
+        SubmitButton.Click += Submit_Transaction;
         ClearButton.Click += ClearButton_Click;
         SaveButton.Click += SaveButton_Click;
     }
 
     private async void SaveButton_Click(object? sender, EventArgs e)
     {
-        var transaction = _transaction;
-        if (transaction is ReturnsOut returnOut)
+        if (_transaction is ReturnsOut returnOut)
         {
             returnOut.Supplier = SupplierView.Supplier;
 
@@ -79,7 +78,7 @@ public class ReturnsOutControl : CartControl
         Reset();
     }
 
-    private async void Save_Transaction(object? sender, EventArgs e)
+    private async void Submit_Transaction(object? sender, EventArgs e)
     {
         if (_transaction is ReturnsOut returnsOut)
         {

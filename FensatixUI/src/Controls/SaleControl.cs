@@ -317,7 +317,7 @@ public class SaleControl : CartControl
                     try
                     {
                         Sale saleCopy = (Sale)sale.DeepCopy();
-                        FensatixResponse response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, (Sale)saleCopy);
+                        FensatixResponse response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, saleCopy);
                         if (response.Status == true)
                         {
                             // The ID from the stored copy is written back before printing, because

@@ -198,8 +198,8 @@ public class MonetaryTransactionPrintHelper
         BarCodeGenerator generator = new(barCode);
         // This is the left x that centres the fixed 200×40 image. For example, (315 − 200) / 2 =
         // 57.
-        var imageWidth = (paperWidth - 200) / 2;
-        graphics?.DrawImage(generator.GenerateImage(), imageWidth, y, 200, 40);
+        var imageLeft = (paperWidth - 200) / 2;
+        graphics?.DrawImage(generator.GenerateImage(), imageLeft, y, 200, 40);
     }
 
     private static readonly bool isMono = Type.GetType("Mono.Runtime") is not null;
@@ -236,11 +236,11 @@ public class MonetaryTransactionPrintHelper
     /// A positive count prints that many copies straight away, with no dialog. Zero or a negative
     /// count opens the dialog instead. The copy count stays in PrinterSettings for later calls.
     /// </summary>
-    public void Print(short copss)
+    public void Print(short copies)
     {
-        if (copss > 0)
+        if (copies > 0)
         {
-            PrintDocument1.PrinterSettings.Copies = copss;
+            PrintDocument1.PrinterSettings.Copies = copies;
             PrintDocument1.Print();
         }
         else

@@ -52,7 +52,7 @@ namespace FensatixUI.NonUI_Classes
             var font8 = new Font("arial", 8);
             var font12 = new Font("Microsoft YaHei", 12, FontStyle.Bold);
             var font9 = new Font("Microsoft Sans Serif", 9, FontStyle.Bold);
-            var font15 = new Font("Microsoft Sans Serif", 12, FontStyle.Bold);
+            var headingFont = new Font("Microsoft Sans Serif", 12, FontStyle.Bold);
             var fontDigi = new Font("Rockwell Extra Bold", 16, FontStyle.Bold);
 
             Margins margins;
@@ -87,7 +87,7 @@ namespace FensatixUI.NonUI_Classes
             // start straight at the top margin.
             if (mPageNumber == 1)
             {
-                var locationName = ((INamedBusinessObject)ActivitySession.CurrentSession.Location).Name;
+                var locationName = ActivitySession.CurrentSession.Location.Name;
                 // The affiliation and location lines are left out when printing at the head office
                 // itself.
                 if (!string.Equals(locationName, "head office", StringComparison.OrdinalIgnoreCase))
@@ -125,13 +125,13 @@ namespace FensatixUI.NonUI_Classes
                     y += TextRenderer.MeasureText(FensatixSettings.Default.CompanyPhone, font9).Height;
                 }
 
-                e.Graphics?.DrawString(heading, font15, Brushes.Black,
-                    (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(heading, font15).Width) / 2, y);
-                y += TextRenderer.MeasureText(heading, font15).Height;
+                e.Graphics?.DrawString(heading, headingFont, Brushes.Black,
+                    (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(heading, headingFont).Width) / 2, y);
+                y += TextRenderer.MeasureText(heading, headingFont).Height;
 
-                e.Graphics?.DrawString($"as at {DateTime.Now:g}", font15, Brushes.Black,
-                    (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText($"as at {DateTime.Now:g}", font15).Width) / 2, y);
-                y += TextRenderer.MeasureText($"as at {DateTime.Now:g}", font15).Height;
+                e.Graphics?.DrawString($"as at {DateTime.Now:g}", headingFont, Brushes.Black,
+                    (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText($"as at {DateTime.Now:g}", headingFont).Width) / 2, y);
+                y += TextRenderer.MeasureText($"as at {DateTime.Now:g}", headingFont).Height;
                 y += 10;
             }
             else
@@ -313,8 +313,8 @@ namespace FensatixUI.NonUI_Classes
             {
                 var valueAtCost = $"Value at Cost: {InventoryCache.InventoryValueAtCost:N2}";
                 var valueAtSale = $"Value at Sale: {InventoryCache.InventoryValueAtSale:N2}";
-                var profitMargin = $"Average Markup: {InventoryCache.AverageMarkup:N2}%";
-                var summaries = new string[] { valueAtCost, valueAtSale, profitMargin };
+                var averageMarkup = $"Average Markup: {InventoryCache.AverageMarkup:N2}%";
+                var summaries = new string[] { valueAtCost, valueAtSale, averageMarkup };
 
                 for (int i = 0; i < summaries.Length; i++)
                 {
@@ -322,9 +322,9 @@ namespace FensatixUI.NonUI_Classes
 
                     if (summaries[i] != (0).ToString("N2"))
                     {
-                        e.Graphics?.DrawString(summaries[i], font15, Brushes.Black,
-                            (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(summaries[i], font15).Width) / 2, y);
-                        y += TextRenderer.MeasureText(summaries[i], font15).Height;
+                        e.Graphics?.DrawString(summaries[i], headingFont, Brushes.Black,
+                            (PrintDocument1.DefaultPageSettings.PaperSize.Width - TextRenderer.MeasureText(summaries[i], headingFont).Width) / 2, y);
+                        y += TextRenderer.MeasureText(summaries[i], headingFont).Height;
                     }
                 }
             }
@@ -359,11 +359,11 @@ namespace FensatixUI.NonUI_Classes
         /// no dialog. Zero or less shows the dialog so the user picks the printer and settings
         /// first.
         /// </summary>
-        public void Print(short copss)
+        public void Print(short copies)
         {
-            if (copss > 0)
+            if (copies > 0)
             {
-                PrintDocument1.PrinterSettings.Copies = copss;
+                PrintDocument1.PrinterSettings.Copies = copies;
                 PrintDocument1.Print();
             }
             else

@@ -170,7 +170,7 @@ public class RecycleBinPage : IFensatixPage
     /// Appends every stored deleted entry, one type after another, so the grid shows rows grouped
     /// in this order. Always returns true.
     /// </summary>
-    private async Task<bool> RestoreTransactionsAsync()
+    private async Task<bool> LoadDeletedTransactionsAsync()
     {
         // Emptied first, so a second load lists each entry once instead of appending it again.
         Items.Clear();
@@ -216,7 +216,7 @@ public class RecycleBinPage : IFensatixPage
         if (IsBusy) return;
         IsBusy = true;
 
-        await RestoreTransactionsAsync();
+        await LoadDeletedTransactionsAsync();
         dgvBin.AutoGenerateColumns = false;
         dgvBin.DataSource = Items;
 

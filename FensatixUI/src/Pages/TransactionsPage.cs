@@ -167,8 +167,7 @@ namespace FensatixUI.Pages
                     // PageSize must be non-zero, because decimal division by zero throws. For
                     // example, 45 transactions at 20 per page gives 2.25, which rounds up to 3
                     // pages.
-                    var t = (decimal)data.NumberOfTransactions / (decimal)PageSize;
-                    TotalPages = Math.Ceiling(t);
+                    TotalPages = Math.Ceiling((decimal)data.NumberOfTransactions / (decimal)PageSize);
                     // A range with no sales gives 0 pages, so the count is raised to 1. This keeps
                     // page 1 inside the range checks.
                     if (TotalPages<decimal.One)
@@ -481,23 +480,23 @@ namespace FensatixUI.Pages
                 return;
             }
 
-            int got = 0;
-            int fel = 0;
+            int succeeded = 0;
+            int failed = 0;
             for (int i = 0; i < ItemsDgv.SelectedRows.Count; i++)
             {
                 // The continue stops an inventory row from also being tested as monetary.
                 if (ItemsDgv.SelectedRows[i].DataBoundItem is InventoryTransaction item)
                 {
                     var result = await SellingSession.RemoveTransactionAsync(ActivitySession.CurrentSession, item);
-                    // got counts removals that report Status true, and fel counts those that
-                    // report false.
+                    // succeeded counts removals that report Status true, and failed counts those
+                    // that report false.
                     if (result.Status)
                     {
-                        got++;
+                        succeeded++;
                     }
                     else
                     {
-                        fel++;
+                        failed++;
                     }
                     continue;
                 }
@@ -507,20 +506,20 @@ namespace FensatixUI.Pages
                     var result = await CashHandlingSession.RemoveTransactionAsync(ActivitySession.CurrentSession, trans);
                     if (result.Status)
                     {
-                        got++;
+                        succeeded++;
                     }
                     else
                     {
-                        fel++;
+                        failed++;
                     }
                 }
             }
 
-            MessageBox.Show(got + " Succeeded, " + fel + " Failed!");
+            MessageBox.Show(succeeded + " Succeeded, " + failed + " Failed!");
 
             // Deleted transactions are in the recycle bin now, so the list is read again without
             // them.
-            if (got > 0)
+            if (succeeded > 0)
                 await ReloadDataAsync();
         }
 
@@ -613,8 +612,7 @@ namespace FensatixUI.Pages
             // Fetch the sales data with pagination
             var data = await GetSalesAsync(FromDatePicker.Value, ToDatePicker.Value, PageNumber, PageSize, progress);
 
-            var t = (decimal)data.NumberOfTransactions / (decimal)PageSize;
-            TotalPages = Math.Ceiling(t);
+            TotalPages = Math.Ceiling((decimal)data.NumberOfTransactions / (decimal)PageSize);
             if (TotalPages < decimal.One)
             {
                 TotalPages = decimal.One;
