@@ -19,7 +19,6 @@ namespace Fensatix.DataAccess.Base
 
         private static readonly BindingList<ApplicationUser> all = new BindingList<ApplicationUser>();
         private static readonly Dictionary<int, ApplicationUser> allById = new();
-        private static BindingList<ApplicationUser> cachedActiveUsers;
 
         public static new BindingList<ApplicationUser> ActiveUsers
         {
@@ -27,8 +26,7 @@ namespace Fensatix.DataAccess.Base
             {
                 // The active list is taken from all on every read, so adds, replacements and
                 // IsInactive changes show in the next read.
-                cachedActiveUsers = new BindingList<ApplicationUser>(all.Where(x => !x.IsInactive).ToList());
-                return cachedActiveUsers;
+                return new BindingList<ApplicationUser>(all.Where(x => !x.IsInactive).ToList());
             }
         }
 

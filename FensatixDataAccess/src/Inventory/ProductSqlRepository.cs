@@ -372,7 +372,7 @@ namespace Fensatix.DataAccess.Inventory
             var groupParameter = command.Parameters.AddWithValue("@invntry_group", SqliteType.Text);
             var inactiveParameter = command.Parameters.AddWithValue("@is_inctv", SqliteType.Integer);
             var userassParameter = command.Parameters.AddWithValue("@assted_user", SqliteType.Integer);
-            var openingBalance = command.Parameters.AddWithValue("@openingbal", SqliteType.Integer);
+            var openingBalanceParameter = command.Parameters.AddWithValue("@openingbal", SqliteType.Integer);
             var barcodeParameter = command.Parameters.AddWithValue("@barcode", SqliteType.Text);
             var markupParameter = command.Parameters.AddWithValue("@markup", SqliteType.Real);
 
@@ -400,7 +400,7 @@ namespace Fensatix.DataAccess.Inventory
                 groupParameter.Value = item.Group != null ? item.Group : DBNull.Value;
                 inactiveParameter.Value = item.IsInactive;
                 userassParameter.Value = item.AssociatedUser;
-                openingBalance.Value = item.OpeningBalance;
+                openingBalanceParameter.Value = item.OpeningBalance;
                 barcodeParameter.Value = item.Barcode != null ? item.Barcode : DBNull.Value;
                 markupParameter.Value = item.DefaultMarkUpPercent;
                 await command.ExecuteNonQueryAsync();

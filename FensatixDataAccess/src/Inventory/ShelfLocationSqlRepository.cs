@@ -194,14 +194,14 @@ namespace Fensatix.DataAccess.Inventory
 
         public IEnumerable<Core.Inventory> GetInventoryOnShelf(string shelf, int locationId)
         {
-            List<Core.Inventory> p = [];
+            List<Core.Inventory> items = [];
             // This filters the cached InventorySqlRepository.All and does not query the database.
             // The shelf name match is ordinal and case-sensitive.
-            p.AddRange(InventorySqlRepository.All.Where(x => x.Location.ID == locationId && x.Shelf.Equals(shelf)));
-            return [.. p];
+            items.AddRange(InventorySqlRepository.All.Where(x => x.Location.ID == locationId && x.Shelf.Equals(shelf)));
+            return [.. items];
         }
 
-        public void SetParentShelf(ShelfLocation group)
+        public void SetParentShelf(ShelfLocation shelf)
         {
         }
     }
