@@ -45,20 +45,20 @@ public static class SearchController
             // 23.3 per character found.
             double individualScore = (1d / matchables.Length) * 70;
 
-            ResultItem any = new(item, 0);
+            ResultItem matchItem = new(item, 0);
             for (int index = 0; index < matchables.Length; index++)
             {
                 if (item.Name.Contains(matchables[index], StringComparison.OrdinalIgnoreCase))
                 {
-                    any.Item = item;
-                    any.Score += individualScore;
+                    matchItem.Item = item;
+                    matchItem.Score += individualScore;
                     // Setting the slot to null turns it into '\0', so a character can only count
                     // once for this item.
                     matchables.SetValue(null, index);
                 }
             }
             // Items with no character in common are left out altogether.
-            if (any.Score > 0) result.Add(any);
+            if (matchItem.Score > 0) result.Add(matchItem);
         }
 
         return [.. result.OrderByDescending(x => x.Score).Take(5)];

@@ -76,7 +76,7 @@ namespace Fensatix.Core.StockTaking
             {
                 items = value;
                 foreach (var item in items)
-                    item.PropertyChanged += St_PropertyChanged;
+                    item.PropertyChanged += StockItem_PropertyChanged;
                 items.CollectionChanged += Items_CollectionChanged;
             }
         }
@@ -146,7 +146,7 @@ namespace Fensatix.Core.StockTaking
                 {
                     foreach (StockItem item in e.NewItems)
                     {
-                        item.PropertyChanged += St_PropertyChanged;
+                        item.PropertyChanged += StockItem_PropertyChanged;
                     }
                 }
             }
@@ -154,7 +154,7 @@ namespace Fensatix.Core.StockTaking
             NotifyPropertyChanged(nameof(TotalValueAtSale));
         }
 
-        private void St_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void StockItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             NotifyPropertyChanged(nameof(TotalValueAtCost));
             NotifyPropertyChanged(nameof(TotalValueAtSale));
