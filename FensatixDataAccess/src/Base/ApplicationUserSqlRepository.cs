@@ -414,15 +414,15 @@ namespace Fensatix.DataAccess.Base
             command.CommandText = "Delete from userroles where userid = @userid";
             _ = await command.ExecuteNonQueryAsync();
 
-            SqlParameter roleI = new("@rolename", SqlDbType.VarChar); ;
-            _ = command.Parameters.Add(roleI);
+            SqlParameter roleNameParameter = new("@rolename", SqlDbType.VarChar); ;
+            _ = command.Parameters.Add(roleNameParameter);
             // The role id is looked up by name. A name with no matching roles row yields a NULL
             // roleid in the insert.
             command.CommandText = "insert into userroles values (@userid, (select id from roles where rolename = @rolename))";
 
             foreach (string newrole in newRoles)
             {
-                roleI.Value = newrole;
+                roleNameParameter.Value = newrole;
                 _ = await command.ExecuteNonQueryAsync();
             }
             // In-memory roles are set before the commit, so a failing commit leaves the object
