@@ -34,10 +34,10 @@ namespace FensatixUI.Controls
                 {
                     try
                     {
-                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                        if (!x.Status)
+                        var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!response.Status)
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
                     }
@@ -53,10 +53,10 @@ namespace FensatixUI.Controls
                 {
                     try
                     {
-                        var x = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, order);
-                        if (!x.Status)
+                        var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, order);
+                        if (!response.Status)
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
 
@@ -92,10 +92,10 @@ namespace FensatixUI.Controls
                 {
                     try
                     {
-                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
-                        if (!x.Status)
+                        var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, order);
+                        if (!response.Status)
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
                     }
@@ -111,10 +111,10 @@ namespace FensatixUI.Controls
                     {
                         // A deep copy is added so the stored order is a separate object from the
                         // cart that Reset is about to replace.
-                        var x = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, order.DeepCopy());
-                        if (!x.Status)
+                        var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, order.DeepCopy());
+                        if (!response.Status)
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
 

@@ -31,20 +31,20 @@ namespace FensatixUI.Controls
                 purchase.Supplier = SupplierView.Supplier;
                 if (EditMode && TransactionCopy != null)
                 {
-                    var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
-                    if (x.Status)
+                    var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
+                    if (response.Status)
                     {
-                        foreach (var tran in Transaction.CartItems)
+                        foreach (var cartItem in Transaction.CartItems)
                         {
-                            tran.Item.UnitCost = tran.UnitCost;
-                            await UpdateItem(tran.Item);
+                            cartItem.Item.UnitCost = cartItem.UnitCost;
+                            await UpdateItem(cartItem.Item);
                         }
                         // The stored state is the baseline of the next alteration.
                         TransactionCopy = purchase.DeepCopy();
                     }
                     else
                     {
-                        MessageBox.Show(x.Response, "Galrirex Says:");
+                        MessageBox.Show(response.Response, "Galrirex Says:");
                         return;
                     }
                 }
@@ -52,18 +52,18 @@ namespace FensatixUI.Controls
                 {
                     try
                     {
-                        var x = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase);
-                        if (x.Status)
+                        var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase);
+                        if (response.Status)
                         {
-                            foreach (var tran in Transaction.CartItems)
+                            foreach (var cartItem in Transaction.CartItems)
                             {
-                                tran.Item.UnitCost = tran.UnitCost;
-                                await UpdateItem(tran.Item);
+                                cartItem.Item.UnitCost = cartItem.UnitCost;
+                                await UpdateItem(cartItem.Item);
                             }
                         }
                         else
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
 
@@ -172,19 +172,19 @@ namespace FensatixUI.Controls
                 {
                     if (EditMode && TransactionCopy != null)
                     {
-                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
-                        if (x.Status)
+                        var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
+                        if (response.Status)
                         {
-                            foreach (var tran in Transaction.CartItems)
+                            foreach (var cartItem in Transaction.CartItems)
                             {
-                                tran.Item.UnitCost = tran.UnitCost;
-                                await UpdateItem(tran.Item);
+                                cartItem.Item.UnitCost = cartItem.UnitCost;
+                                await UpdateItem(cartItem.Item);
                             }
                             GoToPayment(purchase);
                         }
                         else
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
                     }
@@ -192,19 +192,19 @@ namespace FensatixUI.Controls
                     {
                         // The paid path adds the purchase itself, and that same object is then
                         // handed to the payment control.
-                        var x = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase);
-                        if (x.Status)
+                        var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase);
+                        if (response.Status)
                         {
-                            foreach (var tran in Transaction.CartItems)
+                            foreach (var cartItem in Transaction.CartItems)
                             {
-                                tran.Item.UnitCost = tran.UnitCost;
-                                await UpdateItem(tran.Item);
+                                cartItem.Item.UnitCost = cartItem.UnitCost;
+                                await UpdateItem(cartItem.Item);
                             }
                             GoToPayment(purchase);
                         }
                         else
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
 
@@ -214,14 +214,14 @@ namespace FensatixUI.Controls
                 {
                     if (EditMode && TransactionCopy != null)
                     {
-                        var x = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
-                        if (x.Status)
+                        var response = await SellingSession.AlterTransactionAsync(ActivitySession.CurrentSession, TransactionCopy, purchase);
+                        if (response.Status)
                         {
 
-                            foreach (var tran in Transaction.CartItems)
+                            foreach (var cartItem in Transaction.CartItems)
                             {
-                                tran.Item.UnitCost = tran.UnitCost;
-                                await UpdateItem(tran.Item);
+                                cartItem.Item.UnitCost = cartItem.UnitCost;
+                                await UpdateItem(cartItem.Item);
                             }
 
                             Reset();
@@ -229,7 +229,7 @@ namespace FensatixUI.Controls
                         }
                         else
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                             return;
                         }
                     }
@@ -237,13 +237,13 @@ namespace FensatixUI.Controls
                     {
                         // A deep copy is added so the stored purchase is separate from the cart
                         // that Reset replaces.
-                        var x = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase.DeepCopy());
-                        if (x.Status)
+                        var response = await SellingSession.AddTransactionAsync(ActivitySession.CurrentSession, purchase.DeepCopy());
+                        if (response.Status)
                         {
-                            foreach (var tran in Transaction.CartItems)
+                            foreach (var cartItem in Transaction.CartItems)
                             {
-                                tran.Item.UnitCost = tran.UnitCost;
-                                await UpdateItem(tran.Item);
+                                cartItem.Item.UnitCost = cartItem.UnitCost;
+                                await UpdateItem(cartItem.Item);
                             }
 
                             Reset();
@@ -251,7 +251,7 @@ namespace FensatixUI.Controls
                         }
                         else
                         {
-                            MessageBox.Show(x.Response, "Galrirex Says:");
+                            MessageBox.Show(response.Response, "Galrirex Says:");
                         }
 
                     }
